@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class AchievementsButton : MonoBehaviour {
+
+    public void ShowAchievements()
+    {
+        SocialManager.Instance.ShowAchievements();
+    }
+}

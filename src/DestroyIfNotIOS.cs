@@ -1,0 +1,10 @@
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+public class DestroyIfNotIOS : MonoBehaviour
+{
+	void Start()
+	{
+        Destroy(this.gameObject);
+	}
+}

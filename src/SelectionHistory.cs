@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Marker attribute with no data; only its presence on a field matters.
+/// </summary>
+public class SelectionHistory : PropertyAttribute
+{
+}
