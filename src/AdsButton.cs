@@ -63,7 +63,7 @@ public class AdsButton : MonoBehaviour
         }
 
         // Either Unity Ads or the AdsManager provider being ready is enough.
-        bool adResult = Advertisement.IsReady() || Singleton<AdsManager>.instance.IsReadyRewardedVideo();
+        bool adResult = Advertisement.IsReady() || AdsManager.instance.IsReadyRewardedVideo();
 
         System.DateTime now = System.DateTime.Now;
         System.DateTime lastAd = SaveManager.Instance.Data.LastAd;
@@ -141,14 +141,14 @@ public class AdsButton : MonoBehaviour
 
             Advertisement.Show("rewardedVideo", options);
         }
-        else if (Singleton<AdsManager>.Instance.IsReadyRewardedVideo())
+        else if (AdsManager.instance.IsReadyRewardedVideo())
         {
             SaveManager.Instance.Data.LastAd = System.DateTime.Now;
             SaveManager.Instance.Save();
 
             // The success flag is mapped onto ShowResult so both providers share one handler. This
             // path never reports Skipped.
-            Singleton<AdsManager>.instance.ShowRewardedVideo((bool success) =>
+            AdsManager.instance.ShowRewardedVideo((bool success) =>
             {
                 if (success)
                     HandleShowResult(ShowResult.Finished);

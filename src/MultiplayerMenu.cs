@@ -667,7 +667,7 @@ public class MultiplayerMenu : MonoBehaviour
             {
                 friendListViewer.ShowFriends();
 
-                foreach (FriendInfo info in friends)
+                foreach (PlayFab.ClientModels.FriendInfo info in friends)
                 {
                     // Only one pending friend event is handled per pass. Returning early skips the
                     // general reschedule, so each branch schedules the next refresh from its own

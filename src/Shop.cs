@@ -107,7 +107,7 @@ public class Shop : MonoBehaviour, IStoreListener
                 _shopButtonsEpics.Add(_e);
             }
 
-            if (_data[i] && _unit.Upgrade != UpgradeUnit.none)
+            if (_data[i] && _unit.Upgrade != GridSlot.upgrade.None)
             {
                 UpgradeShopButton _u = Instantiate(_upgradeTemplate, _upgradeTemplateParent);
                 _u.Setup(i, _unit, _dataUpgrades[i]);
@@ -161,7 +161,7 @@ public class Shop : MonoBehaviour, IStoreListener
             return;
         GridSlot[] units = MainMenu.Instance.Database.Units;
         GridSlot _unit = units[id];
-        if(_unit.Upgrade != UpgradeUnit.none)
+        if(_unit.Upgrade != GridSlot.upgrade.None)
         {
             UpgradeShopButton _u = Instantiate(_upgradeTemplate, _upgradeTemplateParent);
             _u.Setup(id, _unit, 0);

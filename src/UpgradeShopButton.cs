@@ -109,7 +109,7 @@ public class UpgradeShopButton : MonoBehaviour
         }
 
         // A StatsDisplayer must be among the children, or this call throws.
-        GetComponentInChildren<StatsDisplayer>().Setup(unit, nextUpgrade, allUpgrades);
+        GetComponentInChildren<StatsDisplayer>(true).Setup(unit, nextUpgrade, allUpgrades);
     }
 
     /// <summary>

@@ -1,0 +1,181 @@
+// Host's stand-in for the Unity player: registers the scene builders, loads the menu and reads typed
+// commands (one a line) that act as the player's touches, running the frame loop after each.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+
+public static class Program
+{
+    // Frame time run after each command so the game reacts.
+    private const float ReactTime = 0.5f;
+    private static GameObject _held;
+
+    private static bool _registered;
+
+    // The start: scenes and prefabs registered once, then the menu scene loaded and run a moment.
+    public static void Boot()
+    {
+        if (!_registered)
+        {
+            _registered = true;
+            SceneManager.AddScene("MatchScene", MatchScene.Build);
+            SceneManager.AddScene("LoadingScreen", LoadingScreenScene.Build);
+            BattleScene.RegisterAll();
+            Prefabs.Register();
+        }
+        SceneManager.LoadScene("MatchScene");
+        EngineLoop.Run(ReactTime);
+    }
+
+    public static void Main()
+    {
+        Boot();
+
+        string line;
+        while (!Application.QuitRequested && (line = Console.ReadLine()) != null)
+        {
+            string[] w = line.Trim().Split((char[])null, 3, StringSplitOptions.RemoveEmptyEntries);
+            if (w.Length == 0 || w[0].StartsWith("#")) { continue; }
+            if (w[0] == "quit") { break; }
+            try
+            {
+                if (Run(w)) { EngineLoop.Run(ReactTime); }
+            }
+            catch (Exception e)
+            {
+                Console.WriteLine("error: " + (e.InnerException ?? e).Message);
+            }
+        }
+    }
+
+    // One command; false when no frames need to run after it.
+    private static bool Run(string[] w)
+    {
+        string arg = w.Length > 1 ? w[1] : null;
+        string rest = w.Length > 2 ? w[2] : null;
+        switch (w[0])
+        {
+            case "screen": Screen(); return false;
+            case "click": Release(); With(arg, PointerInput.Click); return true;
+            case "hold": Release(); With(arg, go => { PointerInput.Down(go); _held = go; }); return true;
+            case "release": Release(); return true;
+            case "set": With(arg, go => SetValue(go, rest ?? "")); return true;
+            case "tap":
+                var at = new Vector3(F(arg), F(rest), 0);
+                Input.SetMouse(at, true);
+                EngineLoop.Step();
+                Input.SetMouse(at, false);
+                return true;
+            case "axis": Input.SetAxis(arg, F(rest)); return true;
+            case "button": Input.SetButton(arg, rest == "down"); return true;
+            case "wait": EngineLoop.Run(F(arg)); return false;
+            default: return Other(w[0], arg, rest);
+        }
+    }
+
+    // ---- The other player, played on the network stand-ins (PlayFab accounts, Photon peers) ----
+    private static readonly Dictionary<string, PhotonTestPeer> _peers = new Dictionary<string, PhotonTestPeer>();
+
+    private static bool Other(string command, string name, string rest)
+    {
+        if (command == "player")
+        {
+            // A PlayFab account named NAME, online on Photon under its PlayFab ID.
+            var peer = new PhotonTestPeer(PlayFab.PlayFabServer.CreatePlayer(name), name);
+            peer.Connect();
+            _peers[name] = peer;
+            return true;
+        }
+        if (Array.IndexOf(new[] { "befriend", "reply", "room", "join", "leave", "offline" }, command) < 0)
+        {
+            Console.WriteLine("unknown command: " + command);
+            return false;
+        }
+        if (!_peers.TryGetValue(name ?? "", out PhotonTestPeer p))
+        {
+            Console.WriteLine("error: no player " + name + " (make one with: player NAME)");
+            return false;
+        }
+        string id = p.Player.UserId;
+        switch (command)
+        {
+            case "befriend": // NAME asks us to be friends
+                PlayFab.PlayFabServer.ExecuteCloudScript(id, "SendFriendRequest", new Dictionary<string, string> { { "DisplayName", PlayFab.PlayFabServer.GetDisplayName(PlayFab.PlayFabServer.ClientPlayFabId) } });
+                return true;
+            case "reply": // NAME answers our friend request: reply NAME yes|no
+                PlayFab.PlayFabServer.ExecuteCloudScript(id, "ReplyToFriendRequest", new Dictionary<string, string> { { "FriendPlayFabId", PlayFab.PlayFabServer.ClientPlayFabId }, { "Accept", (rest == "yes").ToString() } });
+                return true;
+            case "room": p.CreateRoom(rest, new RoomOptions { MaxPlayers = 2 }); return true;
+            case "join": p.JoinRoom(rest ?? PhotonNetwork.room.Name); return true;
+            case "leave": p.LeaveRoom(); return true;
+            default: p.Disconnect(); return true; // offline
+        }
+    }
+
+    private static float F(string s) { return float.Parse(s, CultureInfo.InvariantCulture); }
+
+    private static void Release()
+    {
+        if (_held != null) { PointerInput.Up(_held); }
+        _held = null;
+    }
+
+    // Runs action on the object NAME names: the path suffix, with "[n]" picking the n-th match.
+    private static void With(string name, Action<GameObject> action)
+    {
+        if (string.IsNullOrEmpty(name)) { Console.WriteLine("error: a NAME is needed"); return; }
+        int index = 0;
+        int open = name.LastIndexOf('[');
+        if (name.EndsWith("]") && open > 0 && int.TryParse(name.Substring(open + 1, name.Length - open - 2), out index))
+        {
+            name = name.Substring(0, open);
+        }
+        List<GameObject> all = SceneKit.FindAll(name);
+        if (all.Count == 0) { Console.WriteLine("error: no active object named " + name); return; }
+        if (index >= all.Count) { Console.WriteLine("error: only " + all.Count + " objects named " + name); return; }
+        if (all.Count > 1 && index == 0)
+        {
+            Console.WriteLine(name + " is ambiguous (" + all.Count + " matches, NAME[n] picks one); using " + SceneKit.PathOf(all[0].transform));
+        }
+        action(all[index]);
+    }
+
+    private static void SetValue(GameObject go, string value)
+    {
+        InputField field = go.GetComponent<InputField>();
+        Slider slider = go.GetComponent<Slider>();
+        Toggle toggle = go.GetComponent<Toggle>();
+        if (field != null) { field.text = value; }
+        else if (slider != null) { slider.value = F(value); }
+        else if (toggle != null) { toggle.isOn = value == "on" || value == "true" || value == "1"; }
+        else { Console.WriteLine("error: " + SceneKit.PathOf(go.transform) + " is not an InputField, Slider or Toggle"); }
+    }
+
+    // Active texts and controls with their paths.
+    private static void Screen()
+    {
+        foreach (GameObject go in SceneKit.Active())
+        {
+            string path = SceneKit.PathOf(go.transform);
+            InputField field = go.GetComponent<InputField>();
+            Slider slider = go.GetComponent<Slider>();
+            Toggle toggle = go.GetComponent<Toggle>();
+            Button button = go.GetComponent<Button>();
+            Text text = go.GetComponent<Text>();
+            if (field != null) { Console.WriteLine("input   " + path + " = \"" + field.text + "\""); }
+            else if (slider != null) { Console.WriteLine("slider  " + path + " = " + slider.value.ToString(CultureInfo.InvariantCulture)); }
+            else if (toggle != null) { Console.WriteLine("toggle  " + path + " = " + (toggle.isOn ? "on" : "off") + Off(toggle)); }
+            else if (button != null) { Console.WriteLine("button  " + path + Off(button) + (button.image != null && button.image.sprite != null ? " [" + button.image.sprite.name + "]" : "")); }
+            else if (text != null && text.enabled && !(go.transform.parent != null && go.transform.parent.GetComponent<InputField>() != null))
+            {
+                Console.WriteLine("text    " + path + " \"" + text.text + "\"");
+            }
+        }
+    }
+
+    private static string Off(Selectable s) { return s.interactable ? "" : " (not interactable)"; }
+}

@@ -1,0 +1,71 @@
+// Stand-in for the colour picker's HSBColor: hue, saturation, brightness and alpha, each 0..1, with
+// the conversion to and from Color. No receiver of ColorHuePicker's messages is written: nothing in
+// the scripts sends it SetColor or OnDrag.
+using UnityEngine;
+
+public struct HSBColor
+{
+    public float h;
+    public float s;
+    public float b;
+    public float a;
+
+    public HSBColor(float h, float s, float b, float a)
+    {
+        this.h = h;
+        this.s = s;
+        this.b = b;
+        this.a = a;
+    }
+
+    public static HSBColor FromColor(Color color)
+    {
+        float max = Mathf.Max(color.r, Mathf.Max(color.g, color.b));
+        float min = Mathf.Min(color.r, Mathf.Min(color.g, color.b));
+        float range = max - min;
+        float hue = 0f;
+        if (range > 0f)
+        {
+            if (max == color.r)
+            {
+                hue = (color.g - color.b) / range;
+            }
+            else if (max == color.g)
+            {
+                hue = 2f + (color.b - color.r) / range;
+            }
+            else
+            {
+                hue = 4f + (color.r - color.g) / range;
+            }
+            hue /= 6f;
+            if (hue < 0f)
+            {
+                hue += 1f;
+            }
+        }
+        return new HSBColor(hue, max > 0f ? range / max : 0f, max, color.a);
+    }
+
+    public Color ToColor()
+    {
+        float value = Mathf.Clamp01(b);
+        float sat = Mathf.Clamp01(s);
+        // Six sectors of the colour wheel; f is how far into the sector the hue is.
+        float sector = (h - Mathf.Floor(h)) * 6f;
+        int i = (int)Mathf.Floor(sector) % 6;
+        float f = sector - Mathf.Floor(sector);
+        float p = value * (1f - sat);
+        float q = value * (1f - sat * f);
+        float t = value * (1f - sat * (1f - f));
+        switch (i)
+        {
+            case 0: return new Color(value, t, p, a);
+            case 1: return new Color(q, value, p, a);
+            case 2: return new Color(p, value, t, a);
+            case 3: return new Color(p, q, value, a);
+            case 4: return new Color(t, p, value, a);
+            default: return new Color(value, p, q, a);
+        }
+    }
+}
