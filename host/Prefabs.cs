@@ -130,6 +130,8 @@ public static class Prefabs
         Set(c, "_dieEffect", Resources.Load<GameObject>("Prefabs/DeathPuff"));
 
         archer a = go.AddComponent<archer>();
+        // Networked units sync through their view; BattleGrid removes it from local spawns.
+        go.AddComponent<PhotonView>();
         Set(a, "_shootMode", slot.shootMode);
         Set(a, "_shootRate", slot.shootRate);
         Set(a, "_accuracyMarginError", slot.accuracyMarginError);
