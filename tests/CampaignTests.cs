@@ -49,9 +49,91 @@ public class CampaignTests
         Assert.Equal("1", TestGame.Saved(save, "Level"));
         Assert.Equal(50, SaveManager.Instance.Data.PlayerExp);
         Assert.Equal("100", TestGame.Text("Victory panel/GoldGain"));
+        Assert.True(PathologicalGames.PoolManager.Pools.ContainsKey("Arrow"), "shots come from the pool");
 
         TestGame.Click("Victory panel/NextLevel", 3f);
         Assert.Equal("Level 2", TestGame.Text("FormationPanel/LevelName"));
         Assert.Equal("3 Swordsmen, 1 Archer", TestGame.Text("FormationPanel/EnemyNames"));
+    }
+
+    private static void Fight()
+    {
+        TestGame.Click("StartButton", 6f);
+        TestGame.Click("TapToPlay", 1f);
+        RunUntil(() => SceneKit.Find("Victory panel") != null || SceneKit.Find("Game over panel") != null, 180f);
+        EngineLoop.Run(1f);
+    }
+
+    private static string SlotIcon(string slot)
+    {
+        return SceneKit.Find(slot).GetComponent<UnityEngine.UI.Image>().sprite.name;
+    }
+
+    [Fact]
+    public void LossPaysTheLoseRewardAndABeatenLevelPaysTheReplayReward()
+    {
+        string save = TestGame.Launch();
+        PickLevelAndPlace(0, (7, 1));
+        Fight();
+        Assert.NotNull(SceneKit.Find("Game over panel"));
+        Assert.Equal("25", TestGame.Saved(save, "Gold"));
+        Assert.Equal("0", TestGame.Saved(save, "Level"));
+
+        TestGame.Click("Game over panel/Rematch", 3f);
+        Assert.Equal("UnitArcher", SlotIcon("Grid/Slot7"));
+        PointerInput.Click(SceneKit.FindAll("UnitButton(Clone)")[0]);
+        foreach (int slot in new[] { 0, 1, 2, 3 })
+        {
+            TestGame.Click("Grid/Slot" + slot, 0.1f);
+        }
+        Fight();
+        Assert.Equal("125", TestGame.Saved(save, "Gold"));
+        Assert.Equal("1", TestGame.Saved(save, "Level"));
+
+        TestGame.Click("Victory panel/Rematch", 3f);
+        Fight();
+        Assert.Equal("50", TestGame.Text("Victory panel/GoldGain"));
+        Assert.Equal("175", TestGame.Saved(save, "Gold"));
+        Assert.Equal("1", TestGame.Saved(save, "Level"));
+    }
+
+    [Fact]
+    public void FormationRefusesAnEmptyGridAndUnitsPastItsLimits()
+    {
+        TestGame.Launch();
+        PickLevelAndPlace(0);
+        TestGame.Click("StartButton", 1f);
+        Assert.NotNull(SceneKit.Find("FormationPanel"));
+
+        PointerInput.Click(SceneKit.FindAll("UnitButton(Clone)")[1]);
+        foreach (int slot in new[] { 0, 1, 2, 3 })
+        {
+            TestGame.Click("Grid/Slot" + slot, 0.1f);
+        }
+        Assert.Equal("6/6", TestGame.Text("FormationPanel/CostText"));
+        Assert.Equal("EmptySlot", SlotIcon("Grid/Slot3"));
+        TestGame.Click("Grid/Slot0", 0.1f);
+        Assert.Equal("4/6", TestGame.Text("FormationPanel/CostText"));
+
+        TestGame.Click("FormationPanel/HomeButton");
+        TestGame.Click("MainPanel/CustomButton");
+        TestGame.Click("CustomPanel/Categories/CategoryModern");
+        PointerInput.Click(SceneKit.FindAll("UnitButton(Clone)").First(b => b.GetComponentInChildren<UnityEngine.UI.Text>().text == "Grenadier"));
+        foreach (int slot in new[] { 0, 1, 2, 3 })
+        {
+            TestGame.Click("GridA/Slot" + slot, 0.1f);
+        }
+        Assert.Equal("UnitGrenadier", SlotIcon("GridA/Slot2"));
+        Assert.Equal("EmptySlot", SlotIcon("GridA/Slot3"));
+    }
+
+    [Fact]
+    public void EnemyNamesArePluralised()
+    {
+        TestGame.Launch();
+        PickLevelAndPlace(0);
+        MainMenu.Instance.SetEnemyNames(new System.Collections.Generic.Dictionary<string, int> { { "Swordsman", 2 }, { "Archer", 3 }, { "Spearman", 1 } });
+        EngineLoop.Run(5f);
+        Assert.Equal("2 Swordsmen, 3 Archers, 1 Spearman", TestGame.Text("FormationPanel/EnemyNames"));
     }
 }
