@@ -1,5 +1,5 @@
 // Stand-in for the colour picker's HSBColor: hue, saturation, brightness and alpha, each 0..1, with
-// the conversion to and from Color. No receiver of ColorHuePicker's messages is written: nothing in
+// the conversion to Color. No receiver of ColorHuePicker's messages is written: nothing in
 // the scripts sends it SetColor or OnDrag.
 using UnityEngine;
 
@@ -9,43 +9,6 @@ public struct HSBColor
     public float s;
     public float b;
     public float a;
-
-    public HSBColor(float h, float s, float b, float a)
-    {
-        this.h = h;
-        this.s = s;
-        this.b = b;
-        this.a = a;
-    }
-
-    public static HSBColor FromColor(Color color)
-    {
-        float max = Mathf.Max(color.r, Mathf.Max(color.g, color.b));
-        float min = Mathf.Min(color.r, Mathf.Min(color.g, color.b));
-        float range = max - min;
-        float hue = 0f;
-        if (range > 0f)
-        {
-            if (max == color.r)
-            {
-                hue = (color.g - color.b) / range;
-            }
-            else if (max == color.g)
-            {
-                hue = 2f + (color.b - color.r) / range;
-            }
-            else
-            {
-                hue = 4f + (color.r - color.g) / range;
-            }
-            hue /= 6f;
-            if (hue < 0f)
-            {
-                hue += 1f;
-            }
-        }
-        return new HSBColor(hue, max > 0f ? range / max : 0f, max, color.a);
-    }
 
     public Color ToColor()
     {
