@@ -74,42 +74,37 @@ namespace UnityEngine
             var ck = m_ColorKeys;
             if (ck != null && ck.Length > 0)
             {
-                c = ck[ck.Length - 1].color;
-                if (time <= ck[0].time) c = ck[0].color;
-                else
-                {
-                    for (int i = 1; i < ck.Length; i++)
-                    {
-                        if (time <= ck[i].time)
-                        {
-                            float span = ck[i].time - ck[i - 1].time;
-                            c = Color.Lerp(ck[i - 1].color, ck[i].color, span > 0 ? (time - ck[i - 1].time) / span : 1f);
-                            break;
-                        }
-                    }
-                }
+                int i = Segment(ck.Length, k => ck[k].time, time, out float t);
+                c = i == 0 ? ck[0].color : Color.Lerp(ck[i - 1].color, ck[i].color, t);
             }
-            float alpha = 1f;
             var ak = m_AlphaKeys;
             if (ak != null && ak.Length > 0)
             {
-                alpha = ak[ak.Length - 1].alpha;
-                if (time <= ak[0].time) alpha = ak[0].alpha;
-                else
+                int i = Segment(ak.Length, k => ak[k].time, time, out float t);
+                c.a = i == 0 ? ak[0].alpha : Mathf.Lerp(ak[i - 1].alpha, ak[i].alpha, t);
+            }
+            else
+            {
+                c.a = 1f;
+            }
+            return c;
+        }
+
+        // The first key at or after time (the last key past the end), and how far time is from the key before it.
+        private static int Segment(int count, System.Func<int, float> timeAt, float time, out float t)
+        {
+            t = 1f;
+            if (time <= timeAt(0)) { return 0; }
+            for (int i = 1; i < count; i++)
+            {
+                if (time <= timeAt(i))
                 {
-                    for (int i = 1; i < ak.Length; i++)
-                    {
-                        if (time <= ak[i].time)
-                        {
-                            float span = ak[i].time - ak[i - 1].time;
-                            alpha = Mathf.Lerp(ak[i - 1].alpha, ak[i].alpha, span > 0 ? (time - ak[i - 1].time) / span : 1f);
-                            break;
-                        }
-                    }
+                    float span = timeAt(i) - timeAt(i - 1);
+                    t = span > 0 ? (time - timeAt(i - 1)) / span : 1f;
+                    return i;
                 }
             }
-            c.a = alpha;
-            return c;
+            return count - 1;
         }
     }
 

@@ -18,27 +18,18 @@ namespace UnityEngine
         public bool isKinematic { get => m_IsKinematic; set => m_IsKinematic = value; }
         public Vector3 velocity { get => _velocity; set => _velocity = value; }
 
-        public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force)
-        {
-            switch (mode)
-            {
-                case ForceMode.Force: _force += force / m_Mass; break;
-                case ForceMode.Acceleration: _force += force; break;
-                case ForceMode.Impulse: _velocity += force / m_Mass; break;
-                case ForceMode.VelocityChange: _velocity += force; break;
-            }
-        }
+        public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force) { Apply(force, mode, ref _force, ref _velocity); }
 
         // Inertia is taken as that of a unit sphere of this mass.
-        public void AddTorque(Vector3 torque, ForceMode mode = ForceMode.Force)
+        public void AddTorque(Vector3 torque, ForceMode mode = ForceMode.Force) { Apply(torque, mode, ref _torque, ref _angularVelocity); }
+
+        // Force and Acceleration build up until the next step, Impulse and VelocityChange act at once;
+        // the modes without "Acceleration" or "Change" in their name are divided by the mass.
+        private void Apply(Vector3 v, ForceMode mode, ref Vector3 pending, ref Vector3 speed)
         {
-            switch (mode)
-            {
-                case ForceMode.Force: _torque += torque / m_Mass; break;
-                case ForceMode.Acceleration: _torque += torque; break;
-                case ForceMode.Impulse: _angularVelocity += torque / m_Mass; break;
-                case ForceMode.VelocityChange: _angularVelocity += torque; break;
-            }
+            if (mode == ForceMode.Force || mode == ForceMode.Impulse) { v = v / m_Mass; }
+            if (mode == ForceMode.Force || mode == ForceMode.Acceleration) { pending += v; }
+            else { speed += v; }
         }
 
         // Pushes away from the explosion, fading linearly to nothing at radius; upwardsModifier lowers the
