@@ -25,6 +25,19 @@ public static class BattleScene
         {
             UnityEngine.SceneManagement.SceneManager.AddScene(name, Build);
         }
+        UnityEngine.SceneManagement.SceneManager.AddScene("Volcano", () => { Build(); Turrets(); });
+        LayerCollisionMatrix();
+    }
+
+    // The project's physics settings: a team's damage zones touch only the other team's units.
+    private static void LayerCollisionMatrix()
+    {
+        GameSetup setup = Resources.Load<GameSetup>("GameSetup");
+        for (int layer = 0; layer < 32; layer++)
+        {
+            Physics.IgnoreLayerCollision(setup.AllyDamageLayer.LayerIndex, layer, layer != setup.EnemyUnitLayer.LayerIndex);
+            Physics.IgnoreLayerCollision(setup.EnemyDamageLayer.LayerIndex, layer, layer != setup.AllyUnitLayer.LayerIndex);
+        }
     }
 
     public static void Build()
@@ -153,6 +166,31 @@ public static class BattleScene
         Btn("Close", rankGo.transform, "OK", rankGo, "SetActive", false);
 
         Tutorial(canvas, ui);
+    }
+
+    // Volcano's field: turrets along its west edge fire pooled cannonballs across the field at the
+    // right-hand army (the enemy grid's), through the scene's ShooterManager.
+    private static void Turrets()
+    {
+        GameSetup setup = Resources.Load<GameSetup>("GameSetup");
+        GameObject go = Node("ShooterManager");
+        Shooter shooter = Node("Turrets", go.transform).AddComponent<Shooter>();
+        var muzzles = new Transform[9];
+        for (int i = 0; i < muzzles.Length; i++)
+        {
+            muzzles[i] = Node("Muzzle" + i, shooter.transform).transform;
+            muzzles[i].position = new Vector3(-30, 1, (i - 4) * 2.5f);
+            muzzles[i].rotation = Quaternion.Euler(0, 90, 0);
+        }
+        Set(shooter, "_projectile", Resources.Load<Projectile>("Prefabs/Cannonball"));
+        Set(shooter, "_targetsLayer", setup.AllyTargetLayer);
+        Set(shooter, "_damage", 10f);
+        Set(shooter, "_projectileLifeTime", 3f);
+        Set(shooter, "_knockbackForce", 2f);
+        Set(shooter, "_points", muzzles);
+        Set(shooter, "_rate", 0.5f);
+        Set(shooter, "_accuracy", 0.98f);
+        go.AddComponent<ShooterManager>().shooters = new[] { shooter };
     }
 
     // A spawn grid: slot i is row i / 5 (0 in front), column i % 5, laid out toward its own back.

@@ -33,6 +33,19 @@ public static class Prefabs
             case "Rifleman": return new Model(0.5f, 0f, "Rifle", "Rifle", "Bullet");
             case "Grenadier": return new Model(0.5f, 0.5f, "Grenades", "Throw", "Grenade");
             case "Dragon": return new Model(1.5f, 8f, "Dragon", "Roar", "Fireball");
+            case "Crossbowman": return new Model(0.5f, 0f, "Crossbow", "Bow", "Bolt");
+            case "Flamer": return new Model(0.5f, 1f, "MiniGun", "Flame");
+            case "Bomber": return new Model(0.5f, 0.5f, "Clown", "Boom");
+            case "Mage": return new Model(0.5f, 0.5f, "Mage", "Spell");
+            case "Ninja": return new Model(0.5f, 0.5f, "Teleport", "Sword");
+            case "Wizard": return new Model(0.5f, 0.5f, "Sourcer", "Spell");
+            case "Wolf": return new Model(0.6f, 1f, "Melee", "Bite");
+            case "Lancer": return new Model(1f, 4f, "Spear", "Spear");
+            case "Boar": return new Model(0.8f, 3f, "Boar", "Grunt");
+            case "Helicopter": return new Model(1f, 6f, "Helicopter", "Rifle", "Rocket");
+            case "Horse": return new Model(1f, 20f, "NoWeapon", "Neigh");
+            case "Mole": return new Model(0.5f, 1f, "Throw", "Throw", "Rock");
+            case "Shieldbearer": return new Model(0.5f, 2f, "SwordAndShield", "Sword");
             default: return new Model(0.5f, 1f, "Longsword", "Sword");
         }
     }
@@ -61,6 +74,17 @@ public static class Prefabs
         foreach (string name in new[] { "Swordsman", "Archer", "Spearman", "Cavalry", "Rifleman", "Brawler", "Grenadier", "Dragon" })
         {
             // The editor's "drag below to auto fill": the prefab takes its stats from its unit asset.
+            GridSlot slot = Resources.Load<GridSlot>("Units/" + name);
+            Asset(slot.UnitPath, () => Unit(name, slot));
+        }
+
+        Asset("Prefabs/Bolt", Bolt);
+        Asset("Prefabs/Rocket", () => Shaped(Shot("Rocket", 30f, 0f, 0f, explosion, 0f, new Color(0.8f, 0.8f, 0.8f)), Projectile.collisionType.Thick, 0.5f, 0f));
+        Asset("Prefabs/Rock", () => Shaped(Shot("Rock", 20f, 0f, 0f, null, 0f, new Color(0.5f, 0.4f, 0.3f)), Projectile.collisionType.Ray, 0f, 30f));
+        Asset("Prefabs/Cannonball", () => Shaped(Shot("Cannonball", 25f, 0f, 0f, explosion, 0.5f, new Color(0.2f, 0.2f, 0.2f)), Projectile.collisionType.Thick, 0.4f, 0f));
+        Asset("Prefabs/Smoke", () => Effect("Smoke", 1f));
+        foreach (string name in new[] { "Crossbowman", "Flamer", "Bomber", "Mage", "Ninja", "Wizard", "Wolf", "Lancer", "Boar", "Helicopter", "Horse", "Knight", "Mole", "Shieldbearer" })
+        {
             GridSlot slot = Resources.Load<GridSlot>("Units/" + name);
             Asset(slot.UnitPath, () => Unit(name, slot));
         }
@@ -114,7 +138,7 @@ public static class Prefabs
         Transform flagHolder = Node("FlagHolder", t).transform;
         flagHolder.localPosition = new Vector3(0, 2.5f + m.Size, -0.3f);
 
-        Character c = go.AddComponent<Character>();
+        Character c = name == "Horse" ? go.AddComponent<Rideable>() : go.AddComponent<Character>();
         c.damage = slot.damage;
         c.lives = slot.lives;
         Set(c, "_size", m.Size);
@@ -163,7 +187,123 @@ public static class Prefabs
             Set(auto, "_disableTime", 0.1f);
             Set(a, "_trail", trail);
         }
+        Kind(name, slot, m, go, c, a);
         return go;
+    }
+
+    // Air units fly this much above the ground: their bodies, aim and shots are raised by it.
+    private const float AirHeight = 4f;
+
+    // Each kind's own parts beyond the common shape: the shoot mode's children and settings, then
+    // the unit's attack mode, terrain, targets, seat, riding and ability.
+    private static void Kind(string name, GridSlot slot, Model m, GameObject go, Character c, archer a)
+    {
+        Transform t = go.transform;
+        switch (slot.shootMode)
+        {
+            case archer.shootMode.Rigidbody:
+                a.arrowSpawner = Child("ArrowSpawner", t, new Vector3(0, 1.5f, m.Size + 0.3f));
+                a.arrow = Resources.Load<Arrow>("Prefabs/" + m.Shot);
+                Set(a, "_pointAtTarget", true);
+                break;
+            case archer.shootMode.DamageArea:
+                // A box of the unit's range in front of it; Unity raises its trigger messages
+                // through the kinematic body.
+                GameObject zone = Node("DamageArea", t);
+                BoxCollider box = zone.AddComponent<BoxCollider>();
+                box.isTrigger = true;
+                box.size = new Vector3(2f, 2f, slot.range);
+                box.center = new Vector3(0, 1, m.Size + slot.range / 2f);
+                zone.AddComponent<Rigidbody>().isKinematic = true;
+                Set(a, "_damageArea", zone.AddComponent<DamageArea>());
+                break;
+            case archer.shootMode.Bomber:
+            case archer.shootMode.InstantArea:
+                Set(a, "_radius", 4f);
+                Set(a, "_force", 12f);
+                Set(a, "_forwardOriginOffset", slot.range);
+                Set(a, "_explosionEffect", Resources.Load<GameObject>("Prefabs/Explosion"));
+                break;
+            case archer.shootMode.Teleport:
+                Set(a, "_teleportDistance", 12f);
+                Set(a, "_teleportEffect", Resources.Load<GameObject>("Prefabs/Smoke"));
+                break;
+            case archer.shootMode.Beam:
+                a.arrowSpawner = Child("ArrowSpawner", t, new Vector3(0, 1.5f, m.Size + 0.3f));
+                Set(a, "_pointAtTarget", true);
+                Set(a, "_attackCharge", 1f);
+                break;
+        }
+        switch (name)
+        {
+            case "Wolf": Set(c, "_attackMode", Character.attackMode.CircleAround); break;
+            case "Lancer": Set(c, "_attackMode", Character.attackMode.PassThrough); break;
+            case "Boar": Set(c, "_attackMode", Character.attackMode.Tackle); break;
+            case "Wizard": Set(c, "_targetType", Character.targetType.AirThenGround); break;
+            case "Knight": Set(c, "_canRide", true); break;
+            case "Helicopter":
+                Set(c, "_terrainType", Character.terrainType.Air);
+                go.GetComponent<CapsuleCollider>().center += Vector3.up * AirHeight;
+                Set(c, "_bodyCenterOffset", new Vector3(0, 1 + AirHeight, 0));
+                Set(a, "_originOffset", new Vector3(0, 1 + AirHeight, 0));
+                a.arrowSpawner.localPosition += Vector3.up * AirHeight;
+                // Two side guns that take turns with the nose gun (the slot's alternateSpawn).
+                Set(a, "_extraSpawners", new[]
+                {
+                    Child("GunLeft", t, new Vector3(-1f, 1.5f + AirHeight, 0.5f)),
+                    Child("GunRight", t, new Vector3(1f, 1.5f + AirHeight, 0.5f)),
+                });
+                break;
+            case "Horse":
+                // A free mount: its agent runs only while ridden, and a rider that walks into its
+                // trigger takes the seat.
+                go.GetComponent<NavMeshAgent>().enabled = false;
+                SphereCollider reach = go.AddComponent<SphereCollider>();
+                reach.isTrigger = true;
+                reach.radius = 1f;
+                reach.center = new Vector3(0, 1, 0);
+                Set(c, "_seat", Child("Seat", t, new Vector3(0, 0.5f, 0)));
+                break;
+            case "Mole":
+                Set(c, "_ability", Resources.MakeAsset(ScriptableObject.CreateInstance<UndergroundAbility>()));
+                // Thrown level: the rock's gravity bends it down onto the target.
+                Set(a, "_pointAtTarget", false);
+                break;
+            case "Shieldbearer":
+                Set(c, "_ability", Resources.MakeAsset(ScriptableObject.CreateInstance<ReflectProjectileAbility>()));
+                break;
+        }
+    }
+
+    private static Transform Child(string name, Transform parent, Vector3 position)
+    {
+        Transform child = Node(name, parent).transform;
+        child.localPosition = position;
+        return child;
+    }
+
+    // A crossbow bolt: a trigger body pushed forward by a constant force, hitting by Arrow's rules.
+    private static GameObject Bolt()
+    {
+        var go = new GameObject("Bolt");
+        SphereCollider tip = go.AddComponent<SphereCollider>();
+        tip.isTrigger = true;
+        tip.radius = 0.2f;
+        Rigidbody body = go.AddComponent<Rigidbody>();
+        body.useGravity = false;
+        body.mass = 0.1f;
+        go.AddComponent<ConstantForce>().relativeForce = new Vector3(0, 0, 6f);
+        go.AddComponent<Arrow>();
+        return go;
+    }
+
+    private static GameObject Shaped(GameObject shot, Projectile.collisionType collision, float collisionRadius, float gravity)
+    {
+        Projectile p = shot.GetComponent<Projectile>();
+        Set(p, "_collisionType", collision);
+        Set(p, "_collisionRadius", collisionRadius);
+        Set(p, "_gravity", gravity);
+        return shot;
     }
 
     private static GameObject Shot(string name, float speed, float radius, float force, GameObject explosion, float shake, Color colour)

@@ -354,7 +354,7 @@ public class BattleGrid : MonoBehaviour
             character.attackTag = setup.EnemyTag;
             character.gameObject.layer = setup.AllyUnitLayer.LayerIndex;
 
-            DamageArea area = GetComponentInChildren<DamageArea>();
+            DamageArea area = character.GetComponentInChildren<DamageArea>(true);
             if (area)
             {
                 area.gameObject.layer = setup.AllyDamageLayer.LayerIndex;

@@ -1,5 +1,6 @@
 // Stand-in for Unity's Physics queries (Raycast, RaycastAll, SphereCast, SphereCastAll, OverlapSphere) and
-// the per-frame step: rigidbodies move by velocity and trigger overlaps raise OnTriggerEnter/OnTriggerExit.
+// the per-frame step: constant forces push, rigidbodies move by velocity and trigger overlaps raise
+// OnTriggerEnter/OnTriggerExit, except between layers the collision matrix keeps apart.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -102,9 +103,29 @@ namespace UnityEngine
         // Trigger pairs overlapping at the end of the previous step.
         static readonly HashSet<(Collider, Collider)> s_overlaps = new HashSet<(Collider, Collider)>();
 
+        // The project's layer collision matrix: pairs of layers that raise no trigger messages.
+        static readonly HashSet<int> s_ignoredLayers = new HashSet<int>();
+
+        public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true)
+        {
+            int key = Mathf.Min(layer1, layer2) * 32 + Mathf.Max(layer1, layer2);
+            if (ignore) s_ignoredLayers.Add(key); else s_ignoredLayers.Remove(key);
+        }
+
+        public static bool GetIgnoreLayerCollision(int layer1, int layer2)
+        {
+            return s_ignoredLayers.Contains(Mathf.Min(layer1, layer2) * 32 + Mathf.Max(layer1, layer2));
+        }
+
         // Called once per frame by the engine loop.
         public static void Simulate(float dt)
         {
+            foreach (Object o in Object.FindObjectsOfType(typeof(ConstantForce)))
+            {
+                var push = (ConstantForce)o;
+                Rigidbody pushed = push.GetComponent<Rigidbody>();
+                if (push.enabled && pushed) pushed.AddForce(push.force + push.transform.rotation * push.relativeForce);
+            }
             foreach (Object o in Object.FindObjectsOfType(typeof(Rigidbody)))
             {
                 ((Rigidbody)o).Step(dt);
@@ -125,7 +146,7 @@ namespace UnityEngine
                     Vector3 bmin = bb.min, bmax = bb.max;
                     if (bmin.y > amax.y || bmax.y < amin.y || bmin.z > amax.z || bmax.z < amin.z) continue;
                     // Colliders of one object, or of one rigidbody, do not trigger each other.
-                    if (a.gameObject == b.gameObject || !Geometry.Overlap(a, b)) continue;
+                    if (a.gameObject == b.gameObject || GetIgnoreLayerCollision(a.gameObject.layer, b.gameObject.layer) || !Geometry.Overlap(a, b)) continue;
                     Rigidbody body = a.attachedRigidbody;
                     if (body && body == b.attachedRigidbody) continue;
                     now.Add(a.GetInstanceID() < b.GetInstanceID() ? (a, b) : (b, a));

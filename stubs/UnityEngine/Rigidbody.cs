@@ -1,4 +1,5 @@
 // Stand-in for Unity's Rigidbody: carries velocity, forces and explosion impulses; Physics.Simulate moves it.
+// Also ConstantForce, which Physics.Simulate applies to its Rigidbody each step.
 // There is no contact solving: a body only flies by its velocity (and gravity).
 namespace UnityEngine
 {
@@ -62,5 +63,11 @@ namespace UnityEngine
             float w = _angularVelocity.magnitude;
             if (w > 1e-6f) transform.rotation = Quaternion.AngleAxis(w * dt * Mathf.Rad2Deg, _angularVelocity) * transform.rotation;
         }
+    }
+
+    public class ConstantForce : Behaviour
+    {
+        public Vector3 force;
+        public Vector3 relativeForce;
     }
 }
