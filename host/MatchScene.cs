@@ -268,6 +268,14 @@ public static class MatchScene
         On(custom.onClick, gridUI, "SetupCustom", true);
         Btn("RandomSceneButton", customT, "RANDOM MAP", gridUI, "SetSceneCustom", "Random");
         Btn("StartButton", customT, "START", gridUI, "StartCustomBattle");
+        // Custom panel: the team cost bars, one button a map, the map shown before any pick
+        // (GridUI's own first map), and the warning an empty side triggers.
+        Set(gridUI, "_teamACostSlider", Sld("TeamACostSlider", customT));
+        Set(gridUI, "_teamBCostSlider", Sld("TeamBCostSlider", customT));
+        Transform maps = Ui("Maps", customT).transform;
+        foreach (string map in Enum.GetNames(typeof(LevelBananaData.sceneNames))) { Btn("Map" + map, maps, map.ToUpper(), gridUI, "SetSceneCustom", map); }
+        sceneName.text = "Desert";
+        Set(gridUI, "_gridWarning", Ui("GridWarning", canvas).AddComponent<Animator>());
         BuildMultiplayerRight(multiRight, mpSettings, formationPanel, unitMenu, grid, singleText.gameObject);
 
         // The shop (its templates sit in the shop panel) and the services kept across scenes.

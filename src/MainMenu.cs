@@ -202,7 +202,7 @@ public class MainMenu : MonoBehaviour
             else if (matchCopy.MenuMode == GameDatabase.MatchSetup.menuMode.RematchCustom)
             {
                 // set custom level data
-                GameDatabase.Match.Scene = matchCopy.Scene;
+                GridUI.Instance.SetSceneCustom(matchCopy.Scene);
                 CustomPanelMode();
                 GridUI.Instance.SetupCustom(false);
             }
