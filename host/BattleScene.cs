@@ -55,6 +55,13 @@ public static class BattleScene
         cam.AddComponent<MobileTouchCamera>();
         FlyCamera fly = cam.AddComponent<FlyCamera>();
         fly.JoystickPrefab = Resources.MakeAsset(() => Ui("FlyJoystick", null)).transform;
+        // The sun keeps its angle to the view as the camera turns.
+        GameObject sun = Node("Sun");
+        sun.transform.position = new Vector3(0, 50, 0);
+        sun.transform.rotation = Quaternion.Euler(50, -30, 0);
+        TransformCopier sunFollow = sun.AddComponent<TransformCopier>();
+        Set(sunFollow, "_target", cam.transform);
+        Set(sunFollow, "_offset", true);
         ShakeCamera shake = cam.AddComponent<ShakeCamera>();
         Set(shake, "_cameraChild", Node("ShakePivot", cam.transform).transform);
 

@@ -83,6 +83,7 @@ public static class MatchScene
         PanelBtn("MultiplayerButton", main, "MULTIPLAYER", multiPanel);
         PanelBtn("ShopButton", main, "SHOP", shopPanel);
         PanelBtn("SettingsButton", main, "SETTINGS", settingsPanel);
+        BuildHelp(main, canvas);
 
         // Levels panel.
         Transform levels = levelsPanel.transform;
@@ -171,6 +172,8 @@ public static class MatchScene
         Set(ads, "_rewardText", Label("Reward", adsBtn.transform));
         On(adsBtn.onClick, ads, "ShowAd");
         GameObject shopLoading = Label("Loading", shopT, "LOADING STORE").gameObject;
+        // The store's restore button is for iOS only.
+        Btn("RestoreButton", shopT, "RESTORE").gameObject.AddComponent<DestroyIfNotIOS>();
         BackHome(shopT);
 
         // Settings panel: volumes and grid zoom, saved through SaveManager.
@@ -205,7 +208,10 @@ public static class MatchScene
 
         // Flag picker.
         GameObject flags = Ui("FlagsPanel", canvas, false);
-        Button flagBtn = Btn("FlagTemplate", Ui("Flags", flags.transform).transform, null);
+        GameObject flagList = Ui("Flags", flags.transform);
+        flagList.AddComponent<ScrollRect>();
+        flagList.AddComponent<AutoScroll>();
+        Button flagBtn = Btn("FlagTemplate", flagList.transform, null);
         FlagButton flagTemplate = flagBtn.gameObject.AddComponent<FlagButton>();
         On(flagBtn.onClick, flagTemplate, "Press");
         On(flagBtn.onClick, flags, "SetActive", false);
@@ -282,6 +288,31 @@ public static class MatchScene
         Set(menu, "_shop", shop);
         Set(Node("SocialManager").AddComponent<SocialManager>(), "_database", database);
         Node("PlayFabManager").AddComponent<PlayFabManager>();
+    }
+
+    // How to play: a paged popup whose buttons play the click sound; its coin is a UI piece loaded
+    // from Resources.
+    private static void BuildHelp(Transform main, Transform canvas)
+    {
+        GameObject help = Ui("HelpPanel", canvas, false);
+        Pager pager = help.AddComponent<Pager>();
+        string[] texts = { "Place your units on the grid.", "Each unit costs coins; win battles to earn more.", "Tap a unit in battle to see through its eyes." };
+        var pages = new GameObject[texts.Length];
+        for (int i = 0; i < texts.Length; i++) { pages[i] = Label("Page" + (i + 1), help.transform, texts[i]).gameObject; }
+        Set(Ui<ResourceLoader>("CoinLoader", pages[1].transform), "_resource", "UI/Coin.prefab");
+        Set(pager, "_pages", pages);
+        Set(pager, "_previousButton", Sounding(Btn("Previous", help.transform, "<", pager, "Previous")).gameObject);
+        Set(pager, "_nextButton", Sounding(Btn("Next", help.transform, ">", pager, "Next")).gameObject);
+        Set(pager, "_closeButton", Sounding(Btn("Close", help.transform, "CLOSE", help, "SetActive", false)).gameObject);
+        Sounding(Btn("HelpButton", main, "?", help, "SetActive", true));
+    }
+
+    private static Button Sounding(Button b)
+    {
+        UIEvent e = b.gameObject.AddComponent<UIEvent>();
+        Set(e, "_audio", Clip("Click"));
+        On(b.onClick, e, "PlayAudio");
+        return b;
     }
 
     private static UIPanel Panel(string name, Transform parent, bool openByDefault = false)

@@ -42,7 +42,7 @@ public static class Prefabs
 
     public static void Register()
     {
-        GameObject explosion = Asset("Prefabs/Explosion", () => Effect("Explosion", 1.5f));
+        GameObject explosion = Asset("Prefabs/Explosion", () => Colored(Effect("Explosion", 1.5f), new Color(1f, 0.9f, 0.3f), new Color(0.6f, 0.1f, 0f)));
         Asset("Prefabs/Arrow", () => Shot("Arrow", 30f, 0f, 0f, null, 0f, new Color(0.9f, 0.8f, 0.5f)));
         Asset("Prefabs/Bullet", () => Shot("Bullet", 60f, 0f, 0f, null, 0f, new Color(1f, 0.9f, 0.3f)));
         Asset("Prefabs/Grenade", () => Shot("Grenade", 20f, 3f, 6f, explosion, 1f, new Color(0.4f, 0.4f, 0.4f)));
@@ -54,6 +54,7 @@ public static class Prefabs
         // Character.Heal spawns these and never takes them back.
         Asset("Prefabs/HealParticles", () => Effect("HealParticles", 1f));
         Asset("Prefabs/Flag", Flag);
+        Asset("UI/Coin", () => Img("Coin", null, Sprite("Coin", "FFD700")).gameObject);
         Asset("Prefabs/Specials/HealArea", () => Area<HealArea>("HealArea", "SpecialHeal#44DD66", 10f, 1f));
         Asset("Prefabs/Specials/SpeedArea", () => Area<SpeedArea>("SpeedArea", "SpecialHaste#44AADD", 4f, 0.5f));
         Asset("Prefabs/Specials/GlobalDamage", GlobalDamage);
@@ -191,6 +192,16 @@ public static class Prefabs
             go.AddComponent<DeleteParticles>().lifetime = lifetime;
         }
         return go;
+    }
+
+    // The effect's colour over lifetime follows a gradient from one colour to another.
+    private static GameObject Colored(GameObject effect, Color from, Color to)
+    {
+        var gradient = new Gradient();
+        gradient.SetKeys(new[] { new GradientColorKey(from, 0), new GradientColorKey(to, 1) }, new[] { new GradientAlphaKey(1, 0), new GradientAlphaKey(0, 1) });
+        var change = new particleColorChanger.colorChange { Name = effect.name, colored_ParticleSystem = new[] { effect.GetComponent<ParticleSystem>() }, customer_Gradient = gradient };
+        effect.AddComponent<particleColorChanger>().colorChangeList = new[] { change };
+        return effect;
     }
 
     private static GameObject Flag()

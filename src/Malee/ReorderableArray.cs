@@ -17,13 +17,13 @@ namespace Malee {
 		public ReorderableArray() : this(0) { }
 
 		/// <summary>
-		/// Never null; the default constructor replaces it with an empty array.
+		/// Never null; the default constructor replaces it with an empty list.
 		/// </summary>
 		[SerializeField]
-		private T[] array = new T[0];
+		private List<T> array = new List<T>();
 
 		public ReorderableArray(int length) {
-			array = new T[length];
+			array = new List<T>(new T[length]);
 		}
 		
 		/// <summary>Gets the element at the specified index.</summary>
@@ -34,56 +34,56 @@ namespace Malee {
 
 		/// <summary>Gets the number of elements in the collection.</summary>
 		public int Length {
-			get { return array.Length; }
+			get { return array.Count; }
 		}
 
-		public bool IsReadOnly { get { return array.IsReadOnly; } }
+		public bool IsReadOnly { get { return false; } }
 
 		/// <summary>
 		/// Count and Length both report the backing array's size.
 		/// </summary>
-		public int Count { get { return array.Length; } }
+		public int Count { get { return array.Count; } }
 
 		/// <summary>Creates a shallow copy of the Array.</summary>
 		public object Clone() {
 			// Returns a plain T[] copy, not a ReorderableArray; reference-type elements are shared
 			// with the original.
-			return array.Clone();
+			return array.ToArray();
 		}
 
 		/// <summary>Determines whether an element is in the Array.</summary>
 		public bool Contains(T value) {
 			// Uses the default equality for T, so reference types are matched through Equals.
-			return Array.IndexOf(array, value) >= 0;
+			return array.Contains(value);
 		}
 
 		/// <summary>Searches for the specified object and returns the index of the first occurrence within the entire Array.</summary>
 		public int IndexOf(T value) {
-			return Array.IndexOf(array, value);
+			return array.IndexOf(value);
 		}
 
 		public void Insert(int index, T item) {
-			((IList<T>)array).Insert(index, item);
+			array.Insert(index, item);
 		}
 
 		public void RemoveAt(int index) {
-			((IList<T>)array).RemoveAt(index);
+			array.RemoveAt(index);
 		}
 
 		public void Add(T item) {
-			((ICollection<T>)array).Add(item);
+			array.Add(item);
 		}
 
 		public void Clear() {
-			((ICollection<T>)array).Clear();
+			array.Clear();
 		}
 
 		public void CopyTo(T[] array, int arrayIndex) {
-			((ICollection<T>)this.array).CopyTo(array, arrayIndex);
+			this.array.CopyTo(array, arrayIndex);
 		}
 
 		public bool Remove(T item) {
-			return ((ICollection<T>)array).Remove(item);
+			return array.Remove(item);
 		}
 
 		public IEnumerator<T> GetEnumerator() {
@@ -95,15 +95,14 @@ namespace Malee {
 		}
 
 		/// <summary>
-		/// Both conversions hand out the backing array itself, so writes through the result change
-		/// this object.
+		/// Both conversions hand out a copy of the elements as an array.
 		/// </summary>
 		public static implicit operator Array(ReorderableArray<T> reorderableArray) {
-			return reorderableArray.array;
+			return reorderableArray.array.ToArray();
 		}
 
 		public static implicit operator T[](ReorderableArray<T> reorderableArray) {
-			return reorderableArray.array;
+			return reorderableArray.array.ToArray();
 		}
 	}
 }
