@@ -233,6 +233,8 @@ public static class Prefabs
                 a.arrowSpawner = Child("ArrowSpawner", t, new Vector3(0, 1.5f, m.Size + 0.3f));
                 Set(a, "_pointAtTarget", true);
                 Set(a, "_attackCharge", 1f);
+                // Long enough to reach the enemies standing behind the target.
+                Set(a, "_distance", slot.range * 2f);
                 break;
         }
         switch (name)

@@ -2303,6 +2303,11 @@ public class Character : MonoBehaviour, IPunObservable {
 					{
 						if (item.TerrainType == terrainType.Air)
 						{
+							// The first air unit outranks a ground one picked earlier in the list.
+							if (!foundAir && _targetType == targetType.AirThenGround)
+							{
+								minDistance = float.PositiveInfinity;
+							}
 							foundAir = true;
 							
 							float distanceValue = (myPos - item.Position).sqrMagnitude;

@@ -16,7 +16,7 @@ public class MenuTests
         Assert.Equal("true", TestGame.Saved(save, "FirstTime"));
         Assert.Equal("0.8", TestGame.Saved(save, "Music"));
         Assert.Equal("0.8", TestGame.Saved(save, "Sfx"));
-        Assert.Equal("[true,true,false,false,false,false,false,false]", TestGame.Saved(save, "Units"));
+        Assert.Equal("[true,true," + string.Join(",", Enumerable.Repeat("false", 20)) + "]", TestGame.Saved(save, "Units"));
         foreach (string tag in new[] { "Gold", "Level", "Upgrades", "Specials", "Flag", "TeamColor", "Tutorials" })
         {
             Assert.NotNull(TestGame.Saved(save, tag));
