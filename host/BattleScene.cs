@@ -26,13 +26,11 @@ public static class BattleScene
             UnityEngine.SceneManagement.SceneManager.AddScene(name, Build);
         }
         UnityEngine.SceneManagement.SceneManager.AddScene("Volcano", () => { Build(); Turrets(); });
-        LayerCollisionMatrix();
     }
 
     // The project's physics settings: a team's damage zones touch only the other team's units.
-    private static void LayerCollisionMatrix()
+    private static void LayerCollisionMatrix(GameSetup setup)
     {
-        GameSetup setup = Resources.Load<GameSetup>("GameSetup");
         for (int layer = 0; layer < 32; layer++)
         {
             Physics.IgnoreLayerCollision(setup.AllyDamageLayer.LayerIndex, layer, layer != setup.EnemyUnitLayer.LayerIndex);
@@ -44,6 +42,7 @@ public static class BattleScene
     {
         GameSetup setup = Resources.Load<GameSetup>("GameSetup");
         GameDatabase database = Resources.Load<GameDatabase>("GameDatabase");
+        LayerCollisionMatrix(setup);
 
         // The scene's own save holder (no settings controls here); it loads in Start, before
         // Manager's Start reads the upgrades and the team colour.
@@ -186,7 +185,7 @@ public static class BattleScene
         for (int i = 0; i < muzzles.Length; i++)
         {
             muzzles[i] = Node("Muzzle" + i, shooter.transform).transform;
-            muzzles[i].position = new Vector3(-30, 1, (i - 4) * 2.5f);
+            muzzles[i].position = new Vector3(-20, 1, (i - 4) * 2.5f);
             muzzles[i].rotation = Quaternion.Euler(0, 90, 0);
         }
         Set(shooter, "_projectile", Resources.Load<Projectile>("Prefabs/Cannonball"));

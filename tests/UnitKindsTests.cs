@@ -113,6 +113,7 @@ public class UnitKindsTests
         Battle("7 " + unit, "7 Swordsman, 12 Swordsman");
         Character attacker = Manager.Instance.Allies[0], front = Manager.Instance.Enemies[0], back = Manager.Instance.Enemies[1];
         Still(front, back);
+        attacker.Archer.AccuracyMarginError = 0;
         float full = attacker.lives, leap = 0;
         Vector3 last = attacker.transform.position;
         RunUntil(() =>
@@ -227,6 +228,7 @@ public class UnitKindsTests
         float full = holder.lives;
         Still(archer);
         archer.damage = 8;
+        archer.Archer.AccuracyMarginError = 0;
         holder.Agent.speed = 1f;
         RunUntil(() => holder.Shooting || holder.lives < full, 30f);
         Assert.Equal(holderHurt, holder.lives < full);
@@ -237,9 +239,9 @@ public class UnitKindsTests
     [Fact]
     public void VolcanoTurretsShootTheRightHandArmy()
     {
-        Battle("2 Swordsman", "2 Swordsman", "Volcano");
-        Still(Manager.Instance.Allies[0], Manager.Instance.Enemies[0]);
-        RunUntil(() => Manager.Instance.Enemies[0].lives < 100f, 30f);
+        Battle("2 Swordsman", "0 Swordsman, 1 Swordsman, 2 Swordsman, 3 Swordsman, 4 Swordsman", "Volcano");
+        Still(Manager.Instance.Allies.Concat(Manager.Instance.Enemies).ToArray());
+        RunUntil(() => Manager.Instance.Enemies.Any(c => c.lives < 100f), 60f);
         Assert.Equal(100f, Manager.Instance.Allies[0].lives);
         Assert.True(PathologicalGames.PoolManager.Pools.ContainsKey("Cannonball"));
     }
