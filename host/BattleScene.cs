@@ -193,6 +193,7 @@ public static class BattleScene
         go.AddComponent<CanvasGroup>();
         TutorialManager manager = go.AddComponent<TutorialManager>();
         Ui<TutorialTarget>("Target", go.transform).gameObject.AddComponent<Image>();
+        Set(go.GetComponentInChildren<TutorialTarget>(), "_speed", 4f);
         Set(manager, "_description", Label("Description", go.transform));
         Set(manager, "_foreground", Img("Foreground", go.transform));
 
@@ -202,17 +203,27 @@ public static class BattleScene
         Set(tutorial, "_targets", new List<TutorialManager.Tutorial.TargetType>
         {
             Step("Your army fights on its own: it seeks out the enemy and attacks."),
-            Step("You are looking through your unit's eyes. Tap to go on with the battle."),
+            Step("You are looking through your unit's eyes; the battle waits. Tap to go on."),
         });
         var onContinue = new TutorialManager.Tutorial.TutorialEvent();
         onContinue.AddPersistentListener(ui.TutorialListener);
         var onFinish = new TutorialManager.Tutorial.TutorialEvent();
         On(onFinish, ui, "Pause", false);
         onFinish.AddPersistentListener(ui.AddFinishedTutorial);
-        Set(tutorial, "_onStart", new TutorialManager.Tutorial.TutorialEvent());
+        // Taps on units wait for the tap-on-unit step (Manager.TutorialListener enables them).
+        var onStart = new TutorialManager.Tutorial.TutorialEvent();
+        On(onStart, ui, "EnableClicks", false);
+        Set(tutorial, "_onStart", onStart);
         Set(tutorial, "_onContinue", onContinue);
         Set(tutorial, "_onFinish", onFinish);
         Set(manager, "_tutorials", new[] { tutorial });
+
+        // The first-person view's exit button adds its own step after the view's, once it first
+        // shows in a running tutorial.
+        TutorialStep exitStep = canvas.Find("Game panel/ExitFPS").gameObject.AddComponent<TutorialStep>();
+        Set(exitStep, "_onlyAfterStarted", true);
+        Set(exitStep, "_stepNumber", 3);
+        Set(exitStep, "_step", new TutorialManager.Tutorial.TargetType(exitStep.transform, 1f, "Tap EXIT to go back to the sky view.", TutorialManager.Tutorial.TargetType.descriptionPosition.Top, true));
     }
 
     private static TutorialManager.Tutorial.TargetType Step(string text)

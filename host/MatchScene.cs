@@ -13,6 +13,8 @@ public static class MatchScene
     public const int SlotCount = 15;
     // The one menu tutorial: the level list and the grid insert their steps into it.
     public const int TutorialId = 1;
+    // The walkthrough's opening tutorial (PLAY), list index 0, which MainMenu.StartTutorial starts.
+    public const int WelcomeTutorialId = 3;
 
     public static void Build()
     {
@@ -28,6 +30,8 @@ public static class MatchScene
         tutorialGo.AddComponent<CanvasGroup>();
         TutorialManager tutorial = tutorialGo.AddComponent<TutorialManager>();
         Ui<TutorialTarget>("Target", tutorialGo.transform).gameObject.AddComponent<Image>();
+        // The highlight slides onto a target in a quarter second.
+        Set(tutorialGo.GetComponentInChildren<TutorialTarget>(), "_speed", 4f);
         Set(tutorial, "_description", Label("Description", tutorialGo.transform));
         Set(tutorial, "_foreground", Img("Foreground", tutorialGo.transform));
 
@@ -44,13 +48,15 @@ public static class MatchScene
         var tutorialData = new TutorialManager.Tutorial();
         Set(tutorialData, "_name", "Campaign");
         Set(tutorialData, "_id", TutorialId);
-        Set(tutorialData, "_targets", new System.Collections.Generic.List<TutorialManager.Tutorial.TargetType>());
+        // Its own step is a grid cell (added below); LevelsUI inserts the first level at 0 and GridUI
+        // the first unit at 1.
+        var campaignSteps = new System.Collections.Generic.List<TutorialManager.Tutorial.TargetType>();
+        Set(tutorialData, "_targets", campaignSteps);
         Set(tutorialData, "_onStart", new TutorialManager.Tutorial.TutorialEvent());
         Set(tutorialData, "_onContinue", new TutorialManager.Tutorial.TutorialEvent());
         var onFinish = new TutorialManager.Tutorial.TutorialEvent();
         onFinish.AddPersistentListener(save.AddFinishedTutorial);
         Set(tutorialData, "_onFinish", onFinish);
-        Set(tutorial, "_tutorials", new[] { tutorialData });
 
         // Main menu and its panels.
         GameObject menuGo = Ui("MainMenu", canvas);
@@ -83,6 +89,20 @@ public static class MatchScene
         PanelBtn("MultiplayerButton", main, "MULTIPLAYER", multiPanel);
         PanelBtn("ShopButton", main, "SHOP", shopPanel);
         PanelBtn("SettingsButton", main, "SETTINGS", settingsPanel);
+
+        // The walkthrough opens with PLAY; once it is tapped, the campaign tutorial goes on in the
+        // levels panel.
+        var welcome = new TutorialManager.Tutorial();
+        Set(welcome, "_name", "Welcome");
+        Set(welcome, "_id", WelcomeTutorialId);
+        Set(welcome, "_targets", new System.Collections.Generic.List<TutorialManager.Tutorial.TargetType> { Step(main.Find("PlayButton"), "Welcome, commander! Tap PLAY to choose a battle.") });
+        Set(welcome, "_onStart", new TutorialManager.Tutorial.TutorialEvent());
+        Set(welcome, "_onContinue", new TutorialManager.Tutorial.TutorialEvent());
+        var welcomeFinish = new TutorialManager.Tutorial.TutorialEvent();
+        welcomeFinish.AddPersistentListener(save.AddFinishedTutorial);
+        On(welcomeFinish, menu, "StartTutorial", 1);
+        Set(welcome, "_onFinish", welcomeFinish);
+        Set(tutorial, "_tutorials", new[] { welcome, tutorialData });
 
         // Levels panel.
         Transform levels = levelsPanel.transform;
@@ -126,6 +146,7 @@ public static class MatchScene
         GameObject grid = Ui("Grid", formation);
         grid.AddComponent<Animator>();
         GridSlotButton[] gridIcons = Slots(grid.transform, "Set");
+        campaignSteps.Add(Step(gridIcons[2].transform, "Tap a cell of the grid to place the unit there."));
         Slider cost = Sld("CostSlider", formation);
         Text costText = Label("CostText", formation);
         MatchMenuPanel unitMenu = UnitMenu(formation, false, out GridUIUnitButton unitTemplate);
@@ -211,6 +232,8 @@ public static class MatchScene
         On(flagBtn.onClick, flags, "SetActive", false);
         Btn("CloseButton", flags.transform, "X", flags, "SetActive", false);
         On(currentFlag.onClick, flags, "SetActive", true);
+        // MainMenu.Start clicks the flag on the first launch only: that starts the walkthrough.
+        On(currentFlag.onClick, menu, "StartTutorial", false);
         Set(menu, "_flagsPanel", flags);
         Set(menu, "_flagTemplate", flagTemplate);
 
@@ -261,7 +284,7 @@ public static class MatchScene
         Set(gridUI, "_customSceneText", sceneName);
         Set(gridUI, "_tutorialId", TutorialId);
         Set(gridUI, "_stepNumber", 1);
-        Set(gridUI, "_tutorialStep", Step("Pick a unit, then tap the grid"));
+        Set(gridUI, "_tutorialStep", Step("Tap a unit to pick it for your army."));
         unitMenu.gridUI = gridUI;
         foreach (MatchMenuPanel m in customT.GetComponentsInChildren<MatchMenuPanel>(true)) { m.gridUI = gridUI; }
         On(singleRight.transform.Find("StartButton").GetComponent<Button>().onClick, gridUI, "StartBattle");
@@ -311,6 +334,11 @@ public static class MatchScene
     private static TutorialManager.Tutorial.TargetType Step(string text)
     {
         return new TutorialManager.Tutorial.TargetType(null, 1f, text, TutorialManager.Tutorial.TargetType.descriptionPosition.Bottom, true);
+    }
+
+    private static TutorialManager.Tutorial.TargetType Step(Transform target, string text)
+    {
+        return new TutorialManager.Tutorial.TargetType(target, 1f, text, TutorialManager.Tutorial.TargetType.descriptionPosition.Bottom, true);
     }
 
     // SlotCount cells "Slot0".."Slot14", each a Button calling GridSlotButton.<method>.
