@@ -27,6 +27,37 @@ public static class BattleScene
         }
     }
 
+    // Area mode's grid of trigger cells over the field, with the rings the editor would have cached.
+    private const int FieldCells = 8;
+    private const float CellSize = 10f;
+
+    private static void Field(Transform parent)
+    {
+        FieldManager field = Node("FieldManager", parent).AddComponent<FieldManager>();
+        var grid = new FieldManager.GridPair[FieldCells];
+        var areas = new List<FieldArea>();
+        for (int x = 0; x < FieldCells; x++)
+        {
+            grid[x] = new FieldManager.GridPair { Pairs = new FieldArea[FieldCells] };
+            for (int y = 0; y < FieldCells; y++)
+            {
+                GameObject cell = Node("Area" + x + "_" + y, field.transform);
+                cell.transform.position = new Vector3((x + 0.5f - FieldCells / 2f) * CellSize, 0, (y + 0.5f - FieldCells / 2f) * CellSize);
+                BoxCollider box = cell.AddComponent<BoxCollider>();
+                box.isTrigger = true;
+                box.size = new Vector3(CellSize, CellSize, CellSize);
+                FieldArea area = cell.AddComponent<FieldArea>();
+                area.Id = new Vector2(x, y);
+                area.FieldManager = field;
+                grid[x].Pairs[y] = area;
+                areas.Add(area);
+            }
+        }
+        field.AreaGrid = grid;
+        field.Areas = areas.ToArray();
+        foreach (FieldArea area in areas) { area.CacheLevels(); }
+    }
+
     public static void Build()
     {
         GameSetup setup = Resources.Load<GameSetup>("GameSetup");
@@ -78,6 +109,8 @@ public static class BattleScene
         Set(manager, "_meshBakerEnemy", Baker("MeshBakerEnemy", managerGo.transform));
         Set(manager, "_tapUnitStep", 1);
         Set(manager, "_tapOnUnit", new TutorialManager.Tutorial.TargetType(null, 2f, "Tap one of your units to watch the battle through its eyes.", TutorialManager.Tutorial.TargetType.descriptionPosition.Top, false));
+
+        Field(managerGo.transform);
 
         GameObject audioGo = Node("ManagerAudio");
         audioGo.AddComponent<AudioSource>().loop = true;

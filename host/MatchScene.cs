@@ -75,6 +75,7 @@ public static class MatchScene
         Set(menu, "_UISound", Clip("Click"));
         Set(menu, "_unitSlotSound", Clip("Slot"));
         Set(menu, "_purchaseSound", Clip("Purchase"));
+        Set(menu, "_debugMenu", Resources.MakeAsset(() => DebugPanel(setup)));
 
         // Main panel: the menu's doors.
         Transform main = mainPanel.transform;
@@ -313,6 +314,63 @@ public static class MatchScene
         Set(e, "_audio", Clip("Click"));
         On(b.onClick, e, "PlayAudio");
         return b;
+    }
+
+    // The in-game options prefab: a panel slid in from the left edge by dragging its handle.
+    private static DebugMenu DebugPanel(GameSetup setup)
+    {
+        GameObject go = Ui("DebugMenu", null);
+        go.AddComponent<Canvas>();
+        DebugMenu d = go.AddComponent<DebugMenu>();
+        RectTransform c = (RectTransform)Ui("Container", go.transform).transform;
+        c.anchoredPosition = new Vector2(-400, 0);
+        Img("Handle", c).gameObject.AddComponent<DebugMenuDragger>();
+        Set(d, "_container", c);
+        Set(d, "_maxLeft", -400f);
+        Set(d, "_maxRight", 0f);
+        Set(d, "_autoOpenDelta", 5f);
+        Set(d, "_autoOpenSpeed", 60f);
+        Set(d, "_minOpenSpeed", 20f);
+        Set(d, "_setup", setup);
+        Set(d, "_unitControlling", DebugToggle("UnitControl", c, d.UnitControl));
+        Set(d, "_areaMode", DebugToggle("AreaMode", c, d.AraMode));
+        Set(d, "_shadows", DebugToggle("DisableShadows", c, d.Shadows));
+        Set(d, "_animators", DebugToggle("DisableAnimators", c, d.Animators));
+        Set(d, "_targetKill", DebugToggle("TargetKill", c, d.TargetKill));
+        DebugToggle("ShowFPS", c, d.DisplayFPS);
+        Set(d, "_cloneAmount", DebugSlider("CloneAmount", c, 0, 10, d.CloneAmount));
+        Set(d, "_targetFrequency", DebugSlider("TargetFrequency", c, 0.1f, 2, d.TargetFrequency));
+        Set(d, "_framerate", DebugSlider("FrameRate", c, 10, 60, d.FrameRate));
+        Set(d, "_resolution", DebugSlider("Resolution", c, 0.25f, 1, d.SetResolution));
+        Btn("ReloadButton", c, "RELOAD", d, "ReloadScene");
+        Btn("UnloadButton", c, "UNLOAD", d, "UnloadAssets");
+        Text fpsText = Label("FPS", go.transform);
+        FPSCounter fps = fpsText.gameObject.AddComponent<FPSCounter>();
+        var colors = new Gradient();
+        colors.SetKeys(new[] { new GradientColorKey(Color.red, 0), new GradientColorKey(Color.green, 1) }, new[] { new GradientAlphaKey(1, 0) });
+        Set(fps, "_text", fpsText);
+        Set(fps, "_colors", colors);
+        Set(d, "_fps", fpsText.gameObject);
+        return d;
+    }
+
+    private static Toggle DebugToggle(string name, Transform parent, UnityEngine.Events.UnityAction<bool> wrapper)
+    {
+        Toggle t = Tgl(name, parent, name.ToUpper());
+        t.onValueChanged.AddPersistentListener(wrapper);
+        return t;
+    }
+
+    // A slider with its value label following it.
+    private static Slider DebugSlider(string name, Transform parent, float min, float max, UnityEngine.Events.UnityAction<float> wrapper)
+    {
+        Slider s = Sld(name, parent);
+        s.minValue = min;
+        s.maxValue = max;
+        s.wholeNumbers = max > 2;
+        s.onValueChanged.AddPersistentListener(wrapper);
+        Label("Value", s.transform).gameObject.AddComponent<SliderText>();
+        return s;
     }
 
     private static UIPanel Panel(string name, Transform parent, bool openByDefault = false)

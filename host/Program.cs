@@ -70,6 +70,10 @@ public static class Program
                 EngineLoop.Step();
                 Input.SetMouse(at, false);
                 return true;
+            case "drag":
+                string[] d = (rest ?? "0 0").Split(' ');
+                With(arg, go => PointerInput.Drag(go, Vector2.zero, new Vector2(F(d[0]), F(d[1])), 5));
+                return true;
             case "axis": Input.SetAxis(arg, F(rest)); return true;
             case "button": Input.SetButton(arg, rest == "down"); return true;
             case "wait": EngineLoop.Run(F(arg)); return false;
