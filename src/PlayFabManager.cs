@@ -47,9 +47,6 @@ public class PlayFabManager : MonoBehaviour
     private const string SendFriendRequestScript = "SendFriendRequest";
     private const string ReplyToFriendRequestScript = "ReplyToFriendRequest";
 
-    // No device ID exists here and the save has no field for one, so each run of the game is a
-    // new device and logs into a new account; the saved display name is then carried over.
-    private static readonly string _customId = Guid.NewGuid().ToString("N");
 
     void Awake()
     {
@@ -79,7 +76,8 @@ public class PlayFabManager : MonoBehaviour
         }
 
         IsLoggingIn = true;
-        LoginWithCustomIDRequest request = new LoginWithCustomIDRequest { CustomId = _customId, CreateAccount = true };
+        // The device's id is the login, so each launch on this device finds the same account.
+        LoginWithCustomIDRequest request = new LoginWithCustomIDRequest { CustomId = SystemInfo.deviceUniqueIdentifier, CreateAccount = true };
         PlayFabClientAPI.LoginWithCustomID(request, (result) =>
         {
             PlayFabID = result.PlayFabId;

@@ -1,5 +1,5 @@
-// Stand-in for the PlayFab client SDK's PlayFabClientAPI: each call works on the in-memory
-// service (PlayFabService) as the player this process logged in as, and its result or error
+// Stand-in for the PlayFab client SDK's PlayFabClientAPI: each call works on the service stand-in
+// (PlayFabService) as the player this process logged in as, and its result or error
 // callback runs on a later frame. PlayFabServer.Offline makes every call fail as if unreachable.
 using System.Collections.Generic;
 using System.Linq;

@@ -1,6 +1,6 @@
 // Stand-in for the PlayFab server side, facing the host and the tests: it acts as ANY player on
-// the in-memory service, at once (no frame delay), so a test or a typed host command can play the
-// other player: create an account with a display name, add and tag friends as that player, set
+// the service kept in the save folder, at once (no frame delay), so a test or a typed host
+// command can play the other player: create an account with a display name, add and tag friends as that player, set
 // statistics and user data, and run the title's CloudScript as that player. The title's
 // CloudScript functions are registered here, as on the real service they are uploaded to the
 // title. Errors throw PlayFabException.
@@ -31,8 +31,9 @@ namespace PlayFab
         }
 
         /// <summary>
-        /// Forgets every account, the client's login and any reply not yet delivered.
-        /// CloudScript functions stay registered.
+        /// Forgets the client's login, any reply not yet delivered and the accounts held in memory,
+        /// which the next call reads again from the save folder's state file, as a new process
+        /// would. CloudScript functions stay registered.
         /// </summary>
         public static void Reset()
         {

@@ -1,8 +1,12 @@
 // Stand-in for the PlayFab back end: accounts, display names, statistics, user data and friend
-// lists kept in this process. PlayFabClientAPI calls it as the logged-in player, PlayFabServer as
-// any player. Answers are delivered on a later frame, as the real SDK's web replies are.
+// lists, kept as plain JSON in playfab.json in the save folder (Application.persistentDataPath), so
+// a relaunch finds them again as it would find the service's. PlayFabClientAPI calls it as the
+// logged-in player, PlayFabServer as any player. Answers are delivered on a later frame, as the
+// real SDK's web replies are.
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Text.Json;
 using UnityEngine;
 
 namespace PlayFab
@@ -25,12 +29,20 @@ namespace PlayFab
         public string PlayFabId;
         public string CustomId;
         public string DisplayName;
-        public readonly Dictionary<string, int> Statistics = new Dictionary<string, int>();
+        // Not readonly, so the state file can fill them.
+        public Dictionary<string, int> Statistics = new Dictionary<string, int>();
         // When each statistic last changed; ties on the board go to whoever got there first.
-        public readonly Dictionary<string, long> StatisticOrder = new Dictionary<string, long>();
-        public readonly Dictionary<string, UserDataRecord> Data = new Dictionary<string, UserDataRecord>();
+        public Dictionary<string, long> StatisticOrder = new Dictionary<string, long>();
+        public Dictionary<string, UserDataRecord> Data = new Dictionary<string, UserDataRecord>();
         // Kept in the order friends were added, which is the order the list is returned in.
-        public readonly List<FriendInfo> Friends = new List<FriendInfo>();
+        public List<FriendInfo> Friends = new List<FriendInfo>();
+    }
+
+    // What the state file holds.
+    internal sealed class PlayFabState
+    {
+        public long Sequence;
+        public List<PlayFabAccount> Accounts = new List<PlayFabAccount>();
     }
 
     internal static class PlayFabService
@@ -39,8 +51,17 @@ namespace PlayFab
         private const int MinNameLength = 3;
         private const int MaxNameLength = 25;
         private const int MaxResults = 100;
+        private const string StateFile = "playfab.json";
+        private static readonly JsonSerializerOptions _json = new JsonSerializerOptions
+        {
+            IncludeFields = true,
+            WriteIndented = true,
+            Encoder = System.Text.Encodings.Web.JavaScriptEncoder.UnsafeRelaxedJsonEscaping
+        };
 
         private static readonly Dictionary<string, PlayFabAccount> _accounts = new Dictionary<string, PlayFabAccount>();
+        // The state file _accounts was read from; another save folder is read afresh.
+        private static string _loadedFrom;
         private static readonly Dictionary<string, System.Func<string, object, object>> _cloudScripts = new Dictionary<string, System.Func<string, object, object>>();
         private static readonly Queue<System.Action> _replies = new Queue<System.Action>();
         private static PlayFabReplyRunner _runner;
@@ -54,9 +75,43 @@ namespace PlayFab
             get { return _cloudScripts; }
         }
 
+        // The accounts as the state file in the current save folder holds them.
+        private static Dictionary<string, PlayFabAccount> Accounts
+        {
+            get
+            {
+                string file = Path.Combine(Application.persistentDataPath, StateFile);
+                if (file != _loadedFrom)
+                {
+                    _accounts.Clear();
+                    _sequence = 0;
+                    _loadedFrom = file;
+                    if (File.Exists(file))
+                    {
+                        PlayFabState state = JsonSerializer.Deserialize<PlayFabState>(File.ReadAllText(file), _json);
+                        _sequence = state.Sequence;
+                        foreach (PlayFabAccount account in state.Accounts)
+                        {
+                            _accounts.Add(account.PlayFabId, account);
+                        }
+                    }
+                }
+                return _accounts;
+            }
+        }
+
+        // Written after every change, as the service keeps each change.
+        private static void Store()
+        {
+            PlayFabState state = new PlayFabState { Sequence = _sequence, Accounts = Accounts.Values.ToList() };
+            File.WriteAllText(_loadedFrom, JsonSerializer.Serialize(state, _json));
+        }
+
         public static void Reset()
         {
+            // The file stays: the next call reads it again, as a new process would.
             _accounts.Clear();
+            _loadedFrom = null;
             _replies.Clear();
             SessionPlayFabId = null;
             Offline = false;
@@ -65,7 +120,7 @@ namespace PlayFab
         public static PlayFabAccount Get(string playFabId)
         {
             PlayFabAccount account;
-            if (playFabId == null || !_accounts.TryGetValue(playFabId, out account))
+            if (playFabId == null || !Accounts.TryGetValue(playFabId, out account))
             {
                 throw new PlayFabException(PlayFabErrorCode.AccountNotFound, "User not found: " + playFabId);
             }
@@ -74,13 +129,13 @@ namespace PlayFab
 
         public static PlayFabAccount FindByCustomId(string customId)
         {
-            return _accounts.Values.FirstOrDefault(a => a.CustomId == customId);
+            return Accounts.Values.FirstOrDefault(a => a.CustomId == customId);
         }
 
         public static PlayFabAccount FindByDisplayName(string name)
         {
             // Display names are unique regardless of case.
-            return _accounts.Values.FirstOrDefault(a => a.DisplayName != null && string.Equals(a.DisplayName, name, System.StringComparison.OrdinalIgnoreCase));
+            return Accounts.Values.FirstOrDefault(a => a.DisplayName != null && string.Equals(a.DisplayName, name, System.StringComparison.OrdinalIgnoreCase));
         }
 
         public static PlayFabAccount CreateAccount(string customId)
@@ -89,7 +144,8 @@ namespace PlayFab
             // PlayFab IDs are 16 hex digits.
             account.PlayFabId = System.Guid.NewGuid().ToString("N").Substring(0, 16).ToUpperInvariant();
             account.CustomId = customId;
-            _accounts.Add(account.PlayFabId, account);
+            Accounts.Add(account.PlayFabId, account);
+            Store();
             return account;
         }
 
@@ -105,6 +161,7 @@ namespace PlayFab
                 throw new PlayFabException(PlayFabErrorCode.NameNotAvailable, "Name not available");
             }
             account.DisplayName = name;
+            Store();
         }
 
         public static void SetStatistic(PlayFabAccount account, string name, int value)
@@ -119,6 +176,7 @@ namespace PlayFab
                 account.StatisticOrder[name] = ++_sequence;
             }
             account.Statistics[name] = value;
+            Store();
         }
 
         public static List<PlayerLeaderboardEntry> Board(string statistic)
@@ -127,7 +185,7 @@ namespace PlayFab
             {
                 throw new PlayFabException(PlayFabErrorCode.InvalidParams, "Statistic name missing");
             }
-            return _accounts.Values
+            return Accounts.Values
                 .Where(a => a.Statistics.ContainsKey(statistic))
                 .OrderByDescending(a => a.Statistics[statistic])
                 .ThenBy(a => a.StatisticOrder[statistic])
@@ -149,9 +207,12 @@ namespace PlayFab
             if (value == null)
             {
                 account.Data.Remove(key);
-                return;
             }
-            account.Data[key] = new UserDataRecord { Value = value };
+            else
+            {
+                account.Data[key] = new UserDataRecord { Value = value };
+            }
+            Store();
         }
 
         public static FriendInfo FindFriend(PlayFabAccount account, string friendId)
@@ -170,6 +231,7 @@ namespace PlayFab
                 throw new PlayFabException(PlayFabErrorCode.UsersAlreadyFriends, "Users are already friends");
             }
             account.Friends.Add(new FriendInfo { FriendPlayFabId = friend.PlayFabId, Tags = new List<string>() });
+            Store();
         }
 
         public static void SetFriendTags(PlayFabAccount account, string friendId, IEnumerable<string> tags)
@@ -180,6 +242,7 @@ namespace PlayFab
                 throw new PlayFabException(PlayFabErrorCode.AccountNotFound, "Not in friend list: " + friendId);
             }
             entry.Tags = tags == null ? new List<string>() : tags.ToList();
+            Store();
         }
 
         public static void RemoveFriend(PlayFabAccount account, string friendId)
@@ -188,6 +251,7 @@ namespace PlayFab
             {
                 throw new PlayFabException(PlayFabErrorCode.AccountNotFound, "Not in friend list: " + friendId);
             }
+            Store();
         }
 
         public static List<FriendInfo> Friends(PlayFabAccount account)
@@ -197,7 +261,7 @@ namespace PlayFab
             return account.Friends.Select(f => new FriendInfo
             {
                 FriendPlayFabId = f.FriendPlayFabId,
-                TitleDisplayName = _accounts.ContainsKey(f.FriendPlayFabId) ? _accounts[f.FriendPlayFabId].DisplayName : null,
+                TitleDisplayName = Accounts.ContainsKey(f.FriendPlayFabId) ? Accounts[f.FriendPlayFabId].DisplayName : null,
                 Tags = new List<string>(f.Tags)
             }).ToList();
         }
