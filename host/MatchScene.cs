@@ -503,6 +503,7 @@ public static class MatchScene
         friend.friendName = Label("Name", friendGo.transform);
         friend.inviteButton = Btn("InviteButton", friendGo.transform, "INVITE", friend, "Invite");
         friend.waitingImage = Img("Waiting", friendGo.transform);
+        Label("Text", friend.waitingImage.transform, "WAITING");
         viewer.friendPrefab = friend;
         GameObject finderGo = Ui("FriendFinder", p, false);
         FriendFinder finder = finderGo.AddComponent<FriendFinder>();
@@ -510,7 +511,11 @@ public static class MatchScene
         finder.errorMessage = Label("Error", finderGo.transform);
         finder.okButton = Btn("OkButton", finderGo.transform, "ADD", finder, "OnNicknameEntered");
         finder.viewer = viewer;
-        Btn("AddFriendButton", friendsGo.transform, "ADD FRIEND", finderGo, "SetActive", true);
+        // The finder takes the list's place; a found friend brings the list back (FriendFinder), as does closing.
+        Button addFriend = Btn("AddFriendButton", friendsGo.transform, "ADD FRIEND", finderGo, "SetActive", true);
+        On(addFriend.onClick, friendsGo, "SetActive", false);
+        Button closeFinder = Btn("CloseButton", finderGo.transform, "X", finderGo, "SetActive", false);
+        On(closeFinder.onClick, friendsGo, "SetActive", true);
         Btn("CloseButton", friendsGo.transform, "X", friendsGo, "SetActive", false);
         m.friendListViewer = viewer;
         Btn("FriendsButton", p, "FRIENDS", friendsGo, "SetActive", true);
@@ -526,11 +531,14 @@ public static class MatchScene
         board.scrollRect = Ui<ScrollRect>("Scroll", boardGo.transform);
         board.viewoport = (RectTransform)Ui("Viewport", board.scrollRect.transform).transform;
         board.contentPanel = (RectTransform)Ui("Content", board.viewoport).transform;
+        // Ten rows fit in the view, which the around-player scroll reckons with.
+        board.viewoport.sizeDelta = new Vector2(600, 400);
         GameObject entryGo = Ui("EntryTemplate", board.contentPanel);
         LeaderboardEntry entry = entryGo.AddComponent<LeaderboardEntry>();
         entry.nameText = Label("Name", entryGo.transform);
         entry.scoreText = Label("Score", entryGo.transform);
         entry.rectTransform = (RectTransform)entryGo.transform;
+        entry.rectTransform.sizeDelta = new Vector2(600, 40);
         board.entryPrefab = entry;
         Btn("CloseButton", boardGo.transform, "X", boardGo, "SetActive", false);
         m.leaderboard = boardGo;

@@ -85,9 +85,16 @@ public static class Program
         if (command == "player")
         {
             // A PlayFab account named NAME, online on Photon under its PlayFab ID.
-            var peer = new PhotonTestPeer(PlayFab.PlayFabServer.CreatePlayer(name), name);
+            // An account kept from an earlier launch is signed in again.
+            var peer = new PhotonTestPeer(PlayFab.PlayFabServer.FindPlayerByDisplayName(name) ?? PlayFab.PlayFabServer.CreatePlayer(name), name);
             peer.Connect();
             _peers[name] = peer;
+            return true;
+        }
+        if (command == "points")
+        {
+            // NAME's game sends its points to the leaderboard statistic: points NAME N
+            PlayFab.PlayFabServer.SetStatistic(PlayFab.PlayFabServer.FindPlayerByDisplayName(name), "Points", int.Parse(rest));
             return true;
         }
         if (Array.IndexOf(new[] { "befriend", "reply", "room", "join", "leave", "offline" }, command) < 0)
@@ -172,10 +179,17 @@ public static class Program
             else if (button != null) { Console.WriteLine("button  " + path + Off(button) + (button.image != null && button.image.sprite != null ? " [" + button.image.sprite.name + "]" : "")); }
             else if (text != null && text.enabled && !(go.transform.parent != null && go.transform.parent.GetComponent<InputField>() != null))
             {
-                Console.WriteLine("text    " + path + " \"" + text.text + "\"");
+                Console.WriteLine("text    " + path + " \"" + text.text + "\"" + Tint(text));
             }
         }
     }
 
     private static string Off(Selectable s) { return s.interactable ? "" : " (not interactable)"; }
+
+    // A text in another colour than the default white shows it (as RRGGBB), e.g. a highlighted row.
+    private static string Tint(Graphic g)
+    {
+        Color c = g.color;
+        return c == Color.white ? "" : " (colour " + ((int)(Mathf.Clamp01(c.r) * 255)).ToString("X2") + ((int)(Mathf.Clamp01(c.g) * 255)).ToString("X2") + ((int)(Mathf.Clamp01(c.b) * 255)).ToString("X2") + ")";
+    }
 }

@@ -91,6 +91,17 @@ public class FriendListViewer : MonoBehaviour
         }
 
         friendPrefab.gameObject.SetActive(false);
+
+        // A friend gone from the list (a rejected request) loses its panel.
+        for (int i = friendInstances.Count - 1; i >= 0; i--)
+        {
+            if (!PlayFabManager.Instance.friends.Exists(f => f.FriendPlayFabId == friendInstances[i].PhotonID))
+            {
+                photonIDs.Remove(friendInstances[i].PhotonID);
+                Destroy(friendInstances[i].gameObject);
+                friendInstances.RemoveAt(i);
+            }
+        }
     }
 
     private FriendPanel GetPanelFromID(string id)
