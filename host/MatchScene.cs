@@ -81,6 +81,7 @@ public static class MatchScene
         Set(menu, "_UISound", Clip("Click"));
         Set(menu, "_unitSlotSound", Clip("Slot"));
         Set(menu, "_purchaseSound", Clip("Purchase"));
+        Set(menu, "_debugMenu", Resources.MakeAsset(() => DebugPanel(setup)));
 
         // Main panel: the menu's doors.
         Transform main = mainPanel.transform;
@@ -89,6 +90,7 @@ public static class MatchScene
         PanelBtn("MultiplayerButton", main, "MULTIPLAYER", multiPanel);
         PanelBtn("ShopButton", main, "SHOP", shopPanel);
         PanelBtn("SettingsButton", main, "SETTINGS", settingsPanel);
+        BuildHelp(main, canvas);
 
         // The walkthrough opens with PLAY; once it is tapped, the campaign tutorial goes on in the
         // levels panel.
@@ -192,6 +194,8 @@ public static class MatchScene
         Set(ads, "_rewardText", Label("Reward", adsBtn.transform));
         On(adsBtn.onClick, ads, "ShowAd");
         GameObject shopLoading = Label("Loading", shopT, "LOADING STORE").gameObject;
+        // The store's restore button is for iOS only.
+        Btn("RestoreButton", shopT, "RESTORE").gameObject.AddComponent<DestroyIfNotIOS>();
         BackHome(shopT);
 
         // Settings panel: volumes and grid zoom, saved through SaveManager.
@@ -226,7 +230,10 @@ public static class MatchScene
 
         // Flag picker.
         GameObject flags = Ui("FlagsPanel", canvas, false);
-        Button flagBtn = Btn("FlagTemplate", Ui("Flags", flags.transform).transform, null);
+        GameObject flagList = Ui("Flags", flags.transform);
+        flagList.AddComponent<ScrollRect>();
+        flagList.AddComponent<AutoScroll>();
+        Button flagBtn = Btn("FlagTemplate", flagList.transform, null);
         FlagButton flagTemplate = flagBtn.gameObject.AddComponent<FlagButton>();
         On(flagBtn.onClick, flagTemplate, "Press");
         On(flagBtn.onClick, flags, "SetActive", false);
@@ -291,6 +298,14 @@ public static class MatchScene
         On(custom.onClick, gridUI, "SetupCustom", true);
         Btn("RandomSceneButton", customT, "RANDOM MAP", gridUI, "SetSceneCustom", "Random");
         Btn("StartButton", customT, "START", gridUI, "StartCustomBattle");
+        // Custom panel: the team cost bars, one button a map, the map shown before any pick
+        // (GridUI's own first map), and the warning an empty side triggers.
+        Set(gridUI, "_teamACostSlider", Sld("TeamACostSlider", customT));
+        Set(gridUI, "_teamBCostSlider", Sld("TeamBCostSlider", customT));
+        Transform maps = Ui("Maps", customT).transform;
+        foreach (string map in Enum.GetNames(typeof(LevelBananaData.sceneNames))) { Btn("Map" + map, maps, map.ToUpper(), gridUI, "SetSceneCustom", map); }
+        sceneName.text = "Desert";
+        Set(gridUI, "_gridWarning", Ui("GridWarning", canvas).AddComponent<Animator>());
         BuildMultiplayerRight(multiRight, mpSettings, formationPanel, unitMenu, grid, singleText.gameObject);
 
         // The shop (its templates sit in the shop panel) and the services kept across scenes.
@@ -305,6 +320,88 @@ public static class MatchScene
         Set(menu, "_shop", shop);
         Set(Node("SocialManager").AddComponent<SocialManager>(), "_database", database);
         Node("PlayFabManager").AddComponent<PlayFabManager>();
+    }
+
+    // How to play: a paged popup whose buttons play the click sound; its coin is a UI piece loaded
+    // from Resources.
+    private static void BuildHelp(Transform main, Transform canvas)
+    {
+        GameObject help = Ui("HelpPanel", canvas, false);
+        Pager pager = help.AddComponent<Pager>();
+        string[] texts = { "Place your units on the grid.", "Each unit costs coins; win battles to earn more.", "Tap a unit in battle to see through its eyes." };
+        var pages = new GameObject[texts.Length];
+        for (int i = 0; i < texts.Length; i++) { pages[i] = Label("Page" + (i + 1), help.transform, texts[i]).gameObject; }
+        Set(Ui<ResourceLoader>("CoinLoader", pages[1].transform), "_resource", "UI/Coin.prefab");
+        Set(pager, "_pages", pages);
+        Set(pager, "_previousButton", Sounding(Btn("Previous", help.transform, "<", pager, "Previous")).gameObject);
+        Set(pager, "_nextButton", Sounding(Btn("Next", help.transform, ">", pager, "Next")).gameObject);
+        Set(pager, "_closeButton", Sounding(Btn("Close", help.transform, "CLOSE", help, "SetActive", false)).gameObject);
+        Sounding(Btn("HelpButton", main, "?", help, "SetActive", true));
+    }
+
+    private static Button Sounding(Button b)
+    {
+        UIEvent e = b.gameObject.AddComponent<UIEvent>();
+        Set(e, "_audio", Clip("Click"));
+        On(b.onClick, e, "PlayAudio");
+        return b;
+    }
+
+    // The in-game options prefab: a panel slid in from the left edge by dragging its handle.
+    private static DebugMenu DebugPanel(GameSetup setup)
+    {
+        GameObject go = Ui("DebugMenu", null);
+        go.AddComponent<Canvas>();
+        DebugMenu d = go.AddComponent<DebugMenu>();
+        RectTransform c = (RectTransform)Ui("Container", go.transform).transform;
+        c.anchoredPosition = new Vector2(-400, 0);
+        Img("Handle", c).gameObject.AddComponent<DebugMenuDragger>();
+        Set(d, "_container", c);
+        Set(d, "_maxLeft", -400f);
+        Set(d, "_maxRight", 0f);
+        Set(d, "_autoOpenDelta", 5f);
+        Set(d, "_autoOpenSpeed", 60f);
+        Set(d, "_minOpenSpeed", 20f);
+        Set(d, "_setup", setup);
+        Set(d, "_unitControlling", DebugToggle("UnitControl", c, d.UnitControl));
+        Set(d, "_areaMode", DebugToggle("AreaMode", c, d.AraMode));
+        Set(d, "_shadows", DebugToggle("DisableShadows", c, d.Shadows));
+        Set(d, "_animators", DebugToggle("DisableAnimators", c, d.Animators));
+        Set(d, "_targetKill", DebugToggle("TargetKill", c, d.TargetKill));
+        DebugToggle("ShowFPS", c, d.DisplayFPS);
+        Set(d, "_cloneAmount", DebugSlider("CloneAmount", c, 0, 10, d.CloneAmount));
+        Set(d, "_targetFrequency", DebugSlider("TargetFrequency", c, 0.1f, 2, d.TargetFrequency));
+        Set(d, "_framerate", DebugSlider("FrameRate", c, 10, 60, d.FrameRate));
+        Set(d, "_resolution", DebugSlider("Resolution", c, 0.25f, 1, d.SetResolution));
+        Btn("ReloadButton", c, "RELOAD", d, "ReloadScene");
+        Btn("UnloadButton", c, "UNLOAD", d, "UnloadAssets");
+        Text fpsText = Label("FPS", go.transform);
+        FPSCounter fps = fpsText.gameObject.AddComponent<FPSCounter>();
+        var colors = new Gradient();
+        colors.SetKeys(new[] { new GradientColorKey(Color.red, 0), new GradientColorKey(Color.green, 1) }, new[] { new GradientAlphaKey(1, 0) });
+        Set(fps, "_text", fpsText);
+        Set(fps, "_colors", colors);
+        Set(d, "_fps", fpsText.gameObject);
+        return d;
+    }
+
+    private static Toggle DebugToggle(string name, Transform parent, UnityEngine.Events.UnityAction<bool> wrapper)
+    {
+        Toggle t = Tgl(name, parent, name.ToUpper());
+        t.onValueChanged.AddPersistentListener(wrapper);
+        return t;
+    }
+
+    // A slider with its value label following it.
+    private static Slider DebugSlider(string name, Transform parent, float min, float max, UnityEngine.Events.UnityAction<float> wrapper)
+    {
+        Slider s = Sld(name, parent);
+        s.minValue = min;
+        s.maxValue = max;
+        s.wholeNumbers = max > 2;
+        s.onValueChanged.AddPersistentListener(wrapper);
+        Label("Value", s.transform).gameObject.AddComponent<SliderText>();
+        return s;
     }
 
     private static UIPanel Panel(string name, Transform parent, bool openByDefault = false)
@@ -531,6 +628,7 @@ public static class MatchScene
         friend.friendName = Label("Name", friendGo.transform);
         friend.inviteButton = Btn("InviteButton", friendGo.transform, "INVITE", friend, "Invite");
         friend.waitingImage = Img("Waiting", friendGo.transform);
+        Label("Text", friend.waitingImage.transform, "WAITING");
         viewer.friendPrefab = friend;
         GameObject finderGo = Ui("FriendFinder", p, false);
         FriendFinder finder = finderGo.AddComponent<FriendFinder>();
@@ -538,7 +636,11 @@ public static class MatchScene
         finder.errorMessage = Label("Error", finderGo.transform);
         finder.okButton = Btn("OkButton", finderGo.transform, "ADD", finder, "OnNicknameEntered");
         finder.viewer = viewer;
-        Btn("AddFriendButton", friendsGo.transform, "ADD FRIEND", finderGo, "SetActive", true);
+        // The finder takes the list's place; a found friend brings the list back (FriendFinder), as does closing.
+        Button addFriend = Btn("AddFriendButton", friendsGo.transform, "ADD FRIEND", finderGo, "SetActive", true);
+        On(addFriend.onClick, friendsGo, "SetActive", false);
+        Button closeFinder = Btn("CloseButton", finderGo.transform, "X", finderGo, "SetActive", false);
+        On(closeFinder.onClick, friendsGo, "SetActive", true);
         Btn("CloseButton", friendsGo.transform, "X", friendsGo, "SetActive", false);
         m.friendListViewer = viewer;
         Btn("FriendsButton", p, "FRIENDS", friendsGo, "SetActive", true);
@@ -554,11 +656,14 @@ public static class MatchScene
         board.scrollRect = Ui<ScrollRect>("Scroll", boardGo.transform);
         board.viewoport = (RectTransform)Ui("Viewport", board.scrollRect.transform).transform;
         board.contentPanel = (RectTransform)Ui("Content", board.viewoport).transform;
+        // Ten rows fit in the view, which the around-player scroll reckons with.
+        board.viewoport.sizeDelta = new Vector2(600, 400);
         GameObject entryGo = Ui("EntryTemplate", board.contentPanel);
         LeaderboardEntry entry = entryGo.AddComponent<LeaderboardEntry>();
         entry.nameText = Label("Name", entryGo.transform);
         entry.scoreText = Label("Score", entryGo.transform);
         entry.rectTransform = (RectTransform)entryGo.transform;
+        entry.rectTransform.sizeDelta = new Vector2(600, 40);
         board.entryPrefab = entry;
         Btn("CloseButton", boardGo.transform, "X", boardGo, "SetActive", false);
         m.leaderboard = boardGo;
