@@ -88,7 +88,20 @@ public static class Program
             var peer = new PhotonTestPeer(PlayFab.PlayFabServer.CreatePlayer(name), name);
             peer.Connect();
             _peers[name] = peer;
+            // player NAME [XP [RRGGBB]]: what its game publishes for the opponent to read.
+            string[] xpColor = (rest ?? "").Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+            int rgb = xpColor.Length > 1 ? Convert.ToInt32(xpColor[1], 16) : 0xFF0000;
+            Color color = new Color((rgb >> 16 & 255) / 255f, (rgb >> 8 & 255) / 255f, (rgb & 255) / 255f, 1f);
+            peer.SetCustomProperties(new ExitGames.Client.Photon.Hashtable
+            {
+                { PhotonManager.PlayerXP, xpColor.Length > 0 ? int.Parse(xpColor[0]) : 0 },
+                { PhotonManager.PlayerColor, new float[] { color.r, color.g, color.b, color.a } }
+            });
             return true;
+        }
+        if (Array.IndexOf(MatchCommands, command) >= 0 && _peers.TryGetValue(name ?? "", out PhotonTestPeer playing))
+        {
+            return Match(playing, command, rest ?? "");
         }
         if (Array.IndexOf(new[] { "befriend", "reply", "room", "join", "leave", "offline" }, command) < 0)
         {
@@ -114,6 +127,56 @@ public static class Program
             case "leave": p.LeaveRoom(); return true;
             default: p.Disconnect(); return true; // offline
         }
+    }
+
+    // ---- The other player's side of a match: what its PhotonManager, LoadingScreen and battle send ----
+    private static readonly string[] MatchCommands = { "accept", "decline", "grid", "stage", "loaded", "spawn", "hit" };
+    private static readonly Dictionary<PhotonTestPeer, string[]> _sentGrids = new Dictionary<PhotonTestPeer, string[]>();
+
+    private static bool Match(PhotonTestPeer p, string command, string rest)
+    {
+        GameDatabase database = Resources.Load<GameDatabase>("GameDatabase");
+        string[] words = rest.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+        switch (command)
+        {
+            case "accept": // accept NAME / decline NAME: answers our invite
+            case "decline":
+                p.RaiseEvent(PhotonManager.EventInviteReply, command == "accept");
+                return true;
+            case "grid": // grid NAME ready|final SLOT=UNIT ...: sends its grid, e.g. grid Bob ready 0=Swordsman 5=Archer
+                var slots = new GridSlot[MatchScene.SlotCount];
+                var paths = new string[MatchScene.SlotCount];
+                for (int i = 1; i < words.Length; i++)
+                {
+                    string[] pair = words[i].Split('=');
+                    int slot = int.Parse(pair[0]);
+                    slots[slot] = Array.Find(database.Units, u => u != null && u.Name == pair[1]);
+                    if (slots[slot] == null) { Console.WriteLine("error: no unit " + pair[1]); return false; }
+                    paths[slot] = slots[slot].UnitPath;
+                }
+                _sentGrids[p] = paths;
+                p.RaiseEvent(PhotonManager.EventGridData, PhotonManager.GridMessage(slots, 0, GameDatabase.MatchSetup.RandomScene(), words.Length > 0 && words[0] == "final"));
+                return true;
+            case "stage": p.RaiseEvent(PhotonManager.EventGridSetupStage, null); return true; // its battle scene is up
+            case "loaded": p.RaiseEvent(PhotonManager.EventLoaded, null); return true; // it tapped to play
+            case "spawn": // spawn NAME: its battle grid network-instantiates the units of its last grid, slot by slot
+                GameObject grid = GameObject.Find("GridSpawnerEnemy");
+                BattleGrid enemy = grid != null ? grid.GetComponent<BattleGrid>() : null;
+                if (enemy == null || !_sentGrids.TryGetValue(p, out string[] sent)) { Console.WriteLine("error: no battle or no grid sent"); return false; }
+                for (int i = 0; i < sent.Length; i++)
+                {
+                    if (sent[i] != null) { p.Instantiate(sent[i], enemy.SpawnPoints[i].position, enemy.SpawnPoints[i].rotation); }
+                }
+                return true;
+            case "hit": // hit NAME AMOUNT: its units deal AMOUNT to each of our units (numbered as they reached it)
+                int units = p.Received.FindAll(e => e.Code == 202).Count;
+                for (int id = 0; id < units; id++)
+                {
+                    p.RaiseEvent(0, new object[] { id, PhotonNetwork.time, 0f, F(words[0]), Vector3.zero, 0f, 0f, 0f, -1 });
+                }
+                return true;
+        }
+        return false;
     }
 
     private static float F(string s) { return float.Parse(s, CultureInfo.InvariantCulture); }
