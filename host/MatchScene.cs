@@ -480,6 +480,7 @@ public static class MatchScene
         m.bettingWindow = Ui("BettingWindow", p);
         m.bettingSlider = Sld("BetSlider", m.bettingWindow.transform);
         m.bettingSlider.wholeNumbers = true;
+        m.bettingSlider.minValue = 1;
         On(m.bettingSlider.onValueChanged, m, "OnSliderChanged");
         m.bettingText = Label("BetAmount", m.bettingWindow.transform);
         Btn("PlaceBetButton", m.bettingWindow.transform, "BET", m, "OnBettingPressed");

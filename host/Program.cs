@@ -52,6 +52,12 @@ public static class Program
         }
     }
 
+    // A typed line as the console runs it; tests play the other player with the same commands.
+    public static void Type(string line)
+    {
+        if (Run(line.Trim().Split((char[])null, 3, StringSplitOptions.RemoveEmptyEntries))) { EngineLoop.Run(ReactTime); }
+    }
+
     // One command; false when no frames need to run after it.
     private static bool Run(string[] w)
     {
@@ -99,6 +105,11 @@ public static class Program
             });
             return true;
         }
+        if (command == "drop") // our own connection to Photon is lost
+        {
+            PhotonTestPeer.DropLocalConnection();
+            return true;
+        }
         if (Array.IndexOf(MatchCommands, command) >= 0 && _peers.TryGetValue(name ?? "", out PhotonTestPeer playing))
         {
             return Match(playing, command, rest ?? "");
@@ -130,7 +141,7 @@ public static class Program
     }
 
     // ---- The other player's side of a match: what its PhotonManager, LoadingScreen and battle send ----
-    private static readonly string[] MatchCommands = { "accept", "decline", "grid", "stage", "loaded", "spawn", "hit" };
+    private static readonly string[] MatchCommands = { "match", "accept", "decline", "grid", "stage", "loaded", "spawn", "hit" };
     private static readonly Dictionary<PhotonTestPeer, string[]> _sentGrids = new Dictionary<PhotonTestPeer, string[]>();
 
     private static bool Match(PhotonTestPeer p, string command, string rest)
@@ -139,6 +150,19 @@ public static class Program
         string[] words = rest.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
         switch (command)
         {
+            case "match": // match NAME ranked|bet|invite [RANK]: the room its PhotonManager opens (an invite names us)
+                var type = words[0] == "ranked" ? PhotonManager.GameType.Ranked : words[0] == "bet" ? PhotonManager.GameType.Betting : PhotonManager.GameType.Invited;
+                MultiplayerSettings.Rank rank = Resources.Load<MultiplayerSettings>("MultiplayerSettings").ranks[words.Length > 1 ? int.Parse(words[1]) : 0];
+                var props = new ExitGames.Client.Photon.Hashtable
+                {
+                    { PhotonManager.RoomType, (int)type }, { PhotonManager.RoomRank, rank.index },
+                    { PhotonManager.RoomCostLimit, UnityEngine.Random.Range(rank.unitLimitMin, rank.unitLimitMax + 1) },
+                    { PhotonManager.RoomSeed, UnityEngine.Random.Range(1, int.MaxValue) }
+                };
+                var listed = new List<string> { PhotonManager.RoomType, PhotonManager.RoomRank };
+                if (type == PhotonManager.GameType.Invited) { props[PhotonManager.RoomInvitee] = PhotonNetwork.player.UserId; listed.Add(PhotonManager.RoomInvitee); }
+                p.CreateRoom(null, new RoomOptions { MaxPlayers = 2, CustomRoomProperties = props, CustomRoomPropertiesForLobby = listed.ToArray() });
+                return true;
             case "accept": // accept NAME / decline NAME: answers our invite
             case "decline":
                 p.RaiseEvent(PhotonManager.EventInviteReply, command == "accept");
