@@ -20,10 +20,10 @@ public class MultiplayerTests
         return save;
     }
 
-    // Alice starts a match of this kind and Bob (Silver) comes into it.
+    // Alice starts a match of this kind and Bob (Silver, green) comes into it.
     private static void Meet(string kind)
     {
-        Program.Type("player Bob 150");
+        Program.Type("player Bob 150 00FF00");
         if (kind == "invite")
         {
             Program.Type("match Bob invite");
@@ -43,8 +43,9 @@ public class MultiplayerTests
         Program.Type("join Bob");
     }
 
-    // One swordsman a side, both grids final, both loaded; Bob's stands still, or strikes first.
-    private static void Fight(bool win)
+    // One swordsman a side, both grids final, both loaded; Bob's stands still, strikes first, or
+    // strikes as it falls (null: a draw).
+    private static void Fight(bool? win)
     {
         ReadyWithBob();
         Program.Type("stage Bob");
@@ -52,7 +53,15 @@ public class MultiplayerTests
         EngineLoop.Run(3f);
         TestGame.Click("TapToPlay");
         Program.Type("loaded Bob");
-        if (!win)
+        if (win == false)
+        {
+            Program.Type("hit Bob 1000");
+        }
+        for (float t = 0; t < 120f && win == null && Manager.Instance.Enemies.Count > 0; t += EngineLoop.FrameTime)
+        {
+            EngineLoop.Step();
+        }
+        if (win == null)
         {
             Program.Type("hit Bob 1000");
         }
@@ -89,6 +98,7 @@ public class MultiplayerTests
         Fight(true);
 
         Assert.Equal("WINNER: Alice", TestGame.Text("MultiplayerWinner"));
+        Assert.Equal(Color.green, Manager.Instance.EnemyColor);
         Assert.Equal("25", TestGame.Saved(save, "MultiplayerXP"));
         Assert.Equal("1", TestGame.Saved(save, "Wins"));
         Assert.Equal("100", TestGame.Saved(save, "Gold"));
@@ -103,13 +113,14 @@ public class MultiplayerTests
     [InlineData("ranked", false, 0, 10, 25, 0, 0, 1, null)]        // 10 points less 25 stop at 0
     [InlineData("ranked", false, 0, 110, 35, 85, 0, 1, "RankDown")] // Silver's loss pay, back to Bronze
     [InlineData("ranked", true, 0, 90, 100, 115, 1, 0, "RankUp")]
-    public void ResultPaysByTheMatchKindAndPointsNeverGoBelowZero(string kind, bool win, int gold, int xp, int goldAfter, int xpAfter, int wins, int losses, string rankPanel)
+    [InlineData("ranked", null, 0, 0, 50, 5, 1, 0, null)]          // a draw pays its gold and points
+    public void ResultPaysByTheMatchKindAndPointsNeverGoBelowZero(string kind, bool? win, int gold, int xp, int goldAfter, int xpAfter, int wins, int losses, string rankPanel)
     {
         string save = Lobby(gold, xp);
         Meet(kind);
         Fight(win);
 
-        Assert.Equal(win ? "WINNER: Alice" : "WINNER: Bob", TestGame.Text("MultiplayerWinner"));
+        Assert.Equal(win == null ? "DRAW!" : win.Value ? "WINNER: Alice" : "WINNER: Bob", TestGame.Text("MultiplayerWinner"));
         Assert.Equal(goldAfter.ToString(), TestGame.Saved(save, "Gold"));
         Assert.Equal(xpAfter.ToString(), TestGame.Saved(save, "MultiplayerXP"));
         Assert.Equal(wins + "/" + losses, TestGame.Saved(save, "Wins") + "/" + TestGame.Saved(save, "Losses"));
