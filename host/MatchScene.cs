@@ -280,6 +280,8 @@ public static class MatchScene
         Set(shop, "_adsGoldReward", 100);
         Set(shop, "_loadingPanel", shopLoading);
         Set(menu, "_shop", shop);
+        // The shop's own ad button.
+        Btn("ShopAdButton", shopT, "WATCH AD", shop, "ShowAd");
         Set(Node("SocialManager").AddComponent<SocialManager>(), "_database", database);
         Node("PlayFabManager").AddComponent<PlayFabManager>();
     }

@@ -177,5 +177,5 @@ public static class Program
         }
     }
 
-    private static string Off(Selectable s) { return s.interactable ? "" : " (not interactable)"; }
+    private static string Off(Selectable s) { return s.IsInteractable() ? "" : " (not interactable)"; }
 }

@@ -84,6 +84,8 @@ public class AdsButton : MonoBehaviour
             adTimeLimit = MainMenu.Instance.Setup.AdsTimeLimit;
         }
 
+        // A countdown left over from before the button was hidden must not outlast the real cooldown.
+        _timeLeft = 0f;
         if (secondsPassed < adTimeLimit)
         {
             print("Ad time limit not reached");

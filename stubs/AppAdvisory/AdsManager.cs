@@ -1,6 +1,7 @@
-// Stand-in for the AppAdvisory ads plug-in (AppAdvisory.Ads.AdsManager): no ad network exists
-// here, so no ad is ready until a test or the host sets one of the Ready switches; showing an
-// ad uses it up, and a rewarded video rewards only when one was ready.
+// Stand-in for the AppAdvisory ads plug-in (AppAdvisory.Ads.AdsManager): a plain ad service with no
+// network behind it. Once created (the plug-in's initialisation) every kind of ad is ready, a shown
+// ad is followed by the next one, and a rewarded video is watched to its end. Test-facing switches:
+// the Ready properties (false: that kind is not ready) and RewardedVideoWatched (false: skipped).
 using UnityEngine;
 
 namespace AppAdvisory.Ads
@@ -31,9 +32,10 @@ namespace AppAdvisory.Ads
             }
         }
 
-        public bool InterstitialReady { get; set; }
-        public bool VideoAdsReady { get; set; }
-        public bool RewardedVideoReady { get; set; }
+        public bool InterstitialReady { get; set; } = true;
+        public bool VideoAdsReady { get; set; } = true;
+        public bool RewardedVideoReady { get; set; } = true;
+        public bool RewardedVideoWatched { get; set; } = true;
 
         public bool IsReadyInterstitial()
         {
@@ -52,18 +54,18 @@ namespace AppAdvisory.Ads
 
         public void ShowInterstitial()
         {
-            InterstitialReady = false;
+            Debug.Log("AdsManager: " + (InterstitialReady ? "showed an interstitial" : "no interstitial ready"));
         }
 
         public void ShowVideoAds()
         {
-            VideoAdsReady = false;
+            Debug.Log("AdsManager: " + (VideoAdsReady ? "showed a video ad" : "no video ad ready"));
         }
 
         public void ShowRewardedVideo(System.Action<bool> callback)
         {
-            bool watched = RewardedVideoReady;
-            RewardedVideoReady = false;
+            bool watched = RewardedVideoReady && RewardedVideoWatched;
+            Debug.Log("AdsManager: rewarded video " + (watched ? "watched" : "not watched"));
             if (callback != null)
             {
                 callback(watched);

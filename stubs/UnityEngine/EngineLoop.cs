@@ -68,6 +68,7 @@ namespace UnityEngine
             Time.Reset();
             Input.Reset();
             Application.Reset();
+            Advertisements.Advertisement.Reset();
         }
 
         private static void Try(System.Action a)

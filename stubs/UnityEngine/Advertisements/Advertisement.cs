@@ -1,6 +1,6 @@
-// Stand-in for Unity Ads (UnityEngine.Advertisements): no ad network here, so no ad is ever ready.
-// Test-facing switch: Advertisement.NextShowResult. Once a test sets it, IsReady() is true (after
-// Initialize) and the next Show reports that result to its callback, then the switch clears.
+// Stand-in for Unity Ads (UnityEngine.Advertisements): a plain ad service with no network behind it.
+// Once initialised an ad is ready, and a shown ad ends Finished. Test-facing switches: Ready (false:
+// no ad is ready) and Result (Skipped or Failed: how the shown ads end); the engine's Reset restores them.
 namespace UnityEngine.Advertisements
 {
     public enum ShowResult { Failed, Skipped, Finished }
@@ -12,20 +12,28 @@ namespace UnityEngine.Advertisements
 
     public static class Advertisement
     {
-        public static ShowResult? NextShowResult { get; set; }
+        public static bool Ready { get; set; } = true;
+        public static ShowResult Result { get; set; } = ShowResult.Finished;
         public static bool debugMode { get; set; }
         public static bool isInitialized { get; private set; }
 
         public static void Initialize(string gameId) { isInitialized = true; }
 
-        public static bool IsReady() { return isInitialized && NextShowResult.HasValue; }
+        public static bool IsReady() { return isInitialized && Ready; }
 
         // Showing an ad that is not ready fails, as Unity Ads reports it.
         public static void Show(string placementId, ShowOptions options)
         {
-            ShowResult result = IsReady() ? NextShowResult.Value : ShowResult.Failed;
-            NextShowResult = null;
+            ShowResult result = IsReady() ? Result : ShowResult.Failed;
+            Debug.Log("Unity Ads: showed an ad (placement \"" + placementId + "\"): " + result);
             options?.resultCallback?.Invoke(result);
+        }
+
+        internal static void Reset()
+        {
+            Ready = true;
+            Result = ShowResult.Finished;
+            isInitialized = false;
         }
     }
 }
