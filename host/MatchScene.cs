@@ -83,6 +83,8 @@ public static class MatchScene
         PanelBtn("MultiplayerButton", main, "MULTIPLAYER", multiPanel);
         PanelBtn("ShopButton", main, "SHOP", shopPanel);
         PanelBtn("SettingsButton", main, "SETTINGS", settingsPanel);
+        Button achievements = Btn("AchievementsButton", main, "ACHIEVEMENTS");
+        On(achievements.onClick, achievements.gameObject.AddComponent<AchievementsButton>(), "ShowAchievements");
 
         // Levels panel.
         Transform levels = levelsPanel.transform;

@@ -16,6 +16,7 @@ public static class TestGame
         EngineLoop.Reset();
         PlayFab.PlayFabServer.Reset();
         PhotonTestPeer.ResetCloud();
+        GooglePlayGames.PlayGamesPlatform.Reset();
         GameDatabase.Match = null;
         saveDir = saveDir ?? Directory.CreateTempSubdirectory("save").FullName;
         Environment.SetEnvironmentVariable("GAME_SAVE_DIR", saveDir);

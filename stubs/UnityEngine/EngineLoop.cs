@@ -93,8 +93,20 @@ namespace UnityEngine
         {
             foreach (Behaviour b in LiveBehaviours())
             {
-                if (!b._started && IsLive(b)) { b._started = true; Messages.Invoke(b, "Start"); }
+                if (!b._started && IsLive(b) && !DestroyDue(b)) { b._started = true; Messages.Invoke(b, "Start"); }
             }
+        }
+
+        // A behaviour destroyed (itself or an object above it) before its Start never starts, as in Unity.
+        private static bool DestroyDue(Behaviour b)
+        {
+            foreach (var entry in s_destroyQueue)
+            {
+                if (entry.at > Time.s_time + 1e-6) { continue; }
+                if (entry.obj == b) { return true; }
+                for (Transform t = b.transform; t != null; t = t.parent) { if (entry.obj == t.gameObject) { return true; } }
+            }
+            return false;
         }
 
         private static void ForEachLive(string message)
