@@ -8,10 +8,11 @@ public class AchievementsTests
 {
     private static PlayGamesPlatform PlayGames { get { return PlayGamesPlatform.Instance; } }
 
-    // From the shop: the buy button of the unit named name.
+    // From the shop: the buy button of the unit named name, with just its price in gold.
     private static void Buy(string name)
     {
         ShopButton unit = Object.FindObjectsOfType<ShopButton>().First(b => b.Unit != null && b.Unit.Name == name);
+        SaveManager.Instance.Data.Gold = unit.Unit.Gold;
         TestGame.Click(SceneKit.PathOf(unit.transform) + "/BuyButton");
     }
 
@@ -40,7 +41,6 @@ public class AchievementsTests
         TestGame.Click("Victory panel/Levels", 3f);
         TestGame.Click("LevelsPanel/HomeButton");
         Assert.Single(Object.FindObjectsOfType<SocialManager>());
-        SaveManager.Instance.Data.Gold = 500;
         TestGame.Click("MainPanel/ShopButton");
         Buy("Spearman");
         TestGame.Click("ShopPanel/HomeButton");
@@ -60,7 +60,6 @@ public class AchievementsTests
         {
             SaveManager.Instance.Data.Units[3 + i] = true;
         }
-        SaveManager.Instance.Data.Gold = 500;
         TestGame.Click("MainPanel/ShopButton");
         Buy("Spearman");
         Assert.Equal(100, PlayGames.Progress["ACHIEVEMENT_ID_UNLOCK_ONE_UNIT"]);
