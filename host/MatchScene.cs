@@ -90,6 +90,8 @@ public static class MatchScene
         PanelBtn("MultiplayerButton", main, "MULTIPLAYER", multiPanel);
         PanelBtn("ShopButton", main, "SHOP", shopPanel);
         PanelBtn("SettingsButton", main, "SETTINGS", settingsPanel);
+        Button achievements = Btn("AchievementsButton", main, "ACHIEVEMENTS");
+        On(achievements.onClick, achievements.gameObject.AddComponent<AchievementsButton>(), "ShowAchievements");
         BuildHelp(main, canvas);
 
         // The walkthrough opens with PLAY; once it is tapped, the campaign tutorial goes on in the
@@ -318,6 +320,8 @@ public static class MatchScene
         Set(shop, "_adsGoldReward", 100);
         Set(shop, "_loadingPanel", shopLoading);
         Set(menu, "_shop", shop);
+        // The shop's own ad button.
+        Btn("ShopAdButton", shopT, "WATCH AD", shop, "ShowAd");
         Set(Node("SocialManager").AddComponent<SocialManager>(), "_database", database);
         Node("PlayFabManager").AddComponent<PlayFabManager>();
     }

@@ -275,7 +275,7 @@ public static class Program
         }
     }
 
-    private static string Off(Selectable s) { return s.interactable ? "" : " (not interactable)"; }
+    private static string Off(Selectable s) { return s.IsInteractable() ? "" : " (not interactable)"; }
 
     // A text in another colour than the default white shows it (as RRGGBB), e.g. a highlighted row.
     private static string Tint(Graphic g)
