@@ -171,6 +171,11 @@ public static class MatchScene
         Set(ads, "_rewardText", Label("Reward", adsBtn.transform));
         On(adsBtn.onClick, ads, "ShowAd");
         GameObject shopLoading = Label("Loading", shopT, "LOADING STORE").gameObject;
+        // The no-ads offer, priced by the store once it answers.
+        Button noAdsBtn = Btn("NoAdsButton", shopT, "NO ADS");
+        IAPButton noAds = noAdsBtn.gameObject.AddComponent<IAPButton>();
+        Set(noAds, "_price", Label("Price", noAdsBtn.transform));
+        On(noAdsBtn.onClick, noAds, "BuyStringId");
         BackHome(shopT);
 
         // Settings panel: volumes and grid zoom, saved through SaveManager.
@@ -280,6 +285,8 @@ public static class MatchScene
         Set(shop, "_adsGoldReward", 100);
         Set(shop, "_loadingPanel", shopLoading);
         Set(menu, "_shop", shop);
+        Set(shop, "_noAdsButtons", new[] { noAds });
+        Btn("RestoreButton", shopT, "RESTORE PURCHASES", shop, "RestorePurchases");
         Set(Node("SocialManager").AddComponent<SocialManager>(), "_database", database);
         Node("PlayFabManager").AddComponent<PlayFabManager>();
     }
@@ -373,6 +380,28 @@ public static class MatchScene
         return s;
     }
 
+    // A shop card's stat panel: every stat, each holding for its help (StatHelp, in the database's
+    // Stats order). Knockback, area damage and life steal sit in rows that hide when zero.
+    private static StatsDisplayer ShopStats(GameObject go)
+    {
+        StatsDisplayer s = Stats(go);
+        Set(s, "_rate", Label("Rate", go.transform));
+        Set(s, "_range", Label("Range", go.transform));
+        Set(s, "_accuracy", Label("Accuracy", go.transform));
+        Set(s, "_knockback", Label("Knockback", Ui("KnockbackRow", go.transform).transform));
+        Set(s, "_areaDamage", Label("AreaDamage", Ui("AreaDamageRow", go.transform).transform));
+        Set(s, "_lifeSteal", Label("LifeSteal", Ui("LifeStealRow", go.transform).transform));
+        Image epic = Img("Epic", go.transform);
+        Label("Text", epic.transform, "EPIC");
+        Set(s, "_epicIcon", epic);
+        string[] helped = { "Speed", "Damage", "Rate", "Health", "Range", "Accuracy", "KnockbackRow/Knockback", "AreaDamageRow/AreaDamage", "Cost", "LifeStealRow/LifeSteal" };
+        for (int i = 0; i < helped.Length; i++)
+        {
+            Set(go.transform.Find(helped[i]).gameObject.AddComponent<StatHelp>(), "_stat", i);
+        }
+        return s;
+    }
+
     private static ShopButton ShopItem(string name, Transform parent)
     {
         GameObject go = Ui(name, parent);
@@ -382,7 +411,7 @@ public static class MatchScene
         Button buy = Btn("BuyButton", go.transform, null, s, "Buy");
         Set(s, "_price", Label("Price", buy.transform));
         Set(s, "_buyButton", buy);
-        Set(s, "_stats", Stats(Ui("Stats", go.transform)));
+        Set(s, "_stats", ShopStats(Ui("Stats", go.transform)));
         Btn("InfoButton", go.transform, "?", s, "Options");
         return s;
     }
@@ -397,11 +426,12 @@ public static class MatchScene
         Set(u, "_upgradeAmountText", Label("Amount", go.transform));
         var stars = new GameObject[3];
         for (int i = 0; i < stars.Length; i++) { stars[i] = Img("Star" + (i + 1), go.transform).gameObject; stars[i].SetActive(false); }
+        foreach (GameObject star in stars) { Label("Text", star.transform, "*"); }
         Set(u, "_upgradeStars", stars);
         Button buy = Btn("BuyButton", go.transform, null, u, "Buy");
         Set(u, "_upgradePriceText", Label("Price", buy.transform));
         Set(u, "_buyButton", buy);
-        Stats(Ui("Stats", go.transform));
+        ShopStats(Ui("Stats", go.transform));
         return u;
     }
 

@@ -120,7 +120,7 @@ public static class Program
 
     private static void Release()
     {
-        if (_held != null) { PointerInput.Up(_held); }
+        if (_held != null) { PointerInput.Release(_held); }
         _held = null;
     }
 

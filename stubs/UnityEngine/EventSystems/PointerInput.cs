@@ -37,6 +37,13 @@ namespace UnityEngine.EventSystems
             if (Reachable(go)) { ExecuteEvents.ExecuteHierarchy(go, Data(Where(go)), ExecuteEvents.pointerExitHandler); }
         }
 
+        // Letting go of a held press where it began: up, then click, as for a press that did not drag.
+        public static void Release(GameObject go)
+        {
+            Up(go);
+            if (Reachable(go)) { ExecuteEvents.ExecuteHierarchy(go, Data(Where(go)), ExecuteEvents.pointerClickHandler); }
+        }
+
         // Down, up, then click; a handler that disables the object on down or up stops the later events.
         public static void Click(GameObject go)
         {
