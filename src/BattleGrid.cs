@@ -375,7 +375,7 @@ public class BattleGrid : MonoBehaviour
             {
                 for (int i = 0; i < unitLevel + 1; i++)
                 {
-                    int math = Mathf.CeilToInt((MainMenu.Instance.Database.AttackLevels.Level(i) / 100f) * character.damage);
+                    int math = Mathf.CeilToInt(MainMenu.Instance.Database.AttackLevels.Level(i) * character.damage / 100f);
                     upgradeAmount += math;
                 }
             }
@@ -383,7 +383,7 @@ public class BattleGrid : MonoBehaviour
             {
                 for (int i = 0; i < unitLevel + 1; i++)
                 {
-                    int math = Mathf.CeilToInt((MainMenu.Instance.Database.HealthLevels.Level(i) / 100f) * character.lives);
+                    int math = Mathf.CeilToInt(MainMenu.Instance.Database.HealthLevels.Level(i) * character.lives / 100f);
                     upgradeAmount += math;
 
                 }
@@ -393,7 +393,7 @@ public class BattleGrid : MonoBehaviour
                 for (int i = 0; i < unitLevel + 1; i++)
                 {
                     // Based on the agent speed already taken from the slot.
-                    int math = Mathf.CeilToInt((MainMenu.Instance.Database.SpeedLevels.Level(i) / 100f) * (agent.speed));
+                    int math = Mathf.CeilToInt(MainMenu.Instance.Database.SpeedLevels.Level(i) * agent.speed / 100f);
                     upgradeAmount += math;
                 }
             }

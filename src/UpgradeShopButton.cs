@@ -51,7 +51,7 @@ public class UpgradeShopButton : MonoBehaviour
 
                 // Sums the bonus of every level from 0 through the current one, each rounded up on
                 // its own: damage 40 at 10% gives ceil(4.0) = 4.
-                int level1 = Mathf.CeilToInt(MainMenu.Instance.Database.AttackLevels.Level(i) / 100f * unit.damage);
+                int level1 = Mathf.CeilToInt(MainMenu.Instance.Database.AttackLevels.Level(i) * unit.damage / 100f);
                 allUpgrades += level1;
 
             }
@@ -65,7 +65,7 @@ public class UpgradeShopButton : MonoBehaviour
             for (int i = 0; i < level + 1; i++)
             {
 
-                int level1 = Mathf.CeilToInt(MainMenu.Instance.Database.HealthLevels.Level(i) / 100f * unit.lives);
+                int level1 = Mathf.CeilToInt(MainMenu.Instance.Database.HealthLevels.Level(i) * unit.lives / 100f);
                 allUpgrades += level1;
             }
             currentLevel = unit.lives;
@@ -77,14 +77,14 @@ public class UpgradeShopButton : MonoBehaviour
             for (int i = 0; i < level + 1; i++)
             {
 
-                int level1 = Mathf.CeilToInt(MainMenu.Instance.Database.SpeedLevels.Level(i) / 100f * _slot.speed);
+                int level1 = Mathf.CeilToInt(MainMenu.Instance.Database.SpeedLevels.Level(i) * _slot.speed / 100f);
                 allUpgrades += level1;
             }
             currentLevel = _slot.speed;
         }
 
         // Example: a next level of 15% on 200 lives gives 30, shown rounded up.
-        nextUpgrade = nextLevel / 100f * currentLevel;
+        nextUpgrade = nextLevel * currentLevel / 100f;
         // The price is a percentage of the unit's gold cost, truncated: 25% of 2,000 gives 500. A
         // unit whose upgrade type matches none of the branches costs 0.
         _price = (int)(unit.Gold * (price / 100f));

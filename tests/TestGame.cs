@@ -17,6 +17,9 @@ public static class TestGame
         PlayFab.PlayFabServer.Reset();
         PhotonTestPeer.ResetCloud();
         GameDatabase.Match = null;
+        // The store's controller is static in Shop, and a paid purchase is only ever this test's own.
+        typeof(Shop).GetField("_storeController", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
+        UnityEngine.Purchasing.FakeStore.NextPurchaseSucceeds = false;
         saveDir = saveDir ?? Directory.CreateTempSubdirectory("save").FullName;
         Environment.SetEnvironmentVariable("GAME_SAVE_DIR", saveDir);
         Program.Boot();
