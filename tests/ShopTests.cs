@@ -129,6 +129,8 @@ public class ShopTests
         TestGame.Click(button);
         Assert.Equal(after, TestGame.Saved(save, tag));
         Assert.Equal(stays, SceneKit.Find(button) != null);
+        // One upgrade card for each owned unit: the unit bought from the store gets exactly one.
+        Assert.Equal(SaveManager.Instance.Data.Units.Count(owned => owned), SceneKit.FindAll("Upgrades/UpgradeTemplate(Clone)").Count);
     }
 
     [Theory]
