@@ -190,6 +190,8 @@ public static class MatchScene
         Set(save, "_sfxSlider", sfxSlider);
         Set(save, "_sfxText", Label("SfxValue", settingsT));
         Set(save, "_zoomGrid", zoom);
+        // Opening the options restores their controls from the save.
+        On(main.Find("SettingsButton").GetComponent<Button>().onClick, save, "UpdateUI");
         BackHome(settingsT);
 
         // Multiplayer lobby.
@@ -220,6 +222,7 @@ public static class MatchScene
         On(currentFlag.onClick, flags, "SetActive", true);
         Set(menu, "_flagsPanel", flags);
         Set(menu, "_flagTemplate", flagTemplate);
+        BuildTeamColors(flags.transform, menu);
 
         // Rent/buy popup for a shop unit.
         GameObject rentGo = Ui("RentPanel", canvas, false);
@@ -314,6 +317,44 @@ public static class MatchScene
         Set(pager, "_nextButton", Sounding(Btn("Next", help.transform, ">", pager, "Next")).gameObject);
         Set(pager, "_closeButton", Sounding(Btn("Close", help.transform, "CLOSE", help, "SetActive", false)).gameObject);
         Sounding(Btn("HelpButton", main, "?", help, "SetActive", true));
+    }
+
+    // Under the flags: the team colour blocks, one a step of each gradient (whose alpha is
+    // ColorBlock's blend towards white), each sending its colour to MainMenu.SetTeamColor; and the
+    // colour picker's hue strip, whose colour the example receiver shows as hex (it needs the main
+    // camera).
+    private static void BuildTeamColors(Transform flags, MainMenu menu)
+    {
+        GameObject blocks = Ui("Colors", flags);
+        ColorBlocksBuilder builder = blocks.AddComponent<ColorBlocksBuilder>();
+        ColorBlock block = Img("ColorBlock", blocks.transform).gameObject.AddComponent<ColorBlock>();
+        var selected = new ColorBlock.ColorEvent();
+        selected.AddPersistentListener(menu.SetTeamColor);
+        Set(block, "_OnSelected", selected);
+        Set(builder, "_template", block);
+        Color[] hues = { Color.red, new Color(1, 1, 0), Color.green, Color.cyan, Color.blue, Color.magenta, Color.red };
+        Set(builder, "_colors", new[] { ColorGroup(hues, 6), ColorGroup(new[] { new Color(0, 0, 0), Color.white }, 4) });
+
+        GameObject picker = Ui("HuePicker", flags);
+        Ui<Draggable>("Hue", picker.transform).gameObject.AddComponent<ColorHuePicker>();
+        ((RectTransform)picker.transform.Find("Hue")).sizeDelta = new Vector2(100, 20);
+        Set(picker.AddComponent<ColorPicker>(), "_receiver", Ui<ExampleColorReceiver>("Hex", picker.transform).gameObject);
+        GameObject cam = Node("Main Camera");
+        cam.tag = "MainCamera";
+        cam.AddComponent<Camera>();
+    }
+
+    // A gradient through the colours at even steps, alpha 0 throughout.
+    private static ColorBlocksBuilder.ColorGroup ColorGroup(Color[] colors, int blocks)
+    {
+        var keys = new GradientColorKey[colors.Length];
+        for (int i = 0; i < colors.Length; i++) { keys[i] = new GradientColorKey(colors[i], i / (colors.Length - 1f)); }
+        var range = new Gradient();
+        range.SetKeys(keys, new[] { new GradientAlphaKey(0, 0) });
+        var group = new ColorBlocksBuilder.ColorGroup();
+        Set(group, "_colorsRange", range);
+        Set(group, "_blocks", blocks);
+        return group;
     }
 
     private static Button Sounding(Button b)

@@ -77,6 +77,7 @@ public static class Program
             case "axis": Input.SetAxis(arg, F(rest)); return true;
             case "button": Input.SetButton(arg, rest == "down"); return true;
             case "wait": EngineLoop.Run(F(arg)); return false;
+            case "mixer": Mixer(arg); return false;
             default: return Other(w[0], arg, rest);
         }
     }
@@ -185,7 +186,20 @@ public static class Program
             {
                 Console.WriteLine("text    " + path + " \"" + text.text + "\"" + Tint(text));
             }
+            else if (go.GetComponent<Image>() is Image image && image.sprite == null && image.color != Color.white)
+            {
+                // A swatch: an image shown by its colour alone (team colour, colour blocks).
+                Console.WriteLine("image   " + path + Tint(image));
+            }
         }
+        foreach (string label in GUI.Labels) { Console.WriteLine("label   \"" + label + "\""); }
+    }
+
+    // An exposed parameter of the game's audio mixer, as the mixer window shows it.
+    private static void Mixer(string name)
+    {
+        bool set = Resources.Load<GameSetup>("GameSetup").Mixer.GetFloat(name ?? "", out float value);
+        Console.WriteLine("mixer   " + name + (set ? " = " + value.ToString(CultureInfo.InvariantCulture) + " dB" : " not set"));
     }
 
     private static string Off(Selectable s) { return s.interactable ? "" : " (not interactable)"; }

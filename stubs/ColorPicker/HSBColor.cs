@@ -1,6 +1,6 @@
 // Stand-in for the colour picker's HSBColor: hue, saturation, brightness and alpha, each 0..1, with
-// the conversion to Color. No receiver of ColorHuePicker's messages is written: nothing in
-// the scripts sends it SetColor or OnDrag.
+// the conversion to Color. The receivers of ColorHuePicker's messages are ColorPicker and Draggable
+// beside it.
 using UnityEngine;
 
 public struct HSBColor

@@ -39,6 +39,8 @@ namespace UnityEngine
                 Coroutines.Resume(false);
                 Invokes.Run();
                 ForEachLive("LateUpdate");
+                GUI.Labels.Clear();
+                ForEachLive("OnGUI");
                 SceneManagement.SceneManager.TickAsync();
                 Coroutines.Resume(true);
                 FlushDestroys(false);

@@ -184,9 +184,11 @@ namespace UnityEngine
         public static void DrawWireCube(Vector3 center, Vector3 size) { }
     }
 
-    // Immediate-mode GUI: there is no screen to draw on.
+    // Immediate-mode GUI: there is no screen to draw on, so the labels of the last OnGUI pass are
+    // kept for the host to list.
     public static class GUI
     {
-        public static void Label(Rect position, string text) { }
+        public static readonly List<string> Labels = new List<string>();
+        public static void Label(Rect position, string text) { Labels.Add(text); }
     }
 }
