@@ -38,6 +38,37 @@ public static class BattleScene
         }
     }
 
+    // Area mode's grid of trigger cells over the field, with the rings the editor would have cached.
+    private const int FieldCells = 8;
+    private const float CellSize = 10f;
+
+    private static void Field(Transform parent)
+    {
+        FieldManager field = Node("FieldManager", parent).AddComponent<FieldManager>();
+        var grid = new FieldManager.GridPair[FieldCells];
+        var areas = new List<FieldArea>();
+        for (int x = 0; x < FieldCells; x++)
+        {
+            grid[x] = new FieldManager.GridPair { Pairs = new FieldArea[FieldCells] };
+            for (int y = 0; y < FieldCells; y++)
+            {
+                GameObject cell = Node("Area" + x + "_" + y, field.transform);
+                cell.transform.position = new Vector3((x + 0.5f - FieldCells / 2f) * CellSize, 0, (y + 0.5f - FieldCells / 2f) * CellSize);
+                BoxCollider box = cell.AddComponent<BoxCollider>();
+                box.isTrigger = true;
+                box.size = new Vector3(CellSize, CellSize, CellSize);
+                FieldArea area = cell.AddComponent<FieldArea>();
+                area.Id = new Vector2(x, y);
+                area.FieldManager = field;
+                grid[x].Pairs[y] = area;
+                areas.Add(area);
+            }
+        }
+        field.AreaGrid = grid;
+        field.Areas = areas.ToArray();
+        foreach (FieldArea area in areas) { area.CacheLevels(); }
+    }
+
     public static void Build()
     {
         GameSetup setup = Resources.Load<GameSetup>("GameSetup");
@@ -90,6 +121,8 @@ public static class BattleScene
         Set(manager, "_meshBakerEnemy", Baker("MeshBakerEnemy", managerGo.transform));
         Set(manager, "_tapUnitStep", 1);
         Set(manager, "_tapOnUnit", new TutorialManager.Tutorial.TargetType(null, 2f, "Tap one of your units to watch the battle through its eyes.", TutorialManager.Tutorial.TargetType.descriptionPosition.Top, false));
+
+        Field(managerGo.transform);
 
         GameObject audioGo = Node("ManagerAudio");
         audioGo.AddComponent<AudioSource>().loop = true;
@@ -237,6 +270,7 @@ public static class BattleScene
         go.AddComponent<CanvasGroup>();
         TutorialManager manager = go.AddComponent<TutorialManager>();
         Ui<TutorialTarget>("Target", go.transform).gameObject.AddComponent<Image>();
+        Set(go.GetComponentInChildren<TutorialTarget>(), "_speed", 4f);
         Set(manager, "_description", Label("Description", go.transform));
         Set(manager, "_foreground", Img("Foreground", go.transform));
 
@@ -246,17 +280,27 @@ public static class BattleScene
         Set(tutorial, "_targets", new List<TutorialManager.Tutorial.TargetType>
         {
             Step("Your army fights on its own: it seeks out the enemy and attacks."),
-            Step("You are looking through your unit's eyes. Tap to go on with the battle."),
+            Step("You are looking through your unit's eyes; the battle waits. Tap to go on."),
         });
         var onContinue = new TutorialManager.Tutorial.TutorialEvent();
         onContinue.AddPersistentListener(ui.TutorialListener);
         var onFinish = new TutorialManager.Tutorial.TutorialEvent();
         On(onFinish, ui, "Pause", false);
         onFinish.AddPersistentListener(ui.AddFinishedTutorial);
-        Set(tutorial, "_onStart", new TutorialManager.Tutorial.TutorialEvent());
+        // Taps on units wait for the tap-on-unit step (Manager.TutorialListener enables them).
+        var onStart = new TutorialManager.Tutorial.TutorialEvent();
+        On(onStart, ui, "EnableClicks", false);
+        Set(tutorial, "_onStart", onStart);
         Set(tutorial, "_onContinue", onContinue);
         Set(tutorial, "_onFinish", onFinish);
         Set(manager, "_tutorials", new[] { tutorial });
+
+        // The first-person view's exit button adds its own step after the view's, once it first
+        // shows in a running tutorial.
+        TutorialStep exitStep = canvas.Find("Game panel/ExitFPS").gameObject.AddComponent<TutorialStep>();
+        Set(exitStep, "_onlyAfterStarted", true);
+        Set(exitStep, "_stepNumber", 3);
+        Set(exitStep, "_step", new TutorialManager.Tutorial.TargetType(exitStep.transform, 1f, "Tap EXIT to go back to the sky view.", TutorialManager.Tutorial.TargetType.descriptionPosition.Top, true));
     }
 
     private static TutorialManager.Tutorial.TargetType Step(string text)

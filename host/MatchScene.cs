@@ -13,6 +13,8 @@ public static class MatchScene
     public const int SlotCount = 15;
     // The one menu tutorial: the level list and the grid insert their steps into it.
     public const int TutorialId = 1;
+    // The walkthrough's opening tutorial (PLAY), list index 0, which MainMenu.StartTutorial starts.
+    public const int WelcomeTutorialId = 3;
 
     public static void Build()
     {
@@ -28,6 +30,8 @@ public static class MatchScene
         tutorialGo.AddComponent<CanvasGroup>();
         TutorialManager tutorial = tutorialGo.AddComponent<TutorialManager>();
         Ui<TutorialTarget>("Target", tutorialGo.transform).gameObject.AddComponent<Image>();
+        // The highlight slides onto a target in a quarter second.
+        Set(tutorialGo.GetComponentInChildren<TutorialTarget>(), "_speed", 4f);
         Set(tutorial, "_description", Label("Description", tutorialGo.transform));
         Set(tutorial, "_foreground", Img("Foreground", tutorialGo.transform));
 
@@ -44,13 +48,15 @@ public static class MatchScene
         var tutorialData = new TutorialManager.Tutorial();
         Set(tutorialData, "_name", "Campaign");
         Set(tutorialData, "_id", TutorialId);
-        Set(tutorialData, "_targets", new System.Collections.Generic.List<TutorialManager.Tutorial.TargetType>());
+        // Its own step is a grid cell (added below); LevelsUI inserts the first level at 0 and GridUI
+        // the first unit at 1.
+        var campaignSteps = new System.Collections.Generic.List<TutorialManager.Tutorial.TargetType>();
+        Set(tutorialData, "_targets", campaignSteps);
         Set(tutorialData, "_onStart", new TutorialManager.Tutorial.TutorialEvent());
         Set(tutorialData, "_onContinue", new TutorialManager.Tutorial.TutorialEvent());
         var onFinish = new TutorialManager.Tutorial.TutorialEvent();
         onFinish.AddPersistentListener(save.AddFinishedTutorial);
         Set(tutorialData, "_onFinish", onFinish);
-        Set(tutorial, "_tutorials", new[] { tutorialData });
 
         // Main menu and its panels.
         GameObject menuGo = Ui("MainMenu", canvas);
@@ -75,6 +81,7 @@ public static class MatchScene
         Set(menu, "_UISound", Clip("Click"));
         Set(menu, "_unitSlotSound", Clip("Slot"));
         Set(menu, "_purchaseSound", Clip("Purchase"));
+        Set(menu, "_debugMenu", Resources.MakeAsset(() => DebugPanel(setup)));
 
         // Main panel: the menu's doors.
         Transform main = mainPanel.transform;
@@ -83,7 +90,23 @@ public static class MatchScene
         PanelBtn("MultiplayerButton", main, "MULTIPLAYER", multiPanel);
         PanelBtn("ShopButton", main, "SHOP", shopPanel);
         PanelBtn("SettingsButton", main, "SETTINGS", settingsPanel);
+        Button achievements = Btn("AchievementsButton", main, "ACHIEVEMENTS");
+        On(achievements.onClick, achievements.gameObject.AddComponent<AchievementsButton>(), "ShowAchievements");
         BuildHelp(main, canvas);
+
+        // The walkthrough opens with PLAY; once it is tapped, the campaign tutorial goes on in the
+        // levels panel.
+        var welcome = new TutorialManager.Tutorial();
+        Set(welcome, "_name", "Welcome");
+        Set(welcome, "_id", WelcomeTutorialId);
+        Set(welcome, "_targets", new System.Collections.Generic.List<TutorialManager.Tutorial.TargetType> { Step(main.Find("PlayButton"), "Welcome, commander! Tap PLAY to choose a battle.") });
+        Set(welcome, "_onStart", new TutorialManager.Tutorial.TutorialEvent());
+        Set(welcome, "_onContinue", new TutorialManager.Tutorial.TutorialEvent());
+        var welcomeFinish = new TutorialManager.Tutorial.TutorialEvent();
+        welcomeFinish.AddPersistentListener(save.AddFinishedTutorial);
+        On(welcomeFinish, menu, "StartTutorial", 1);
+        Set(welcome, "_onFinish", welcomeFinish);
+        Set(tutorial, "_tutorials", new[] { welcome, tutorialData });
 
         // Levels panel.
         Transform levels = levelsPanel.transform;
@@ -127,6 +150,7 @@ public static class MatchScene
         GameObject grid = Ui("Grid", formation);
         grid.AddComponent<Animator>();
         GridSlotButton[] gridIcons = Slots(grid.transform, "Set");
+        campaignSteps.Add(Step(gridIcons[2].transform, "Tap a cell of the grid to place the unit there."));
         Slider cost = Sld("CostSlider", formation);
         Text costText = Label("CostText", formation);
         MatchMenuPanel unitMenu = UnitMenu(formation, false, out GridUIUnitButton unitTemplate);
@@ -172,6 +196,11 @@ public static class MatchScene
         Set(ads, "_rewardText", Label("Reward", adsBtn.transform));
         On(adsBtn.onClick, ads, "ShowAd");
         GameObject shopLoading = Label("Loading", shopT, "LOADING STORE").gameObject;
+        // The no-ads offer, priced by the store once it answers.
+        Button noAdsBtn = Btn("NoAdsButton", shopT, "NO ADS");
+        IAPButton noAds = noAdsBtn.gameObject.AddComponent<IAPButton>();
+        Set(noAds, "_price", Label("Price", noAdsBtn.transform));
+        On(noAdsBtn.onClick, noAds, "BuyStringId");
         // The store's restore button is for iOS only.
         Btn("RestoreButton", shopT, "RESTORE").gameObject.AddComponent<DestroyIfNotIOS>();
         BackHome(shopT);
@@ -189,6 +218,8 @@ public static class MatchScene
         Set(save, "_sfxSlider", sfxSlider);
         Set(save, "_sfxText", Label("SfxValue", settingsT));
         Set(save, "_zoomGrid", zoom);
+        // Opening the options restores their controls from the save.
+        On(main.Find("SettingsButton").GetComponent<Button>().onClick, save, "UpdateUI");
         BackHome(settingsT);
 
         // Multiplayer lobby.
@@ -217,8 +248,11 @@ public static class MatchScene
         On(flagBtn.onClick, flags, "SetActive", false);
         Btn("CloseButton", flags.transform, "X", flags, "SetActive", false);
         On(currentFlag.onClick, flags, "SetActive", true);
+        // MainMenu.Start clicks the flag on the first launch only: that starts the walkthrough.
+        On(currentFlag.onClick, menu, "StartTutorial", false);
         Set(menu, "_flagsPanel", flags);
         Set(menu, "_flagTemplate", flagTemplate);
+        BuildTeamColors(flags.transform, menu);
 
         // Rent/buy popup for a shop unit.
         GameObject rentGo = Ui("RentPanel", canvas, false);
@@ -267,7 +301,7 @@ public static class MatchScene
         Set(gridUI, "_customSceneText", sceneName);
         Set(gridUI, "_tutorialId", TutorialId);
         Set(gridUI, "_stepNumber", 1);
-        Set(gridUI, "_tutorialStep", Step("Pick a unit, then tap the grid"));
+        Set(gridUI, "_tutorialStep", Step("Tap a unit to pick it for your army."));
         unitMenu.gridUI = gridUI;
         foreach (MatchMenuPanel m in customT.GetComponentsInChildren<MatchMenuPanel>(true)) { m.gridUI = gridUI; }
         On(singleRight.transform.Find("StartButton").GetComponent<Button>().onClick, gridUI, "StartBattle");
@@ -294,6 +328,10 @@ public static class MatchScene
         Set(shop, "_adsGoldReward", 100);
         Set(shop, "_loadingPanel", shopLoading);
         Set(menu, "_shop", shop);
+        // The shop's own ad button.
+        Btn("ShopAdButton", shopT, "WATCH AD", shop, "ShowAd");
+        Set(shop, "_noAdsButtons", new[] { noAds });
+        On(shopT.Find("RestoreButton").GetComponent<Button>().onClick, shop, "RestorePurchases");
         Set(Node("SocialManager").AddComponent<SocialManager>(), "_database", database);
         Node("PlayFabManager").AddComponent<PlayFabManager>();
     }
@@ -315,12 +353,107 @@ public static class MatchScene
         Sounding(Btn("HelpButton", main, "?", help, "SetActive", true));
     }
 
+    // Under the flags: the team colour blocks, one a step of each gradient (whose alpha is
+    // ColorBlock's blend towards white), each sending its colour to MainMenu.SetTeamColor; and the
+    // colour picker's hue strip, whose colour the example receiver shows as hex (it needs the main
+    // camera).
+    private static void BuildTeamColors(Transform flags, MainMenu menu)
+    {
+        GameObject blocks = Ui("Colors", flags);
+        ColorBlocksBuilder builder = blocks.AddComponent<ColorBlocksBuilder>();
+        ColorBlock block = Img("ColorBlock", blocks.transform).gameObject.AddComponent<ColorBlock>();
+        var selected = new ColorBlock.ColorEvent();
+        selected.AddPersistentListener(menu.SetTeamColor);
+        Set(block, "_OnSelected", selected);
+        Set(builder, "_template", block);
+        Color[] hues = { Color.red, new Color(1, 1, 0), Color.green, Color.cyan, Color.blue, Color.magenta, Color.red };
+        Set(builder, "_colors", new[] { ColorGroup(hues, 6), ColorGroup(new[] { new Color(0, 0, 0), Color.white }, 4) });
+
+        GameObject picker = Ui("HuePicker", flags);
+        Ui<Draggable>("Hue", picker.transform).gameObject.AddComponent<ColorHuePicker>();
+        ((RectTransform)picker.transform.Find("Hue")).sizeDelta = new Vector2(100, 20);
+        Set(picker.AddComponent<ColorPicker>(), "_receiver", Ui<ExampleColorReceiver>("Hex", picker.transform).gameObject);
+        GameObject cam = Node("Main Camera");
+        cam.tag = "MainCamera";
+        cam.AddComponent<Camera>();
+    }
+
+    // A gradient through the colours at even steps, alpha 0 throughout.
+    private static ColorBlocksBuilder.ColorGroup ColorGroup(Color[] colors, int blocks)
+    {
+        var keys = new GradientColorKey[colors.Length];
+        for (int i = 0; i < colors.Length; i++) { keys[i] = new GradientColorKey(colors[i], i / (colors.Length - 1f)); }
+        var range = new Gradient();
+        range.SetKeys(keys, new[] { new GradientAlphaKey(0, 0) });
+        var group = new ColorBlocksBuilder.ColorGroup();
+        Set(group, "_colorsRange", range);
+        Set(group, "_blocks", blocks);
+        return group;
+    }
+
     private static Button Sounding(Button b)
     {
         UIEvent e = b.gameObject.AddComponent<UIEvent>();
         Set(e, "_audio", Clip("Click"));
         On(b.onClick, e, "PlayAudio");
         return b;
+    }
+
+    // The in-game options prefab: a panel slid in from the left edge by dragging its handle.
+    private static DebugMenu DebugPanel(GameSetup setup)
+    {
+        GameObject go = Ui("DebugMenu", null);
+        go.AddComponent<Canvas>();
+        DebugMenu d = go.AddComponent<DebugMenu>();
+        RectTransform c = (RectTransform)Ui("Container", go.transform).transform;
+        c.anchoredPosition = new Vector2(-400, 0);
+        Img("Handle", c).gameObject.AddComponent<DebugMenuDragger>();
+        Set(d, "_container", c);
+        Set(d, "_maxLeft", -400f);
+        Set(d, "_maxRight", 0f);
+        Set(d, "_autoOpenDelta", 5f);
+        Set(d, "_autoOpenSpeed", 60f);
+        Set(d, "_minOpenSpeed", 20f);
+        Set(d, "_setup", setup);
+        Set(d, "_unitControlling", DebugToggle("UnitControl", c, d.UnitControl));
+        Set(d, "_areaMode", DebugToggle("AreaMode", c, d.AraMode));
+        Set(d, "_shadows", DebugToggle("DisableShadows", c, d.Shadows));
+        Set(d, "_animators", DebugToggle("DisableAnimators", c, d.Animators));
+        Set(d, "_targetKill", DebugToggle("TargetKill", c, d.TargetKill));
+        DebugToggle("ShowFPS", c, d.DisplayFPS);
+        Set(d, "_cloneAmount", DebugSlider("CloneAmount", c, 0, 10, d.CloneAmount));
+        Set(d, "_targetFrequency", DebugSlider("TargetFrequency", c, 0.1f, 2, d.TargetFrequency));
+        Set(d, "_framerate", DebugSlider("FrameRate", c, 10, 60, d.FrameRate));
+        Set(d, "_resolution", DebugSlider("Resolution", c, 0.25f, 1, d.SetResolution));
+        Btn("ReloadButton", c, "RELOAD", d, "ReloadScene");
+        Btn("UnloadButton", c, "UNLOAD", d, "UnloadAssets");
+        Text fpsText = Label("FPS", go.transform);
+        FPSCounter fps = fpsText.gameObject.AddComponent<FPSCounter>();
+        var colors = new Gradient();
+        colors.SetKeys(new[] { new GradientColorKey(Color.red, 0), new GradientColorKey(Color.green, 1) }, new[] { new GradientAlphaKey(1, 0) });
+        Set(fps, "_text", fpsText);
+        Set(fps, "_colors", colors);
+        Set(d, "_fps", fpsText.gameObject);
+        return d;
+    }
+
+    private static Toggle DebugToggle(string name, Transform parent, UnityEngine.Events.UnityAction<bool> wrapper)
+    {
+        Toggle t = Tgl(name, parent, name.ToUpper());
+        t.onValueChanged.AddPersistentListener(wrapper);
+        return t;
+    }
+
+    // A slider with its value label following it.
+    private static Slider DebugSlider(string name, Transform parent, float min, float max, UnityEngine.Events.UnityAction<float> wrapper)
+    {
+        Slider s = Sld(name, parent);
+        s.minValue = min;
+        s.maxValue = max;
+        s.wholeNumbers = max > 2;
+        s.onValueChanged.AddPersistentListener(wrapper);
+        Label("Value", s.transform).gameObject.AddComponent<SliderText>();
+        return s;
     }
 
     private static UIPanel Panel(string name, Transform parent, bool openByDefault = false)
@@ -350,6 +483,11 @@ public static class MatchScene
     private static TutorialManager.Tutorial.TargetType Step(string text)
     {
         return new TutorialManager.Tutorial.TargetType(null, 1f, text, TutorialManager.Tutorial.TargetType.descriptionPosition.Bottom, true);
+    }
+
+    private static TutorialManager.Tutorial.TargetType Step(Transform target, string text)
+    {
+        return new TutorialManager.Tutorial.TargetType(target, 1f, text, TutorialManager.Tutorial.TargetType.descriptionPosition.Bottom, true);
     }
 
     // SlotCount cells "Slot0".."Slot14", each a Button calling GridSlotButton.<method>.
@@ -412,6 +550,28 @@ public static class MatchScene
         return s;
     }
 
+    // A shop card's stat panel: every stat, each holding for its help (StatHelp, in the database's
+    // Stats order). Knockback, area damage and life steal sit in rows that hide when zero.
+    private static StatsDisplayer ShopStats(GameObject go)
+    {
+        StatsDisplayer s = Stats(go);
+        Set(s, "_rate", Label("Rate", go.transform));
+        Set(s, "_range", Label("Range", go.transform));
+        Set(s, "_accuracy", Label("Accuracy", go.transform));
+        Set(s, "_knockback", Label("Knockback", Ui("KnockbackRow", go.transform).transform));
+        Set(s, "_areaDamage", Label("AreaDamage", Ui("AreaDamageRow", go.transform).transform));
+        Set(s, "_lifeSteal", Label("LifeSteal", Ui("LifeStealRow", go.transform).transform));
+        Image epic = Img("Epic", go.transform);
+        Label("Text", epic.transform, "EPIC");
+        Set(s, "_epicIcon", epic);
+        string[] helped = { "Speed", "Damage", "Rate", "Health", "Range", "Accuracy", "KnockbackRow/Knockback", "AreaDamageRow/AreaDamage", "Cost", "LifeStealRow/LifeSteal" };
+        for (int i = 0; i < helped.Length; i++)
+        {
+            Set(go.transform.Find(helped[i]).gameObject.AddComponent<StatHelp>(), "_stat", i);
+        }
+        return s;
+    }
+
     private static ShopButton ShopItem(string name, Transform parent)
     {
         GameObject go = Ui(name, parent);
@@ -421,7 +581,7 @@ public static class MatchScene
         Button buy = Btn("BuyButton", go.transform, null, s, "Buy");
         Set(s, "_price", Label("Price", buy.transform));
         Set(s, "_buyButton", buy);
-        Set(s, "_stats", Stats(Ui("Stats", go.transform)));
+        Set(s, "_stats", ShopStats(Ui("Stats", go.transform)));
         Btn("InfoButton", go.transform, "?", s, "Options");
         return s;
     }
@@ -436,11 +596,12 @@ public static class MatchScene
         Set(u, "_upgradeAmountText", Label("Amount", go.transform));
         var stars = new GameObject[3];
         for (int i = 0; i < stars.Length; i++) { stars[i] = Img("Star" + (i + 1), go.transform).gameObject; stars[i].SetActive(false); }
+        foreach (GameObject star in stars) { Label("Text", star.transform, "*"); }
         Set(u, "_upgradeStars", stars);
         Button buy = Btn("BuyButton", go.transform, null, u, "Buy");
         Set(u, "_upgradePriceText", Label("Price", buy.transform));
         Set(u, "_buyButton", buy);
-        Stats(Ui("Stats", go.transform));
+        ShopStats(Ui("Stats", go.transform));
         return u;
     }
 
@@ -519,6 +680,7 @@ public static class MatchScene
         m.bettingWindow = Ui("BettingWindow", p);
         m.bettingSlider = Sld("BetSlider", m.bettingWindow.transform);
         m.bettingSlider.wholeNumbers = true;
+        m.bettingSlider.minValue = 1;
         On(m.bettingSlider.onValueChanged, m, "OnSliderChanged");
         m.bettingText = Label("BetAmount", m.bettingWindow.transform);
         Btn("PlaceBetButton", m.bettingWindow.transform, "BET", m, "OnBettingPressed");
@@ -542,6 +704,7 @@ public static class MatchScene
         friend.friendName = Label("Name", friendGo.transform);
         friend.inviteButton = Btn("InviteButton", friendGo.transform, "INVITE", friend, "Invite");
         friend.waitingImage = Img("Waiting", friendGo.transform);
+        Label("Text", friend.waitingImage.transform, "WAITING");
         viewer.friendPrefab = friend;
         GameObject finderGo = Ui("FriendFinder", p, false);
         FriendFinder finder = finderGo.AddComponent<FriendFinder>();
@@ -549,7 +712,11 @@ public static class MatchScene
         finder.errorMessage = Label("Error", finderGo.transform);
         finder.okButton = Btn("OkButton", finderGo.transform, "ADD", finder, "OnNicknameEntered");
         finder.viewer = viewer;
-        Btn("AddFriendButton", friendsGo.transform, "ADD FRIEND", finderGo, "SetActive", true);
+        // The finder takes the list's place; a found friend brings the list back (FriendFinder), as does closing.
+        Button addFriend = Btn("AddFriendButton", friendsGo.transform, "ADD FRIEND", finderGo, "SetActive", true);
+        On(addFriend.onClick, friendsGo, "SetActive", false);
+        Button closeFinder = Btn("CloseButton", finderGo.transform, "X", finderGo, "SetActive", false);
+        On(closeFinder.onClick, friendsGo, "SetActive", true);
         Btn("CloseButton", friendsGo.transform, "X", friendsGo, "SetActive", false);
         m.friendListViewer = viewer;
         Btn("FriendsButton", p, "FRIENDS", friendsGo, "SetActive", true);
@@ -565,11 +732,14 @@ public static class MatchScene
         board.scrollRect = Ui<ScrollRect>("Scroll", boardGo.transform);
         board.viewoport = (RectTransform)Ui("Viewport", board.scrollRect.transform).transform;
         board.contentPanel = (RectTransform)Ui("Content", board.viewoport).transform;
+        // Ten rows fit in the view, which the around-player scroll reckons with.
+        board.viewoport.sizeDelta = new Vector2(600, 400);
         GameObject entryGo = Ui("EntryTemplate", board.contentPanel);
         LeaderboardEntry entry = entryGo.AddComponent<LeaderboardEntry>();
         entry.nameText = Label("Name", entryGo.transform);
         entry.scoreText = Label("Score", entryGo.transform);
         entry.rectTransform = (RectTransform)entryGo.transform;
+        entry.rectTransform.sizeDelta = new Vector2(600, 40);
         board.entryPrefab = entry;
         Btn("CloseButton", boardGo.transform, "X", boardGo, "SetActive", false);
         m.leaderboard = boardGo;
