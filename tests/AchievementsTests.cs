@@ -45,13 +45,13 @@ public class AchievementsTests
         Buy("Spearman");
         TestGame.Click("ShopPanel/HomeButton");
         TestGame.Click("MainPanel/AchievementsButton");
-        Assert.Equal(new[] { "achievement_level_1: 100%", "ACHIEVEMENT_ID_UNLOCK_ONE_UNIT: 100%", "ACHIEVEMENT_ID_UNLOCK_10_UNITS: 10%", "ACHIEVEMENT_ID_UNLOCK_ALL_UNITS: 37.5%" }, PlayGames.ShownAchievements);
+        Assert.Equal(new[] { "achievement_level_1: 100%", "ACHIEVEMENT_ID_UNLOCK_ONE_UNIT: 100%", "ACHIEVEMENT_ID_UNLOCK_10_UNITS: 10%", "ACHIEVEMENT_ID_UNLOCK_ALL_UNITS: 13.6%" }, PlayGames.ShownAchievements);
     }
 
-    // Two units are unlocked at start and eight exist; the units past the first three are owned beforehand.
+    // Two units are unlocked at start and twenty-two exist; the units past the first three are owned beforehand.
     [Theory]
-    [InlineData(0, 10, 37.5)]
-    [InlineData(5, 60, 100)]
+    [InlineData(0, 10, 300.0 / 22)]
+    [InlineData(5, 60, 800.0 / 22)]
     public void UnitProgressLeavesOutTheStartingUnits(int ownedBefore, double tenUnits, double allUnits)
     {
         TestGame.Launch();

@@ -54,7 +54,7 @@ public class ShopTests
         }
         Assert.Equal((gold - 500).ToString(), TestGame.Saved(save, "Gold"));
         Assert.Equal((gold - 500).ToString(), TestGame.Text("GoldText"));
-        Assert.Equal("[true,true,true,false,false,false,false,false]", TestGame.Saved(save, "Units"));
+        Assert.Equal("[true,true,true,false,false,false,false,false,false,false,false,false,false,false,false,false,false,false,false,false,false,false]", TestGame.Saved(save, "Units"));
         Assert.False(Card("Units/UnitTemplate(Clone)", "Spearman").Find("BuyButton").gameObject.activeSelf);
         Assert.NotNull(Card("Upgrades/UpgradeTemplate(Clone)", "Spearman"));
         TestGame.Click("ShopPanel/HomeButton");
@@ -111,7 +111,7 @@ public class ShopTests
     [Theory]
     [InlineData("GoldPacks/IAPTemplate(Clone)", "Gold", "0", "1000", true)]
     [InlineData("ShopPanel/NoAdsButton", "NoAds", "false", "true", false)]
-    [InlineData("RentPanel/BuyIAPButton", "Units", "[true,true,false,false,false,false,false,false]", "[true,true,true,false,false,false,false,false]", false)]
+    [InlineData("RentPanel/BuyIAPButton", "Units", "[true,true,false,false,false,false,false,false,false,false,false,false,false,false,false,false,false,false,false,false,false,false]", "[true,true,true,false,false,false,false,false,false,false,false,false,false,false,false,false,false,false,false,false,false,false]", false)]
     public void StoreAnswersUnpaidAndGrantsOnlyAPaidPurchase(string button, string tag, string before, string after, bool stays)
     {
         string save = OpenShop(0);
