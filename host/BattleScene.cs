@@ -110,6 +110,11 @@ public static class BattleScene
         Btn("Resume", pausePanel.transform, "RESUME", ui, "Pause", false);
         On(pausePanel.transform.Find("Resume").GetComponent<Button>().onClick, pausePanel, "SetActive", false);
         Btn("Quit", pausePanel.transform, "LEVELS", ui, "LevelsMenu");
+        // The free camera toggle, the restart and the quit of the game.
+        Btn("Fly", game, "FLY", ui, "FlyMode");
+        Button restart = Btn("Restart", pausePanel.transform, "RESTART", ui, "Pause", false);
+        On(restart.onClick, ui, "RestartScene");
+        Btn("ExitGame", pausePanel.transform, "QUIT GAME", manager, "endGame");
 
         // Result panels, found by name and hidden by Manager.Start.
         var gold = new List<Text>();

@@ -163,6 +163,15 @@ public static class Prefabs
             Set(auto, "_disableTime", 0.1f);
             Set(a, "_trail", trail);
         }
+        // Rifles aim down sights: Fire2 moves the first-person camera onto this anchor.
+        if (m.Weapon == "Rifle")
+        {
+            Transform sight = Node("ScopeCamera", fps).transform;
+            sight.localPosition = new Vector3(0, 0, 0.4f);
+            Scoper scoper = go.AddComponent<Scoper>();
+            Set(scoper, "_cameraContainer", sight);
+            Set(c, "_scoper", scoper);
+        }
         return go;
     }
 
@@ -231,12 +240,12 @@ public static class Prefabs
         return go;
     }
 
-    // Strikes every enemy once a second for 5 seconds.
+    // Strikes every enemy once a second for 5 seconds: 100 in all.
     private static GameObject GlobalDamage()
     {
         GameObject go = Special("GlobalDamage", "SpecialMeteor#DD4422");
         GlobalDamage g = go.AddComponent<GlobalDamage>();
-        Set(g, "_damage", 15);
+        Set(g, "_damage", 20);
         Set(g, "_rate", 1f);
         Set(g, "_targetTeam", global::GlobalDamage.targetTeam.Enemy);
         go.AddComponent<destroyMe>().deathtimer = 5.5f;

@@ -73,6 +73,7 @@ public static class Program
             case "axis": Input.SetAxis(arg, F(rest)); return true;
             case "button": Input.SetButton(arg, rest == "down"); return true;
             case "wait": EngineLoop.Run(F(arg)); return false;
+            case "units": Units(); return false;
             default: return Other(w[0], arg, rest);
         }
     }
@@ -173,6 +174,18 @@ public static class Program
             else if (text != null && text.enabled && !(go.transform.parent != null && go.transform.parent.GetComponent<InputField>() != null))
             {
                 Console.WriteLine("text    " + path + " \"" + text.text + "\"");
+            }
+        }
+    }
+
+    // The living units of a battle: team tag, name, position and lives.
+    private static void Units()
+    {
+        foreach (Character c in UnityEngine.Object.FindObjectsOfType<Character>())
+        {
+            if (!c.Dead && c.gameObject.activeInHierarchy)
+            {
+                Console.WriteLine("unit    " + c.tag + " " + c.name + " at " + c.Position + " lives " + c.lives.ToString(CultureInfo.InvariantCulture));
             }
         }
     }
