@@ -178,14 +178,14 @@ public static class Program
         }
     }
 
-    // The living units of a battle: team tag, name, position and lives.
+    // The living units of a battle: team tag, name, position, lives, and whether the player controls it.
     private static void Units()
     {
         foreach (Character c in UnityEngine.Object.FindObjectsOfType<Character>())
         {
             if (!c.Dead && c.gameObject.activeInHierarchy)
             {
-                Console.WriteLine("unit    " + c.tag + " " + c.name + " at " + c.Position + " lives " + c.lives.ToString(CultureInfo.InvariantCulture));
+                Console.WriteLine("unit    " + c.tag + " " + c.name + " at " + c.Position + " lives " + c.lives.ToString(CultureInfo.InvariantCulture) + (c.Controlled ? " (controlled)" : ""));
             }
         }
     }
