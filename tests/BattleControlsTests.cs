@@ -11,6 +11,9 @@ public class BattleControlsTests
     private static void StartBattle(Special special = null)
     {
         TestGame.Launch();
+        // A player who has played before: the battle's tutorial is finished.
+        SaveManager.Instance.Data.FinishedTutorials.Add(BattleScene.TutorialId);
+        SaveManager.Instance.Save();
         TestGame.Click("CloseButton");
         GameDatabase.Match.SpecialA = special;
         TestGame.Click("MainPanel/PlayButton");
