@@ -90,6 +90,8 @@ public static class MatchScene
         PanelBtn("MultiplayerButton", main, "MULTIPLAYER", multiPanel);
         PanelBtn("ShopButton", main, "SHOP", shopPanel);
         PanelBtn("SettingsButton", main, "SETTINGS", settingsPanel);
+        Button achievements = Btn("AchievementsButton", main, "ACHIEVEMENTS");
+        On(achievements.onClick, achievements.gameObject.AddComponent<AchievementsButton>(), "ShowAchievements");
         BuildHelp(main, canvas);
 
         // The walkthrough opens with PLAY; once it is tapped, the campaign tutorial goes on in the
@@ -194,6 +196,11 @@ public static class MatchScene
         Set(ads, "_rewardText", Label("Reward", adsBtn.transform));
         On(adsBtn.onClick, ads, "ShowAd");
         GameObject shopLoading = Label("Loading", shopT, "LOADING STORE").gameObject;
+        // The no-ads offer, priced by the store once it answers.
+        Button noAdsBtn = Btn("NoAdsButton", shopT, "NO ADS");
+        IAPButton noAds = noAdsBtn.gameObject.AddComponent<IAPButton>();
+        Set(noAds, "_price", Label("Price", noAdsBtn.transform));
+        On(noAdsBtn.onClick, noAds, "BuyStringId");
         // The store's restore button is for iOS only.
         Btn("RestoreButton", shopT, "RESTORE").gameObject.AddComponent<DestroyIfNotIOS>();
         BackHome(shopT);
@@ -211,6 +218,8 @@ public static class MatchScene
         Set(save, "_sfxSlider", sfxSlider);
         Set(save, "_sfxText", Label("SfxValue", settingsT));
         Set(save, "_zoomGrid", zoom);
+        // Opening the options restores their controls from the save.
+        On(main.Find("SettingsButton").GetComponent<Button>().onClick, save, "UpdateUI");
         BackHome(settingsT);
 
         // Multiplayer lobby.
@@ -243,6 +252,7 @@ public static class MatchScene
         On(currentFlag.onClick, menu, "StartTutorial", false);
         Set(menu, "_flagsPanel", flags);
         Set(menu, "_flagTemplate", flagTemplate);
+        BuildTeamColors(flags.transform, menu);
 
         // Rent/buy popup for a shop unit.
         GameObject rentGo = Ui("RentPanel", canvas, false);
@@ -318,6 +328,10 @@ public static class MatchScene
         Set(shop, "_adsGoldReward", 100);
         Set(shop, "_loadingPanel", shopLoading);
         Set(menu, "_shop", shop);
+        // The shop's own ad button.
+        Btn("ShopAdButton", shopT, "WATCH AD", shop, "ShowAd");
+        Set(shop, "_noAdsButtons", new[] { noAds });
+        On(shopT.Find("RestoreButton").GetComponent<Button>().onClick, shop, "RestorePurchases");
         Set(Node("SocialManager").AddComponent<SocialManager>(), "_database", database);
         Node("PlayFabManager").AddComponent<PlayFabManager>();
     }
@@ -337,6 +351,44 @@ public static class MatchScene
         Set(pager, "_nextButton", Sounding(Btn("Next", help.transform, ">", pager, "Next")).gameObject);
         Set(pager, "_closeButton", Sounding(Btn("Close", help.transform, "CLOSE", help, "SetActive", false)).gameObject);
         Sounding(Btn("HelpButton", main, "?", help, "SetActive", true));
+    }
+
+    // Under the flags: the team colour blocks, one a step of each gradient (whose alpha is
+    // ColorBlock's blend towards white), each sending its colour to MainMenu.SetTeamColor; and the
+    // colour picker's hue strip, whose colour the example receiver shows as hex (it needs the main
+    // camera).
+    private static void BuildTeamColors(Transform flags, MainMenu menu)
+    {
+        GameObject blocks = Ui("Colors", flags);
+        ColorBlocksBuilder builder = blocks.AddComponent<ColorBlocksBuilder>();
+        ColorBlock block = Img("ColorBlock", blocks.transform).gameObject.AddComponent<ColorBlock>();
+        var selected = new ColorBlock.ColorEvent();
+        selected.AddPersistentListener(menu.SetTeamColor);
+        Set(block, "_OnSelected", selected);
+        Set(builder, "_template", block);
+        Color[] hues = { Color.red, new Color(1, 1, 0), Color.green, Color.cyan, Color.blue, Color.magenta, Color.red };
+        Set(builder, "_colors", new[] { ColorGroup(hues, 6), ColorGroup(new[] { new Color(0, 0, 0), Color.white }, 4) });
+
+        GameObject picker = Ui("HuePicker", flags);
+        Ui<Draggable>("Hue", picker.transform).gameObject.AddComponent<ColorHuePicker>();
+        ((RectTransform)picker.transform.Find("Hue")).sizeDelta = new Vector2(100, 20);
+        Set(picker.AddComponent<ColorPicker>(), "_receiver", Ui<ExampleColorReceiver>("Hex", picker.transform).gameObject);
+        GameObject cam = Node("Main Camera");
+        cam.tag = "MainCamera";
+        cam.AddComponent<Camera>();
+    }
+
+    // A gradient through the colours at even steps, alpha 0 throughout.
+    private static ColorBlocksBuilder.ColorGroup ColorGroup(Color[] colors, int blocks)
+    {
+        var keys = new GradientColorKey[colors.Length];
+        for (int i = 0; i < colors.Length; i++) { keys[i] = new GradientColorKey(colors[i], i / (colors.Length - 1f)); }
+        var range = new Gradient();
+        range.SetKeys(keys, new[] { new GradientAlphaKey(0, 0) });
+        var group = new ColorBlocksBuilder.ColorGroup();
+        Set(group, "_colorsRange", range);
+        Set(group, "_blocks", blocks);
+        return group;
     }
 
     private static Button Sounding(Button b)
@@ -498,6 +550,28 @@ public static class MatchScene
         return s;
     }
 
+    // A shop card's stat panel: every stat, each holding for its help (StatHelp, in the database's
+    // Stats order). Knockback, area damage and life steal sit in rows that hide when zero.
+    private static StatsDisplayer ShopStats(GameObject go)
+    {
+        StatsDisplayer s = Stats(go);
+        Set(s, "_rate", Label("Rate", go.transform));
+        Set(s, "_range", Label("Range", go.transform));
+        Set(s, "_accuracy", Label("Accuracy", go.transform));
+        Set(s, "_knockback", Label("Knockback", Ui("KnockbackRow", go.transform).transform));
+        Set(s, "_areaDamage", Label("AreaDamage", Ui("AreaDamageRow", go.transform).transform));
+        Set(s, "_lifeSteal", Label("LifeSteal", Ui("LifeStealRow", go.transform).transform));
+        Image epic = Img("Epic", go.transform);
+        Label("Text", epic.transform, "EPIC");
+        Set(s, "_epicIcon", epic);
+        string[] helped = { "Speed", "Damage", "Rate", "Health", "Range", "Accuracy", "KnockbackRow/Knockback", "AreaDamageRow/AreaDamage", "Cost", "LifeStealRow/LifeSteal" };
+        for (int i = 0; i < helped.Length; i++)
+        {
+            Set(go.transform.Find(helped[i]).gameObject.AddComponent<StatHelp>(), "_stat", i);
+        }
+        return s;
+    }
+
     private static ShopButton ShopItem(string name, Transform parent)
     {
         GameObject go = Ui(name, parent);
@@ -507,7 +581,7 @@ public static class MatchScene
         Button buy = Btn("BuyButton", go.transform, null, s, "Buy");
         Set(s, "_price", Label("Price", buy.transform));
         Set(s, "_buyButton", buy);
-        Set(s, "_stats", Stats(Ui("Stats", go.transform)));
+        Set(s, "_stats", ShopStats(Ui("Stats", go.transform)));
         Btn("InfoButton", go.transform, "?", s, "Options");
         return s;
     }
@@ -522,11 +596,12 @@ public static class MatchScene
         Set(u, "_upgradeAmountText", Label("Amount", go.transform));
         var stars = new GameObject[3];
         for (int i = 0; i < stars.Length; i++) { stars[i] = Img("Star" + (i + 1), go.transform).gameObject; stars[i].SetActive(false); }
+        foreach (GameObject star in stars) { Label("Text", star.transform, "*"); }
         Set(u, "_upgradeStars", stars);
         Button buy = Btn("BuyButton", go.transform, null, u, "Buy");
         Set(u, "_upgradePriceText", Label("Price", buy.transform));
         Set(u, "_buyButton", buy);
-        Stats(Ui("Stats", go.transform));
+        ShopStats(Ui("Stats", go.transform));
         return u;
     }
 
@@ -605,6 +680,7 @@ public static class MatchScene
         m.bettingWindow = Ui("BettingWindow", p);
         m.bettingSlider = Sld("BetSlider", m.bettingWindow.transform);
         m.bettingSlider.wholeNumbers = true;
+        m.bettingSlider.minValue = 1;
         On(m.bettingSlider.onValueChanged, m, "OnSliderChanged");
         m.bettingText = Label("BetAmount", m.bettingWindow.transform);
         Btn("PlaceBetButton", m.bettingWindow.transform, "BET", m, "OnBettingPressed");

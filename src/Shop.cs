@@ -43,11 +43,6 @@ public class Shop : MonoBehaviour, IStoreListener
         Advertisement.debugMode = true;
     }
 
-    void Start()
-    {
-        InitShop();
-    }
-
     public void InitShop()
     {
         _instance = this;
