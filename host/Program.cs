@@ -83,6 +83,7 @@ public static class Program
             case "axis": Input.SetAxis(arg, F(rest)); return true;
             case "button": Input.SetButton(arg, rest == "down"); return true;
             case "wait": EngineLoop.Run(F(arg)); return false;
+            case "units": Units(); return false;
             case "mixer": Mixer(arg); return false;
             default: return Other(w[0], arg, rest);
         }
@@ -280,6 +281,18 @@ public static class Program
             }
         }
         foreach (string label in GUI.Labels) { Console.WriteLine("label   \"" + label + "\""); }
+    }
+
+    // The living units of a battle: team tag, name, position, lives, and whether the player controls it.
+    private static void Units()
+    {
+        foreach (Character c in UnityEngine.Object.FindObjectsOfType<Character>())
+        {
+            if (!c.Dead && c.gameObject.activeInHierarchy)
+            {
+                Console.WriteLine("unit    " + c.tag + " " + c.name + " at " + c.Position + " lives " + c.lives.ToString(CultureInfo.InvariantCulture) + (c.Controlled ? " (controlled)" : ""));
+            }
+        }
     }
 
     // An exposed parameter of the game's audio mixer, as the mixer window shows it.
