@@ -209,6 +209,8 @@ public static class Prefabs
     private static void Kind(string name, GridSlot slot, Model m, GameObject go, Character c, archer a)
     {
         Transform t = go.transform;
+        // The upper body a controlling player pitches to aim up or down (at air units).
+        Set(c, "_verticalRotator", Child("VerticalRotator", t, new Vector3(0, 1, 0)));
         switch (slot.shootMode)
         {
             case archer.shootMode.Rigidbody:
