@@ -133,6 +133,8 @@ public static class Prefabs
         Set(colorable, "_target", badgeSprite);
         Set(colorable, "_blendAmount", 1f);
         Set(badge.AddComponent<TeamColorable>(), "_colorables", new[] { colorable });
+        // The blob shadow under the unit, which the setup's DisableShadows removes.
+        Node("Shadow", t).AddComponent<LostPolygon.SwiftShadows.SwiftShadow>();
 
         Transform fps = Node("FpsCamera", t).transform;
         fps.localPosition = new Vector3(0, 1.7f + m.Size, 0.2f);

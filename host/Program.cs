@@ -80,7 +80,11 @@ public static class Program
                 string[] d = (rest ?? "0 0").Split(' ');
                 With(arg, go => PointerInput.Drag(go, Vector2.zero, new Vector2(F(d[0]), F(d[1])), 5));
                 return true;
-            case "axis": Input.SetAxis(arg, F(rest)); return true;
+            case "axis": // the last word is the value, the rest the name (e.g. axis Mouse X 0.25)
+                string axis = rest != null ? arg + " " + rest : arg ?? "";
+                int cut = axis.LastIndexOf(' ');
+                Input.SetAxis(axis.Substring(0, Math.Max(cut, 0)).TrimEnd(), F(axis.Substring(cut + 1)));
+                return true;
             case "button": Input.SetButton(arg, rest == "down"); return true;
             case "wait": EngineLoop.Run(F(arg)); return false;
             case "units": Units(); return false;

@@ -184,10 +184,10 @@ public class BattleControlsTests
         EngineLoop.Run(0.5f);
         Input.SetAxis("Vertical", 0f);
         Assert.True(Vector3.Dot(unit.Position - start, forward) > 1f, "moved forward");
-        Input.SetAxis("Mouse X", 1f);
-        EngineLoop.Step();
-        Input.SetAxis("Mouse X", 0f);
-        Assert.True(Vector3.Angle(forward, unit.transform.forward) > 10f, "turned");
+        // Typed as the console takes it: the axis's name has a space.
+        Program.Type("axis Mouse X 0.25");
+        Program.Type("axis Mouse X 0");
+        Assert.InRange(Vector3.Angle(forward, unit.transform.forward), 80f, 100f);
 
         TestGame.Click("Game panel/ExitFPS", 0f);
         Assert.False(unit.Controlled);

@@ -52,6 +52,17 @@ public class DebugMenuTests
         Assert.Single(UnityEngine.Object.FindObjectsOfType<DebugMenu>());
     }
 
+    [Theory]
+    [InlineData(true)]
+    [InlineData(false)]
+    public void TheShadowsOptionRemovesEachUnitsShadow(bool disable)
+    {
+        LaunchWith("_enableIngameDebugMenu");
+        SceneKit.Find("Container/DisableShadows").GetComponent<Toggle>().isOn = disable;
+        FightLevelOne(0, 1);
+        Assert.All(Manager.Instance.Allies.Concat(Manager.Instance.Enemies), c => Assert.Equal(!disable, c.GetComponentInChildren<LostPolygon.SwiftShadows.SwiftShadow>() != null));
+    }
+
     [Fact]
     public void AreaModeRegistersUnitsInTheirCellsAndTheBattleEnds()
     {
