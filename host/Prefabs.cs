@@ -257,6 +257,12 @@ public static class Prefabs
             case "Boar": Set(c, "_attackMode", Character.attackMode.Tackle); break;
             case "Wizard": Set(c, "_targetType", Character.targetType.AirThenGround); break;
             case "Knight": Set(c, "_canRide", true); break;
+            case "Dragon":
+                // Its reach (Size) takes in the wings: the body that takes hits is narrower, and the
+                // fire leaves from within it, so a unit at melee range stands outside both.
+                go.GetComponent<CapsuleCollider>().radius = 1f;
+                a.arrowSpawner.localPosition = new Vector3(0, 1.5f, 0.5f);
+                break;
             case "Helicopter":
                 Set(c, "_terrainType", Character.terrainType.Air);
                 go.GetComponent<CapsuleCollider>().center += Vector3.up * AirHeight;

@@ -68,6 +68,7 @@ public class UnitKindsTests
     [InlineData("Medieval", "Knight", "Horse")]
     [InlineData("Creatures", "Mole", null)]
     [InlineData("Medieval", "Shieldbearer", null)]
+    [InlineData("Creatures", "Dragon", null)]
     public void EachKindWearsDownAPlainArmyInACustomBattle(string category, string unit, string mount)
     {
         TestGame.Launch();
