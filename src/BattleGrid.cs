@@ -129,12 +129,17 @@ public class BattleGrid : MonoBehaviour
                 GridSlot slot = _gridData.Slots[i];
                 if (slot)
                 {
-                    // A positive clone amount spawns that many units per slot and skips the online
-                    // split.
+                    // A positive clone amount spawns that many units per slot; online, the Enemy
+                    // side waits for as many remote ones.
                     if (_cloneAmount > 0)
                     {
                         for (int j = 0; j < _cloneAmount; j++)
                         {
+                            if (Team == teamside.Enemy && PhotonManager.Instance != null && PhotonNetwork.room.PlayerCount > 1)
+                            {
+                                RegisterUnit(slot, spawnPoint.position);
+                                continue;
+                            }
                             SetupUnit(slot.UnitPath, slot, spawnPoint.position, Quaternion.identity);
                         }
                         continue;
@@ -211,6 +216,7 @@ public class BattleGrid : MonoBehaviour
                     tex.Apply();
 
                     Color32 teamColor = AverageColorFromTexture(tex);
+                    Destroy(tex);
                     Manager.Instance.SetTeamColor(_gridData.Team, teamColor);
                 }
             }

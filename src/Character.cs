@@ -723,7 +723,7 @@ public class Character : MonoBehaviour, IPunObservable {
                 _rideLayerIndex = _animator.GetLayerIndex(_rideLayer);
             }
 
-            if (Archer.AttackCharge > 0)
+            if (Archer && Archer.AttackCharge > 0)
             {
                 _ChargeAttackHash = Animator.StringToHash(_ChargeAttack);
                 _Charged_AttackHash = Animator.StringToHash(_Charged_Attack);
@@ -1363,11 +1363,11 @@ public class Character : MonoBehaviour, IPunObservable {
 
 				_isKnockedBack = true;
 				
-				if (_personalKnockbackAnimation)
+				if (_animator && _personalKnockbackAnimation)
 				{
 					_animator.SetBool(_KnockBack_SHash, true);
 				}
-				else
+				else if (_animator)
 				{
 					_animator.SetBool(_KnockBackHash, true);
 				}
@@ -1691,7 +1691,8 @@ public class Character : MonoBehaviour, IPunObservable {
 					{
 						if (!_neverStop)
 						{
-							if (_goExtraTarget)
+							// Units that run on past the target keep moving.
+							if (AttackMode != attackMode.PassThrough && AttackMode != attackMode.Tackle)
 							{
 								agent.Stop ();
 							    MoveFeedback(false);
@@ -1707,7 +1708,7 @@ public class Character : MonoBehaviour, IPunObservable {
 						Agent.Move(_transform.right * Agent.speed * Time.deltaTime);
 						MoveFeedback(true);
 					}
-					else if (AttackMode == attackMode.PassThrough || AttackMode == attackMode.Tackle)
+					else if (AttackMode == attackMode.PassThrough)
 					{
 						Vector3 targetPosition = CurrentTarget.Position;
 						targetPosition.y = _transform.position.y;
@@ -2415,9 +2416,9 @@ public class Character : MonoBehaviour, IPunObservable {
 					{
 						object[] content;
 						
-						if (_nearestEnemy != null)
+						if (newTarget != null)
 						{
-							content = new object[]{photonID, PhotonNetwork.time, delay, -1, (int)_nearestEnemy.photonID};
+							content = new object[]{photonID, PhotonNetwork.time, delay, -1, (int)newTarget.photonID};
 						}
 						else
 						{
@@ -2502,11 +2503,11 @@ public class Character : MonoBehaviour, IPunObservable {
 				_isKnockedBack = false;
 				MoveFeedback(false);
 				
-				if (_personalKnockbackAnimation)
+				if (_animator && _personalKnockbackAnimation)
 				{
 					_animator.SetBool (_KnockBack_SHash, false);
 				}
-				else
+				else if (_animator)
 				{
 					_animator.SetBool (_KnockBackHash, false);
 				}

@@ -19,6 +19,8 @@ public class DamageArea : MonoBehaviour
     private float _currentRate;
 
     private List<Character> _targets = new List<Character>();
+    // Every collider inside, so a character leaves only with its last one.
+    private List<Collider> _colliders = new List<Collider>();
 
     private Transform _transform;
 
@@ -57,6 +59,10 @@ public class DamageArea : MonoBehaviour
     void OnTriggerEnter(Collider collider)
     {
         Character target = collider.GetComponent<Character>();
+        if (target && !_colliders.Contains(collider))
+        {
+            _colliders.Add(collider);
+        }
         // A character whose several colliders all enter is listed only once.
         if (target && !_targets.Contains(target))
         {
@@ -67,7 +73,8 @@ public class DamageArea : MonoBehaviour
     void OnTriggerExit(Collider collider)
     {
         Character target = collider.GetComponent<Character>();
-        if (target && _targets.Contains(target))
+        _colliders.Remove(collider);
+        if (target && _targets.Contains(target) && !_colliders.Exists(c => c && c.GetComponent<Character>() == target))
         {
             _targets.Remove(target);
         }

@@ -41,8 +41,8 @@ public class FlyCamera : MonoBehaviour {
         deltaVelocity = Vector2.zero;
 
         // Reseeded from the current orientation so re-enabling doesn't snap the view back to an
-        // old angle.
-        rotation.x = transform.localEulerAngles.x;
+        // old angle. The pitch is taken as -180..180, so looking up (e.g. 330) stays within the limits.
+        rotation.x = Mathf.DeltaAngle(0, transform.localEulerAngles.x);
         rotation.y = transform.localEulerAngles.y;
 
         JoystickPrefab.gameObject.SetActive(true);
@@ -58,7 +58,7 @@ public class FlyCamera : MonoBehaviour {
     }
 
     protected void Start() {
-        rotation.x = transform.localEulerAngles.x;
+        rotation.x = Mathf.DeltaAngle(0, transform.localEulerAngles.x);
         rotation.y = transform.localEulerAngles.y;
     }
 
@@ -142,5 +142,7 @@ public class FlyCamera : MonoBehaviour {
         Vector3 point = c.contacts[0].point - transform.position;
         point = -point.normalized;
         velocity = point * PushForce;
+        // Movement sets velocity anew each frame, so the push moves the camera here.
+        transform.position += velocity * Time.deltaTime;
     }
 }

@@ -464,7 +464,10 @@ public class Manager : MonoBehaviour
                 SkinnedMeshRenderer[] skinnedRenderers = _enemies[i].GetComponentsInChildren<SkinnedMeshRenderer>();
                 for (int j = 0; j < skinnedRenderers.Length; j++)
                 {
-                    enemyObjectsToCombine.Add(skinnedRenderers[j].gameObject);
+                    if (skinnedRenderers[j].enabled)
+                    {
+                        enemyObjectsToCombine.Add(skinnedRenderers[j].gameObject);
+                    }
                 }
 
                 MeshFilter[] meshRenderers = _enemies[i].GetComponentsInChildren<MeshFilter>();
@@ -962,7 +965,7 @@ public class Manager : MonoBehaviour
             // parenting.
             if (offset)
             {
-                pos = new Vector3(0, 5, -5);
+                pos = p.rotation * new Vector3(0, 5, -5);
                 rot *= Quaternion.Euler(Vector3.left * -15);
             }
             StartCoroutine(fpsTransition(_firstPersonCamera.position, _firstPersonCamera.rotation, p, pos, rot, false));
@@ -1404,8 +1407,8 @@ public class Manager : MonoBehaviour
         // campaign level with stored rewards and progress.
         if (GameDatabase.Match.Level > -1)
         {
-            // The loss branch checks _rewarded so it pays out only once, while the victory branch
-            // relies on VictoryMenu still being inactive for that.
+            // Both branches check _rewarded, so only one pays out: the loss when both armies are
+            // gone.
             if (gameOver && !GameOverMenu.activeSelf && !_rewarded)
             {
                 _rewarded = true;
@@ -1417,7 +1420,7 @@ public class Manager : MonoBehaviour
                 print("Lose, reward: " + GameSetup.LoseMatchGoldReward);
                 StartCoroutine(displayLose());
             }
-            if (victory && !VictoryMenu.activeSelf)
+            if (victory && !VictoryMenu.activeSelf && !_rewarded)
             {
                 _rewarded = true;
                 _flyCamera.DisableControls();

@@ -46,6 +46,7 @@ public class Shooter : MonoBehaviour {
             _quaternion.x += SyncedRandom.Range(-_deviation, _deviation);
             _quaternion.y += SyncedRandom.Range(-_deviation, _deviation);
             _quaternion.z += SyncedRandom.Range(-_deviation, _deviation);
+            _quaternion = Quaternion.Normalize(_quaternion);
 
             if (!Manager.Instance.GameSetup.Pooling)
             {

@@ -29,9 +29,8 @@ public class TransformCopier : MonoBehaviour {
 
     private void LateUpdate()
     {
-        // Position is only copied when the rotation changes, so a target that moves without
-        // turning is not followed.
-        if (_target.rotation == _previousTargetRotation)
+        // Nothing is copied while the target neither turns nor moves.
+        if (_target.rotation == _previousTargetRotation && _target.position == _transform.position)
         {
             return;
         }

@@ -387,7 +387,7 @@ public class archer : MonoBehaviour
 		}
 		if(_character.Controlled || _character.IsRemoteControlled)
 		{
-			if(_shootMode == shootMode.Teleport)
+			if(_shootMode == shootMode.Teleport && _character.CurrentTarget)
 			{
 				float distance = (_transform.position - _character.CurrentTarget.Position).magnitude;
 				Vector3 directionToTarget = (_character.CurrentTarget.Position - _transform.position).normalized;
@@ -493,7 +493,7 @@ public class archer : MonoBehaviour
 								}
 								// Translate works in local space, so turning first makes the move
 								// follow the new facing.
-								this._transform.LookAt(_character.CurrentTarget.Position); //make sure we always looking at the target we shoot
+								this._transform.LookAt(character.Position); //make sure we always looking at the target we shoot
 								_transform.Translate(Vector3.forward * distance);
 
 								//Spawn a teleport effect if found

@@ -82,6 +82,11 @@ public class BattleControlsTests
         Assert.True((manager.CameraTransform.position - sky).magnitude > 3f, "the fly camera moves forward");
         TestGame.Click("Game panel/Fly");
         Assert.Equal(sky, manager.CameraTransform.position);
+
+        // Looking up as it takes over, the fly camera keeps that pitch.
+        manager.CameraTransform.rotation = Quaternion.Euler(-30, 0, 0);
+        TestGame.Click("Game panel/Fly", 0.1f);
+        Assert.InRange(manager.CameraTransform.eulerAngles.x, 329f, 331f);
     }
 
     // A tap counts only in sky view, unpaused, with clicks enabled, and when the pointer moved
@@ -166,6 +171,24 @@ public class BattleControlsTests
         EngineLoop.Run(2f);
         Assert.Equal(sign, Math.Sign(value(near) - nearBefore));
         Assert.Equal(farToo ? sign : 0, Math.Sign(value(far) - farBefore));
+    }
+
+    // A unit's second collider leaving the zone while its body stays in: the zone still hurts it.
+    [Fact]
+    public void AZoneHurtsAUnitWhileAnyOfItsCollidersIsIn()
+    {
+        StartBattle(DamageZone());
+        foreach (Character c in Manager.Instance.Allies.Concat(Manager.Instance.Enemies)) { c.Controlled = true; }
+        Character near = Manager.Instance.Enemies.OrderBy(c => c.Position.x).First();
+        SphereCollider second = near.gameObject.AddComponent<SphereCollider>();
+        TestGame.Click("Game panel/SpecialA", 0f);
+        Tap(ScreenPoint(near.Position - new Vector3(4f, 0, 0)));
+        EngineLoop.Run(1f);
+        second.center = Vector3.up * 20f;
+        EngineLoop.Run(0.2f);
+        float lives = near.lives;
+        EngineLoop.Run(1f);
+        Assert.True(near.lives < lives);
     }
 
     [Fact]

@@ -97,6 +97,24 @@ public class CampaignTests
         Assert.Equal("1", TestGame.Saved(save, "Level"));
     }
 
+    // Both armies falling at once is a loss: its reward alone, and no progress.
+    [Fact]
+    public void BothArmiesFallingTogetherPaysTheLossAlone()
+    {
+        string save = TestGame.Launch();
+        PickLevelAndPlace(0, (0, 0));
+        TestGame.Click("StartButton", 6f);
+        TestGame.Click("TapToPlay", 0.1f);
+        foreach (Character c in Manager.Instance.Allies.Concat(Manager.Instance.Enemies).ToArray())
+        {
+            c.Damage(10000f, c.Position, 0f, 0f, 0f);
+        }
+        EngineLoop.Run(3f);
+        Assert.Equal("25", TestGame.Saved(save, "Gold"));
+        Assert.Equal("0", TestGame.Saved(save, "Level"));
+        Assert.Null(SceneKit.Find("Victory panel"));
+    }
+
     [Fact]
     public void FormationRefusesAnEmptyGridAndUnitsPastItsLimits()
     {

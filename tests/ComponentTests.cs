@@ -40,7 +40,7 @@ public class ComponentTests
     [Theory]
     [InlineData(false)]
     [InlineData(true)]
-    public void CopierFollowsTheTargetOnlyWhenItTurns(bool offset)
+    public void CopierFollowsTheTargetAsItMovesAndTurns(bool offset)
     {
         EngineLoop.Reset();
         var target = new GameObject("Target").transform;
@@ -55,7 +55,7 @@ public class ComponentTests
 
         target.position = new Vector3(5, 0, 0);
         EngineLoop.Step();
-        Assert.Equal(start, follower.position);
+        Assert.Equal(start + target.position, follower.position);
 
         target.rotation = Quaternion.Euler(0, 90, 0);
         EngineLoop.Step();

@@ -147,7 +147,7 @@ public class UnitKindsTests
         Vector3 start = attacker.transform.position;
         EngineLoop.Run(1.5f);
         Vector3 now = attacker.transform.position;
-        Assert.Equal(rule == "stays", (now - start).magnitude < 0.3f);
+        Assert.Equal(rule == "stays", (now - start).magnitude < 0.1f);
         Assert.Equal(rule == "circles", (now - start).magnitude > 1f && (now - target.transform.position).magnitude < 3f);
         Assert.Equal(rule == "passes", now.z > target.transform.position.z + 3f);
     }
@@ -234,6 +234,36 @@ public class UnitKindsTests
         RunUntil(() => holder.Shooting || holder.lives < full, 30f);
         Assert.Equal(holderHurt, holder.lives < full);
         Assert.Equal(archerHurt, archer.lives < 60);
+    }
+
+    // A controlled Ninja with only an air enemy has no target and runs without an error; one facing an
+    // enemy while its target stands to the side leaps to the one it faces.
+    [Fact]
+    public void AControlledTeleporterLeapsToTheEnemyItFaces()
+    {
+        Battle("7 Ninja", "7 Helicopter");
+        Character ninja = Manager.Instance.Allies[0];
+        Still(Manager.Instance.Enemies[0]);
+        ninja.Controlled = true;
+        var log = new System.IO.StringWriter();
+        System.IO.TextWriter errors = Console.Error;
+        Console.SetError(log);
+        try { EngineLoop.Run(1f); } finally { Console.SetError(errors); }
+        Assert.Null(ninja.CurrentTarget);
+        Assert.DoesNotContain("NullReferenceException", log.ToString());
+
+        Battle("7 Ninja", "7 Swordsman, 12 Swordsman");
+        ninja = Manager.Instance.Allies[0];
+        Character side = Manager.Instance.Enemies[0], faced = Manager.Instance.Enemies[1];
+        Still(ninja, side, faced);
+        ninja.Controlled = true;
+        side.transform.position = ninja.transform.position + ninja.transform.right * 6f;
+        faced.transform.position = ninja.transform.position + ninja.transform.forward * 9f;
+        RunUntil(() => ninja.CurrentTarget == side, 3f);
+        Input.SetButton("Fire1", true);
+        EngineLoop.Run(0.3f);
+        Input.SetButton("Fire1", false);
+        Assert.InRange((faced.transform.position - ninja.transform.position).magnitude, 0f, 3f);
     }
 
     // Volcano's turrets fire pooled cannonballs across the field that hit the right-hand army only.

@@ -178,7 +178,7 @@ namespace UnityEngine
             float d = Mathf.Min(Mathf.Abs(Dot(a, b)), 1f);
             return d > 0.999999f ? 0f : Mathf.Acos(d) * 2f * Mathf.Rad2Deg;
         }
-        static Quaternion Normalize(Quaternion q)
+        public static Quaternion Normalize(Quaternion q)
         {
             float m = Mathf.Sqrt(Dot(q, q));
             return m < 1e-10f ? identity : new Quaternion(q.x / m, q.y / m, q.z / m, q.w / m);
@@ -255,6 +255,7 @@ namespace UnityEngine
         public static float Clamp01(float v) => Clamp(v, 0f, 1f);
         public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
         public static float Repeat(float t, float length) => Clamp(t - Floor(t / length) * length, 0f, length);
+        public static float DeltaAngle(float current, float target) { float d = Repeat(target - current, 360f); return d > 180f ? d - 360f : d; }
         public static float MoveTowards(float current, float target, float maxDelta) =>
             Abs(target - current) <= maxDelta ? target : current + Sign(target - current) * maxDelta;
         public static float SmoothDamp(float current, float target, ref float velocity, float smoothTime, float maxSpeed, float deltaTime)
