@@ -353,10 +353,9 @@ public static class MatchScene
         Sounding(Btn("HelpButton", main, "?", help, "SetActive", true));
     }
 
-    // Under the flags: the team colour blocks, one a step of each gradient (whose alpha is
-    // ColorBlock's blend towards white), each sending its colour to MainMenu.SetTeamColor; and the
-    // colour picker's hue strip, whose colour the example receiver shows as hex (it needs the main
-    // camera).
+    // Under the flags: the team colour blocks, one a step of each opaque gradient, each sending
+    // its colour to MainMenu.SetTeamColor; and the colour picker's hue strip, whose colour the
+    // example receiver shows as hex (it needs the main camera).
     private static void BuildTeamColors(Transform flags, MainMenu menu)
     {
         GameObject blocks = Ui("Colors", flags);
@@ -378,13 +377,13 @@ public static class MatchScene
         cam.AddComponent<Camera>();
     }
 
-    // A gradient through the colours at even steps, alpha 0 throughout.
+    // A gradient through the colours at even steps, opaque throughout.
     private static ColorBlocksBuilder.ColorGroup ColorGroup(Color[] colors, int blocks)
     {
         var keys = new GradientColorKey[colors.Length];
         for (int i = 0; i < colors.Length; i++) { keys[i] = new GradientColorKey(colors[i], i / (colors.Length - 1f)); }
         var range = new Gradient();
-        range.SetKeys(keys, new[] { new GradientAlphaKey(0, 0) });
+        range.SetKeys(keys, new[] { new GradientAlphaKey(1, 0) });
         var group = new ColorBlocksBuilder.ColorGroup();
         Set(group, "_colorsRange", range);
         Set(group, "_blocks", blocks);

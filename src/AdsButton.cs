@@ -148,6 +148,8 @@ public class AdsButton : MonoBehaviour
             SaveManager.Instance.Data.LastAd = System.DateTime.Now;
             SaveManager.Instance.Save();
 
+            Refresh();
+
             // The success flag is mapped onto ShowResult so both providers share one handler. This
             // path never reports Skipped.
             AdsManager.instance.ShowRewardedVideo((bool success) =>

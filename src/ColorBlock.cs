@@ -19,11 +19,10 @@ public class ColorBlock : MonoBehaviour, IPointerClickHandler
         {
             if (!_allowTransparency)
             {
-                // Blends towards white by alpha, so alpha 0 keeps the colour and alpha 1 gives
-                // white.
-                Color colorOut = Color.Lerp(value, Color.white, value.a);
-                // Color channels run 0..1, so 255 is simply above full opacity.
-                colorOut.a = 255;
+                // Blends towards white by alpha, so alpha 1 keeps the colour and alpha 0 gives
+                // white, then shows it opaque.
+                Color colorOut = Color.Lerp(Color.white, value, value.a);
+                colorOut.a = 1;
                 value = colorOut;
             }
 

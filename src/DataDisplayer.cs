@@ -16,12 +16,6 @@ public class DataDisplayer : MonoBehaviour
 
     void Refresh()
     {
-        string gold = "0";
-        // The "#,###" format gives no digits for zero, so values of 0 or below show "0". Example:
-        // 12345 shows "12,345", using the culture's separator.
-        if (SaveManager.Instance.GetData(SaveManager.DataSet.Gold) > 0)
-            gold = SaveManager.Instance.GetData(SaveManager.DataSet.Gold).ToString("#,###");
-
         for (int i = 0; i < _elements.Length; i++)
         {
             Element e = _elements[i];
@@ -29,8 +23,14 @@ public class DataDisplayer : MonoBehaviour
             {
                 if (e.Text)
                 {
-                    // Every element gets the same gold text.
-                    e.Text.text = gold;
+                    string value = "0";
+                    // The "#,###" format gives no digits for zero, so values of 0 or below show "0".
+                    // Example: 12345 shows "12,345", using the culture's separator.
+                    if (SaveManager.Instance.GetData(e.Data) > 0)
+                        value = SaveManager.Instance.GetData(e.Data).ToString("#,###");
+
+                    // Each element shows its own data set.
+                    e.Text.text = value;
                 }
             }
         }

@@ -30,8 +30,7 @@ public class FriendFinder : MonoBehaviour
         // one runs.
         okButton.gameObject.SetActive(false);
         errorMessage.gameObject.SetActive(false);
-        // Handlers are added on every attempt and never removed here, so repeated attempts run
-        // each handler once per subscription.
+        // Both handlers are removed when either runs, so each attempt is answered once.
         PlayFabManager.Instance.onFriendRequestSuccessful += Instance_onFriendRequestSuccessful;
         PlayFabManager.Instance.onFriendRequestFail += Instance_onFriendRequestFail;
         PlayFabManager.Instance.SendFriendRequest(inputField.text);
@@ -39,6 +38,8 @@ public class FriendFinder : MonoBehaviour
 
     private void Instance_onFriendRequestFail()
     {
+        PlayFabManager.Instance.onFriendRequestSuccessful -= Instance_onFriendRequestSuccessful;
+        PlayFabManager.Instance.onFriendRequestFail -= Instance_onFriendRequestFail;
         errorMessage.gameObject.SetActive(true);
         okButton.gameObject.SetActive(true);
         errorMessage.text = "Could not find user";
@@ -46,6 +47,8 @@ public class FriendFinder : MonoBehaviour
 
     private void Instance_onFriendRequestSuccessful()
     {
+        PlayFabManager.Instance.onFriendRequestSuccessful -= Instance_onFriendRequestSuccessful;
+        PlayFabManager.Instance.onFriendRequestFail -= Instance_onFriendRequestFail;
         viewer.gameObject.SetActive(true);
         gameObject.SetActive(false);
         okButton.gameObject.SetActive(true);

@@ -59,12 +59,13 @@ public class GridSlotButton : MonoBehaviour
     }
 
     /// <summary>
-    /// Display-only update; a null unit leaves the previous _unit in place.
+    /// Display-only update; a null unit empties the cell.
     /// </summary>
     public void Set(GridSlot unit)
     {
         if(!unit)
         {
+            _unit = null;
             _icon.sprite = GridUI.Instance.EmptySlot;
         }
         else

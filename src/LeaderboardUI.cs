@@ -27,10 +27,9 @@ public class LeaderboardUI : MonoBehaviour
     private List<LeaderboardEntry> entries = new List<LeaderboardEntry>();
     public Color otherPlayersColor = Color.white;
     /// <summary>
-    /// The Color constructor takes 0..1 channels, so these values clamp and the colour acts as full
-    /// yellow rather than brown.
+    /// Brown; the Color constructor takes 0..1 channels.
     /// </summary>
-    public Color playerColor = new Color(89, 46, 0);
+    public Color playerColor = new Color(89 / 255f, 46 / 255f, 0);
 
     private void OnEnable()
     {

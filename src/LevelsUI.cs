@@ -44,12 +44,14 @@ public class LevelsUI : MonoBehaviour
 
     /// <summary>
     /// Setup runs before Refresh so that _pages is filled when the next/back buttons and the page
-    /// indicator are worked out.
+    /// indicator are worked out. OnEnable may have run before Setup, so the page spacing is measured
+    /// here too.
     /// </summary>
     private void Start()
     {
         Setup();
         Refresh();
+        StartCoroutine(measureDistances());
     }
 
     /// <summary>

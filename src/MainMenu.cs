@@ -180,9 +180,8 @@ public class MainMenu : MonoBehaviour
             _levelsUI.Setup();
         }
 
-        // _levelsUI is used here without a null check, even though Setup above is guarded.
         // lastLevel indexes the next unplayed level. After the last level there is no next button.
-        if (lastLevel < _levelsUI.Levels.Count)
+        if (_levelsUI && lastLevel < _levelsUI.Levels.Count)
         {
             next = _levelsUI.Levels[lastLevel];
         }
@@ -268,9 +267,9 @@ public class MainMenu : MonoBehaviour
         _messageContainer.SetActive(false);
         _statInfoPopup.Hide();
 
-        // Awake already instantiated the debug menu when it is enabled, so this makes a second
-        // instance.
-        if (_setup.EnableIngameDebugMenu)
+        // Awake already instantiated the debug menu when it is enabled; this second copy destroys
+        // itself in DebugMenu.Awake.
+        if (_setup.EnableIngameDebugMenu && _debugMenu)
         {
             Instantiate(_debugMenu);
         }
@@ -397,6 +396,7 @@ public class MainMenu : MonoBehaviour
         texture.SetPixels(pixels);
         texture.Apply();
         Color32 mostPopular = AverageColorFromTexture(texture);
+        Destroy(texture);
         // AverageColorFromTexture returns alpha 0, so it is forced to opaque here.
         mostPopular.a = 255;
         SetTeamColor(mostPopular);

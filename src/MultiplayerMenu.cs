@@ -541,6 +541,7 @@ public class MultiplayerMenu : MonoBehaviour
     private void PhotonInstance_onInviteRejected()
     {
         loadingPanel.SetActive(false);
+        tween.Kill();
         MainMenu.Instance.ShowMessage("Your invite was rejected!");
     }
 
@@ -568,6 +569,7 @@ public class MultiplayerMenu : MonoBehaviour
         loadingCloseButton.SetActive(false);
 
         loadingPanel.SetActive(false);
+        tween.Kill();
         bettingWindow.SetActive(false);
         yesNoBox.gameObject.SetActive(false);
     }
@@ -603,6 +605,7 @@ public class MultiplayerMenu : MonoBehaviour
     void OnGameReadyToStart()
     {
         loadingPanel.SetActive(false);
+        tween.Kill();
         MainMenu.Instance.NextPanel = gridPanel;
         MainMenu.Instance.OpenNextPanel();
 

@@ -14,7 +14,7 @@ public class ResourceLink : PropertyAttribute
 
     public ResourceLink(System.Type type = null)
     {
-        _type = type;
+        _type = type ?? typeof(GameObject);
     }
 
     public GameObject Object

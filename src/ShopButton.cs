@@ -64,7 +64,8 @@ public class ShopButton : MonoBehaviour, IPointerDownHandler
                 _price.text = unit.Gold.ToString("#,###");
             }
 
-            //subscribe to the unit bought event for future needs
+            //subscribe to the unit bought event for future needs, once
+            Shop.Instance.onUnitBought -= Shop_onUnitBought;
             Shop.Instance.onUnitBought += Shop_onUnitBought;
         }
 
@@ -92,6 +93,7 @@ public class ShopButton : MonoBehaviour, IPointerDownHandler
             // bought event again.
             Setup(_id, _unit, true);
             Shop.Instance.UnlockUpgradeUnit(_id);
+            Shop.Instance.onUnitBought -= Shop_onUnitBought;
             MainMenu.Instance.PlayPurchase();
 
             //PushData

@@ -216,7 +216,7 @@ public class TutorialManager : MonoBehaviour, IPointerClickHandler
 
         public void AddNextStep(TargetType step)
         {
-            _targets.Insert(_targetsIndex, step);
+            _targets.Insert(_targetsIndex + 1, step);
         }
 
         public void AddLastStep(TargetType step)

@@ -1,6 +1,7 @@
 // Multiplayer: the lobby, matchmaking, grid setup, the online battle and its rewards. The other
 // player, Bob, is played with the console's own commands through the network stand-ins.
 using System;
+using System.Linq;
 using PlayFab;
 using UnityEngine;
 using UnityEngine.UI;
@@ -184,6 +185,61 @@ public class MultiplayerTests
         Assert.Null(SceneKit.Find("MultiplayerRight"));
         Assert.NotNull(SceneKit.Find("MultiplayerPanel/RankedButton"));
         Assert.False(PhotonNetwork.inRoom);
+    }
+
+    // The search's endless spinner stops when the search ends: Bob found, our connection lost, or
+    // our invite turned down.
+    [Theory]
+    [InlineData("join Bob")]
+    [InlineData("drop")]
+    [InlineData("decline Bob")]
+    public void TheSpinnerStopsWhenTheSearchEnds(string end)
+    {
+        Lobby();
+        Program.Type("player Bob 150 00FF00");
+        if (end == "decline Bob")
+        {
+            UnityEngine.Object.FindObjectOfType<MultiplayerMenu>().InvitePlayer(PlayFabServer.FindPlayerByDisplayName("Bob"));
+            EngineLoop.Run(0.5f);
+            Program.Type("join Bob");
+        }
+        else
+        {
+            TestGame.Click("RankedButton");
+        }
+        Transform spinner = SceneKit.Find("LoadingPanel/Spinner").transform;
+        Program.Type(end);
+        Assert.Null(SceneKit.Find("LoadingPanel"));
+        Quaternion stopped = spinner.localRotation;
+        EngineLoop.Run(0.3f);
+        Assert.Equal(stopped, spinner.localRotation);
+    }
+
+    // Our Swordsman has no ground enemy to target and follows the nearest helicopter; when another
+    // comes nearer, Bob's game is told which one.
+    [Fact]
+    public void AUnitsNewNearestEnemyIsSentToTheOpponent()
+    {
+        Lobby();
+        Meet("ranked");
+        TestGame.Click("UnitButton(Clone)");
+        TestGame.Click("Grid/Slot0");
+        TestGame.Click("ReadyButton");
+        Program.Type("grid Bob final 0=Helicopter 4=Helicopter");
+        EngineLoop.Run(3f);
+        Program.Type("stage Bob");
+        Program.Type("spawn Bob");
+        EngineLoop.Run(3f);
+        TestGame.Click("TapToPlay");
+        Program.Type("loaded Bob");
+        EngineLoop.Run(2f);
+        Character ours = Manager.Instance.Allies[0];
+        Character farther = Manager.Instance.Enemies.OrderBy(e => (e.Position - ours.Position).sqrMagnitude).Last();
+        farther.transform.position = ours.transform.position + ours.transform.forward * 2f;
+        EngineLoop.Run(2f);
+
+        var peers = (System.Collections.Generic.Dictionary<string, PhotonTestPeer>)typeof(Program).GetField("_peers", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+        Assert.Contains(peers["Bob"].Received, e => e.Code == 1 && ((object[])e.Content)[4] is int id && id == farther.photonID);
     }
 
     [Fact]

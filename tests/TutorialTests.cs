@@ -99,6 +99,21 @@ public class TutorialTests
         Assert.Equal(targets, Steps(tutorial).Select(s => s.Target ? s.Target.name : "").ToArray());
     }
 
+    // A step added as the next one comes right after the current step, or first before the start.
+    [Fact]
+    public void ANextStepGoesRightAfterTheCurrentOne()
+    {
+        TestGame.Launch();
+        var running = TutorialManager.Instance.CurrentTutorial;
+        var waiting = TutorialManager.Instance.GetTutorialByIndex(1);
+        Assert.Equal(-1, waiting.CurrentStep);
+        var step = new TutorialManager.Tutorial.TargetType(null, 1f, "Next", default, false);
+        running.AddNextStep(step);
+        waiting.AddNextStep(step);
+        Assert.Same(step, Steps(running)[running.CurrentStep + 1]);
+        Assert.Same(step, Steps(waiting)[0]);
+    }
+
     [Fact]
     public void AFinishedTutorialIsNotStartedAgain()
     {
