@@ -1518,7 +1518,7 @@ public class Character : MonoBehaviour, IPunObservable {
 
 	#region network syncing
 	gotRemotePosition = false,
-	isChangingShootnig = false;
+	isChangingShooting = false;
 	
 	private Vector3 remoteUnitPos;
 	private Quaternion remoteUnitRot;
@@ -2612,7 +2612,7 @@ public class Character : MonoBehaviour, IPunObservable {
 			return;
 		}
 		
-		if (isChangingShootnig)
+		if (isChangingShooting)
 		{
 			return;
 		}
@@ -2625,7 +2625,7 @@ public class Character : MonoBehaviour, IPunObservable {
 			}
 		}
 		
-		isChangingShootnig = true;
+		isChangingShooting = true;
 		
 		float delay = 0;
 		StartCoroutine(DelayedSetShooting (delay, newShooting));
@@ -2651,7 +2651,7 @@ public class Character : MonoBehaviour, IPunObservable {
 		}
 		
 		_shooting = newShooting;
-		isChangingShootnig = false;
+		isChangingShooting = false;
 	}
 	
 	void OnRemotePlayerDisconnected()
