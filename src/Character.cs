@@ -1033,7 +1033,7 @@ public class Character : MonoBehaviour, IPunObservable {
 		{
 			if (!Manager.Instance.GameSetup.Pooling)
 			{
-				ParticleSystem clone = Instantiate (_healParticles, _transform.position, _transform.rotation) as ParticleSystem;
+				Instantiate (_healParticles, _transform.position, _transform.rotation);
 			}
 			else
 			{
@@ -1283,7 +1283,7 @@ public class Character : MonoBehaviour, IPunObservable {
 			{
 				if (_isEnemy)
 				{
-					object[] content = new object[]{photonID, PhotonNetwork.time, (Manager.Instance.myLag + 0.3f), amount, origin, knockback, explosion, radius, inflicter != null ? (int)inflicter.photonID : -1};
+					object[] content = new object[]{photonID, PhotonNetwork.time, (Manager.Instance.myLag + 0.3f), amount, origin, knockback, explosion, radius, inflicter != null ? inflicter.photonID : -1};
 					RaiseEventOptions raiseEventOptions = RaiseEventOptions.Default;
 					raiseEventOptions.SequenceChannel = 1;
 					PhotonNetwork.RaiseEvent((byte)0, content, true, raiseEventOptions);
@@ -1326,7 +1326,7 @@ public class Character : MonoBehaviour, IPunObservable {
 			{	
 				Vector3 dieParticlePosition = new Vector3(_transform.position.x, _transform.position.y + 2, _transform.position.z);
 				
-				ParticleSystem dieParts = Instantiate(dieParticles, dieParticlePosition, _transform.rotation) as ParticleSystem;
+				ParticleSystem dieParts = Instantiate(dieParticles, dieParticlePosition, _transform.rotation);
 				dieParts.transform.Rotate(Vector3.up * UnityEngine.Random.Range(160f, 20f));
 			}
 		}
@@ -1422,7 +1422,7 @@ public class Character : MonoBehaviour, IPunObservable {
 			return;	
 		}
 		
-		float curMass = Mass * 1f;
+		float curMass = Mass;
 		curMass *= 0.05f;
 		curMass++;
 		_body.mass = curMass;
@@ -2367,7 +2367,7 @@ public class Character : MonoBehaviour, IPunObservable {
 						(PhotonNetwork.room.PlayerCount > 1)
 						)
 					{
-						object[] content = new object[]{photonID, PhotonNetwork.time, delay, (int)target.photonID, -1};
+						object[] content = new object[]{photonID, PhotonNetwork.time, delay, target.photonID, -1};
 						RaiseEventOptions raiseEventOptions = RaiseEventOptions.Default;
 						raiseEventOptions.SequenceChannel = 0;
 						PhotonNetwork.RaiseEvent((byte)1, content, true, raiseEventOptions);
@@ -2418,7 +2418,7 @@ public class Character : MonoBehaviour, IPunObservable {
 						
 						if (newTarget != null)
 						{
-							content = new object[]{photonID, PhotonNetwork.time, delay, -1, (int)newTarget.photonID};
+							content = new object[]{photonID, PhotonNetwork.time, delay, -1, newTarget.photonID};
 						}
 						else
 						{
