@@ -1010,9 +1010,7 @@ public class Character : MonoBehaviour, IPunObservable {
 			PoolManager.Pools.Create (gameobject.name);
 		}
 		
-		Transform clone = PoolManager.Pools [gameobject.name].Spawn (gameobject.transform, position, rotation);
-		
-		return clone;
+		return PoolManager.Pools [gameobject.name].Spawn (gameobject.transform, position, rotation);
 	}
 	
 	public void Heal (float amount, bool showparticles)
@@ -1080,14 +1078,7 @@ public class Character : MonoBehaviour, IPunObservable {
 				IsRemoteControlled = (bool)data[1];
 				if (photonView != null)
 				{
-					if (IsRemoteControlled)
-					{
-						SyncWithView = true;
-					}
-					else
-					{
-						SyncWithView = false;
-					}
+					SyncWithView = IsRemoteControlled;
 				}
 			}
 			return;
