@@ -139,7 +139,7 @@ public class archer : MonoBehaviour
 
 	#endregion
 	private float _originalSpeed;
-	private float _orignalAcceleration;
+	private float _originalAcceleration;
 
 
 
@@ -300,7 +300,7 @@ public class archer : MonoBehaviour
 		if(_agent)
 		{
 			_originalSpeed = _agent.speed;
-			_orignalAcceleration = _agent.acceleration;
+			_originalAcceleration = _agent.acceleration;
 		}
 		_delay = new WaitForSeconds(_bulletDelay);
 		
