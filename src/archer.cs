@@ -179,7 +179,7 @@ public class archer : MonoBehaviour
 		{
 			// With _attackCharge at 0 the counter stays at 0, so an uncharged unit always counts
 			// as charged.
-			return _currentAttackCharge <= 0 ? true : false;
+			return _currentAttackCharge <= 0;
 		}
 	}
 	public bool AttackCharging
@@ -188,7 +188,7 @@ public class archer : MonoBehaviour
 		{
 			// True only part way through a charge. It is false both at full rest and once the
 			// charge has run out.
-			return _currentAttackCharge > 0 && _currentAttackCharge < _attackCharge ? true : false;
+			return _currentAttackCharge > 0 && _currentAttackCharge < _attackCharge;
 		}
 	}
 	public float BulletLifeTime
