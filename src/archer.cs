@@ -412,11 +412,11 @@ public class archer : MonoBehaviour
 				Collider[] hits = Physics.OverlapSphere(_transform.position,_radius,TargetsLayer);
 				for (int i = 0; i < hits.Length; i++) 
 				{
-					// This local shadows the field. this._character is the attacker.
-					Character _character = Manager.Instance.GetCharacter(hits[i]);
-					if(_character)
+					// character is the one hit; this._character is the attacker.
+					Character character = Manager.Instance.GetCharacter(hits[i]);
+					if(character)
 					{
-						_character.Damage(this._character.damage,
+						character.Damage(this._character.damage,
 						                  _transform.position,_knobackForce,_force,_radius,this._character);
 						
 					}
@@ -528,8 +528,8 @@ public class archer : MonoBehaviour
 						if(Physics.Raycast(_transform.position + _originOffset,directionToTarget,out hit,
 						                   _teleportDistance,TargetsLayer))
 						{
-							Character __character = Manager.Instance.GetCharacter(hit.collider);
-							if(__character)
+							Character character = Manager.Instance.GetCharacter(hit.collider);
+							if(character)
 							{
 								//Spawn a teleport effect if found
 								if(_teleportEffect)
@@ -544,13 +544,13 @@ public class archer : MonoBehaviour
 									}
 								}
 								//Translate to the target
-								float distance_ = hit.distance - 2;
-								if(distance_ < 0)
+								float moveDistance = hit.distance - 2;
+								if(moveDistance < 0)
 								{
-									distance_ = 0;
+									moveDistance = 0;
 								}
 								this._transform.LookAt(_character.CurrentTarget.Position); //make sure we always looking at the target we shoot
-								_transform.Translate(Vector3.forward * distance_);
+								_transform.Translate(Vector3.forward * moveDistance);
 
 								//Spawn a teleport effect if found
 								if(this._teleportEffect)
@@ -741,15 +741,15 @@ public class archer : MonoBehaviour
 
 				if(spawnExtra)
 				{
-					Transform _spawner = _extraSpawners[i];
+					Transform spawner = _extraSpawners[i];
 					//Fire a projectile ^^
 
 					//Rotate our projectile and add noise if required
 					Quaternion rotation = _character.BaseTransform.rotation;
 					if(_pointAtTarget && !_character.Controlled && !_character.IsRemoteControlled)
 					{
-						_spawner.LookAt(_character.CurrentTarget.BodyCenter);
-						rotation = _spawner.rotation;
+						spawner.LookAt(_character.CurrentTarget.BodyCenter);
+						rotation = spawner.rotation;
 					}
 					rotation.w += SyncedRandom.Range(-accuracy,accuracy);
 					rotation.x += SyncedRandom.Range(-accuracy,accuracy);
@@ -759,11 +759,11 @@ public class archer : MonoBehaviour
 					Projectile projectile = null;
 					if(!Manager.Instance.GameSetup.Pooling)
 					{
-						projectile = Instantiate(_projectilePrefab,_spawner.position,rotation);
+						projectile = Instantiate(_projectilePrefab,spawner.position,rotation);
 					}
 					else
 					{
-						projectile = Manager.Instance.GetProjectile(Spawn(_projectilePrefab.gameObject,_spawner.position,rotation));
+						projectile = Manager.Instance.GetProjectile(Spawn(_projectilePrefab.gameObject,spawner.position,rotation));
 						projectile.Setup(_projectilePrefab.name);
 					}
 
@@ -806,11 +806,11 @@ public class archer : MonoBehaviour
 			// radius.
 			if(Physics.Raycast(origin,direction,out hit,_distance,TargetsLayer))
 			{
-				Character _character = Manager.Instance.GetCharacter(hit.collider);
-				if(_character)
+				Character character = Manager.Instance.GetCharacter(hit.collider);
+				if(character)
 				{
 					//This will deduct from our main target bot life if our shooting ray hit it.
-					_character.Damage(this._character.damage,
+					character.Damage(this._character.damage,
 					                                    _transform.position,
 					                                    _knobackForce,
 					                                    0f,
@@ -842,11 +842,11 @@ public class archer : MonoBehaviour
 			Collider[] hits = Physics.OverlapSphere(_transform.position + (_transform.forward * _forwardOriginOffset + up),_radius,TargetsLayer);
 			for (int i = 0; i < hits.Length; i++) 
 			{
-				Character _character = Manager.Instance.GetCharacter(hits[i]);
-				if(_character)
+				Character character = Manager.Instance.GetCharacter(hits[i]);
+				if(character)
 				{
 					//This will deduct from our main target bot life if our shooting ray hit it.
-					_character.Damage(this._character.damage,
+					character.Damage(this._character.damage,
 					                  _transform.position,_knobackForce,_force,_radius,this._character);
 				}
 			}
@@ -857,11 +857,11 @@ public class archer : MonoBehaviour
 			// After the move, the hit itself is a short ray of _distance along the facing.
 			if(Physics.Raycast(_transform.position + _originOffset,_transform.forward,out hit,_distance,TargetsLayer))
 			{
-				Character _character = Manager.Instance.GetCharacter(hit.collider);
-				if(_character)
+				Character character = Manager.Instance.GetCharacter(hit.collider);
+				if(character)
 				{
 					//This will deduct from our main target bot life if our shooting ray hit it.
-					_character.Damage(this._character.damage,
+					character.Damage(this._character.damage,
 					                   _transform.position,
 					                   _knobackForce,
 					                   0f,
@@ -884,11 +884,11 @@ public class archer : MonoBehaviour
 			                                             _distance,TargetsLayer);
 			for (int i = 0; i < targets.Length; i++) 
 			{
-				Character _character = Manager.Instance.GetCharacter(targets[i].collider);
-				if(_character)
+				Character character = Manager.Instance.GetCharacter(targets[i].collider);
+				if(character)
 				{
 					//This will deduct from our main target bot life if our shooting ray hit it.
-					_character.Damage(this._character.damage,
+					character.Damage(this._character.damage,
 					                  _transform.position,
 					                  _knobackForce,_force,_radius,this._character);
 		
