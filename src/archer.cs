@@ -390,7 +390,6 @@ public class archer : MonoBehaviour
 			if(_shootMode == shootMode.Teleport && _character.CurrentTarget)
 			{
 				float distance = (_transform.position - _character.CurrentTarget.Position).magnitude;
-				Vector3 directionToTarget = (_character.CurrentTarget.Position - _transform.position).normalized;
 				// A target beyond melee range but inside teleport range turns the Shoot path off,
 				// so the teleport branch below runs instead.
 				if (distance <= _teleportDistance && distance > _distance)
@@ -932,8 +931,7 @@ public class archer : MonoBehaviour
 		}
 		else if(_shootMode == shootMode.Bomber)
 		{
-			Color color = Color.red;
-			Gizmos.color = color;
+			Gizmos.color = Color.red;
 			Gizmos.DrawWireSphere(transform.position,_radius);
 		}
 	}
