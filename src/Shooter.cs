@@ -21,13 +21,13 @@ public class Shooter : MonoBehaviour {
 
     Transform Spawn(GameObject gameobject, Vector3 position, Quaternion rotation)
     {
-        SpawnPool _spawnPool;
-        if (!PoolManager.Pools.TryGetValue(gameobject.name, out _spawnPool))
+        SpawnPool pool;
+        if (!PoolManager.Pools.TryGetValue(gameobject.name, out pool))
         {
-            _spawnPool = PoolManager.Pools.Create(gameobject.name);
+            pool = PoolManager.Pools.Create(gameobject.name);
         }
 
-        return _spawnPool.Spawn(gameobject.transform, position, rotation);
+        return pool.Spawn(gameobject.transform, position, rotation);
     }
 
     public void ManageUpdate()
@@ -37,28 +37,28 @@ public class Shooter : MonoBehaviour {
         {
             _currentRate = _rate;
 
-            Transform _spawnPoint = _points[SyncedRandom.Range(0, _points.Length)];
-            Projectile _p = null;
+            Transform spawnPoint = _points[SyncedRandom.Range(0, _points.Length)];
+            Projectile projectile = null;
 
-            float _deviation = 1 - _accuracy;
-            Quaternion _quaternion = _spawnPoint.rotation;
-            _quaternion.w += SyncedRandom.Range(-_deviation, _deviation);
-            _quaternion.x += SyncedRandom.Range(-_deviation, _deviation);
-            _quaternion.y += SyncedRandom.Range(-_deviation, _deviation);
-            _quaternion.z += SyncedRandom.Range(-_deviation, _deviation);
-            _quaternion = Quaternion.Normalize(_quaternion);
+            float deviation = 1 - _accuracy;
+            Quaternion rotation = spawnPoint.rotation;
+            rotation.w += SyncedRandom.Range(-deviation, deviation);
+            rotation.x += SyncedRandom.Range(-deviation, deviation);
+            rotation.y += SyncedRandom.Range(-deviation, deviation);
+            rotation.z += SyncedRandom.Range(-deviation, deviation);
+            rotation = Quaternion.Normalize(rotation);
 
             if (!Manager.Instance.GameSetup.Pooling)
             {
-                _p = Instantiate(_projectile, _spawnPoint.position, _quaternion);
+                projectile = Instantiate(_projectile, spawnPoint.position, rotation);
             }
             else
             {
-                _p = Manager.Instance.GetProjectile(Spawn(_projectile.gameObject, _spawnPoint.position, _quaternion));
-                _p.Setup(_projectile.name);
+                projectile = Manager.Instance.GetProjectile(Spawn(_projectile.gameObject, spawnPoint.position, rotation));
+                projectile.Setup(_projectile.name);
             }
 
-            _p.Shoot(_targetsLayer, _damage, _projectileLifeTime, _knockbackForce);
+            projectile.Shoot(_targetsLayer, _damage, _projectileLifeTime, _knockbackForce);
         }
 
     }
