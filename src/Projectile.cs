@@ -194,7 +194,6 @@ public class Projectile : MonoBehaviour {
             }
 
        } else if (_collisionType == collisionType.Thick) {
-            Ray ray = new Ray (_transform.position,_transform.forward);
             RaycastHit hit;
             if(Physics.SphereCast (_transform.position,_collisionRadius,_transform.forward, out hit, moveDistance + skinWidth, collisionMask,QueryTriggerInteraction.Collide)) {
                 OnHitObject(hit.collider, hit.point);
@@ -214,9 +213,9 @@ public class Projectile : MonoBehaviour {
             // The blast centres on the shot's own position, not on the hit point.
             Collider[] targets = Physics.OverlapSphere(_transform.position,_radius,collisionMask);
             for(int i = 0;i<targets.Length;i++) {
-                Character _chara = Manager.Instance.GetCharacter(targets[i]);
-                if(_chara) {
-                    _chara.Damage(_damage,_transform.position,_knockBack,_force,_radius,_owner,false);
+                Character target = Manager.Instance.GetCharacter(targets[i]);
+                if(target) {
+                    target.Damage(_damage,_transform.position,_knockBack,_force,_radius,_owner,false);
                     PlayHitmark();
                 }
             }
