@@ -29,12 +29,12 @@ public class Rideable : Character
 	/// </summary>
 	private void OnTriggerEnter(Collider other)
 	{
-		if ((bool)_mounter)
+		if (_mounter)
 		{
 			return;
 		}
 		Character character = Manager.Instance.GetCharacter(other);
-		if ((bool)character)
+		if (character)
 		{
 			Mount(character);
 		}
@@ -62,7 +62,7 @@ public class Rideable : Character
 		agent.enabled = false;
 		_target = null;
 		_mounter = null;
-		if ((bool)_animator)
+		if (_animator)
 		{
 			_animator.SetFloat(_Speed_fHash, 0f);
 		}
@@ -86,39 +86,39 @@ public class Rideable : Character
 				agent.Stop();
 			}
 		}
-		else if ((bool)_target && !KnockedBack && !Controlled)
+		else if (_target && !KnockedBack && !Controlled)
 		{
-			if ((bool)_target)
+			if (_target)
 			{
 				Vector3 position = _target.Position;
 				// Keep the target at the mount's own height so the turn stays horizontal.
 				position.y = _transform.position.y;
-				Vector3 normalized = (position - _transform.position).normalized;
-				Vector3 to = Vector3.RotateTowards(_transform.forward, normalized, agent.angularSpeed * Time.deltaTime, 0f);
+				Vector3 direction = (position - _transform.position).normalized;
+				Vector3 to = Vector3.RotateTowards(_transform.forward, direction, agent.angularSpeed * Time.deltaTime, 0f);
 				_transform.rotation = Quaternion.LookRotation(to);
 			}
 			if (_target != null)
 			{
-				float magnitude = (_target.Position - _transform.position).magnitude;
+				float distance = (_target.Position - _transform.position).magnitude;
 				// Reach includes the target's size: stopping distance 2 and size 0.5 halt within
 				// 2.5.
-				if (magnitude <= agent.stoppingDistance + _target.Size)
+				if (distance <= agent.stoppingDistance + _target.Size)
 				{
 					if (agent.enabled)
 					{
 						agent.Stop();
 					}
-					if ((bool)_animator)
+					if (_animator)
 					{
 						_animator.SetFloat(_Speed_fHash, 0f);
 					}
 				}
-				if (magnitude > agent.stoppingDistance + _target.Size)
+				if (distance > agent.stoppingDistance + _target.Size)
 				{
 					// Resume undoes a Stop issued in an earlier frame.
 					agent.Resume();
 					agent.SetDestination(_target.Position);
-					if ((bool)_animator)
+					if (_animator)
 					{
 						_animator.SetFloat(_Speed_fHash, 1f);
 					}
@@ -126,7 +126,7 @@ public class Rideable : Character
 			}
 			else
 			{
-				if ((bool)_animator)
+				if (_animator)
 				{
 					_animator.SetFloat(_Speed_fHash, 0f);
 				}
