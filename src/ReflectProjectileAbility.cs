@@ -46,10 +46,10 @@ public class ReflectProjectileAbility : Ability
         // A 180° turn about Y reverses the flight direction. The reflected copy spawns with this
         // rotation.
         projectile.transform.Rotate(Vector3.up * 180f);
-        Quaternion particleRotation = projectile.transform.rotation;
+        Quaternion rotation = projectile.transform.rotation;
         Projectile shotProjectile = null;
 
-        shotProjectile = Manager.Instance.GetProjectile(Spawn(projectile.Owner.Archer.Projectile.gameObject, projectile.transform.position, particleRotation));
+        shotProjectile = Manager.Instance.GetProjectile(Spawn(projectile.Owner.Archer.Projectile.gameObject, projectile.transform.position, rotation));
         shotProjectile.Setup(projectile.Owner.Archer.Projectile.name);
 
         // The reflected shot keeps the original damage and lifetime, but it hits what the owner's
