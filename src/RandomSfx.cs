@@ -24,8 +24,7 @@ public class RandomSfx : MonoBehaviour {
 
         // _effects must hold at least one clip; Random.Range with ints leaves out the upper bound,
         // so any index is valid.
-        AudioClip cAudio = _effects[Random.Range(0, _effects.Length)];
-        _audio.clip = cAudio;
+        _audio.clip = _effects[Random.Range(0, _effects.Length)];
         _audio.Play();
         _currentRest = _restTime;
     }
