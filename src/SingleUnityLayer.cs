@@ -11,13 +11,13 @@ public class SingleUnityLayer
         get { return m_LayerIndex; }
     }
 
-    public void Set(int _layerIndex)
+    public void Set(int layerIndex)
     {
         // Layer 0 and values of 32 or more are ignored, so the index stays within 1..31 once set
         // and Mask never shifts past bit 31.
-        if (_layerIndex > 0 && _layerIndex < 32)
+        if (layerIndex > 0 && layerIndex < 32)
         {
-            m_LayerIndex = _layerIndex;
+            m_LayerIndex = layerIndex;
         }
     }
 
