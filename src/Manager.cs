@@ -449,10 +449,10 @@ public class Manager : MonoBehaviour
                     }
                 }
 
-                MeshFilter[] meshRenderers = _allies[i].GetComponentsInChildren<MeshFilter>();
-                for (int j = 0; j < meshRenderers.Length; j++)
+                MeshFilter[] meshFilters = _allies[i].GetComponentsInChildren<MeshFilter>();
+                for (int j = 0; j < meshFilters.Length; j++)
                 {
-                    playerObjectsToCombine.Add(meshRenderers[j].gameObject);
+                    playerObjectsToCombine.Add(meshFilters[j].gameObject);
                 }
             }
 
@@ -470,10 +470,10 @@ public class Manager : MonoBehaviour
                     }
                 }
 
-                MeshFilter[] meshRenderers = _enemies[i].GetComponentsInChildren<MeshFilter>();
-                for (int j = 0; j < meshRenderers.Length; j++)
+                MeshFilter[] meshFilters = _enemies[i].GetComponentsInChildren<MeshFilter>();
+                for (int j = 0; j < meshFilters.Length; j++)
                 {
-                    enemyObjectsToCombine.Add(meshRenderers[j].gameObject);
+                    enemyObjectsToCombine.Add(meshFilters[j].gameObject);
                 }
             }
 
@@ -544,24 +544,24 @@ public class Manager : MonoBehaviour
 
     public void SpawnCharacterSetup(Character character, BattleGrid team)
     {
-        List<GameObject> playerObjectsToCombine = new List<GameObject>();
+        List<GameObject> unitObjectsToCombine = new List<GameObject>();
         SkinnedMeshRenderer[] skinnedRenderers = character.GetComponentsInChildren<SkinnedMeshRenderer>();
         for (int j = 0; j < skinnedRenderers.Length; j++)
         {
             var skinnedRenderer = skinnedRenderers[j];
             if (skinnedRenderer.enabled)
             {
-                playerObjectsToCombine.Add(skinnedRenderers[j].gameObject);
+                unitObjectsToCombine.Add(skinnedRenderers[j].gameObject);
             }
         }
 
         MeshRenderer[] meshRenderers = character.GetComponentsInChildren<MeshRenderer>();
         for (int j = 0; j < meshRenderers.Length; j++)
         {
-            playerObjectsToCombine.Add(meshRenderers[j].gameObject);
+            unitObjectsToCombine.Add(meshRenderers[j].gameObject);
         }
 
-        GameObject[] objectsToCombine = playerObjectsToCombine.ToArray();
+        GameObject[] objectsToCombine = unitObjectsToCombine.ToArray();
         if (team.Team == BattleGrid.teamside.Player)
         {
             _meshBakerPlayer.AddDeleteGameObjects(objectsToCombine, null, true);
@@ -946,18 +946,18 @@ public class Manager : MonoBehaviour
                 return;
             }
             _cameraMode = cameraMode.Tps;
-            Transform p = null;
+            Transform target = null;
             bool offset = true;
             Vector3 pos = Vector3.zero;
             Quaternion rot = Quaternion.identity;
             if (_cameraCharacter.ThirdPersonPosition)
             {
-                p = _cameraCharacter.ThirdPersonPosition;
+                target = _cameraCharacter.ThirdPersonPosition;
                 offset = false;
             }
             else
             {
-                p = _cameraCharacter.transform;
+                target = _cameraCharacter.transform;
             }
 
             // Units without a ThirdPersonPosition get a default view 5 units up and 5 units back
@@ -965,10 +965,10 @@ public class Manager : MonoBehaviour
             // parenting.
             if (offset)
             {
-                pos = p.rotation * new Vector3(0, 5, -5);
+                pos = target.rotation * new Vector3(0, 5, -5);
                 rot *= Quaternion.Euler(Vector3.left * -15);
             }
-            StartCoroutine(fpsTransition(_firstPersonCamera.position, _firstPersonCamera.rotation, p, pos, rot, false));
+            StartCoroutine(fpsTransition(_firstPersonCamera.position, _firstPersonCamera.rotation, target, pos, rot, false));
             StartCoroutine(IEThirdMode());
         }
     }
@@ -1228,10 +1228,10 @@ public class Manager : MonoBehaviour
 
         for (var i = 0; i < _enemies.Count; i++)
         {
-            var ally = _enemies[i];
-            if (ally && !ally.Dead)
+            var enemy = _enemies[i];
+            if (enemy && !enemy.Dead)
             {
-                ally.Stop();
+                enemy.Stop();
             }
         }
     }
@@ -1239,20 +1239,20 @@ public class Manager : MonoBehaviour
     /// <summary>
     /// The threshold is a squared distance. Dead allies are skipped.
     /// </summary>
-    private Character GetClosestAlly(Vector3 point, float thresold)
+    private Character GetClosestAlly(Vector3 point, float threshold)
     {
         Character ally = null;
         float dist = Mathf.Infinity;
         for (int i = 0; i < _allies.Count; i++)
         {
-            Character temp = _allies[i];
-            if (!temp.Dead)
+            Character candidate = _allies[i];
+            if (!candidate.Dead)
             {
-                float distAlly = (point - temp.Position).sqrMagnitude;
+                float distAlly = (point - candidate.Position).sqrMagnitude;
 
-                if (distAlly < dist && distAlly < thresold)
+                if (distAlly < dist && distAlly < threshold)
                 {
-                    ally = temp;
+                    ally = candidate;
                     dist = distAlly;
                 }
             }
@@ -1273,17 +1273,17 @@ public class Manager : MonoBehaviour
 
         for (int i = 0; i < _worldCharacters.Count; i++)
         {
-            var char_ = _worldCharacters[i];
-            if (char_ && char_.gameObject.activeInHierarchy)
+            var character = _worldCharacters[i];
+            if (character && character.gameObject.activeInHierarchy)
             {
-                char_.ManageUpdate();
+                character.ManageUpdate();
 
 
                 // With two players in the room, each character syncs with its view on one second
                 // in three, staggered by photonID % 3. For example, at network time 7.4s, 7 % 3 =
                 // 1, so only units whose id % 3 == 1 sync that second.
                 if (PhotonManager.Instance != null && PhotonNetwork.room.PlayerCount == 2)
-                    char_.SyncWithView = Mathf.FloorToInt((float)PhotonNetwork.time) % 3 == char_.photonID % 3;
+                    character.SyncWithView = Mathf.FloorToInt((float)PhotonNetwork.time) % 3 == character.photonID % 3;
             }
         }
 
@@ -1462,10 +1462,10 @@ public class Manager : MonoBehaviour
                     SaveManager.Instance.Save();
                     PlayFabManager.Instance.PushData();
                     // Complete achievement
-                    string name = levelData.AchievementId;
-                    if (!string.IsNullOrEmpty(name))
+                    string achievementId = levelData.AchievementId;
+                    if (!string.IsNullOrEmpty(achievementId))
                     {
-                        SocialManager.Instance.ReportAchievement(100, name);
+                        SocialManager.Instance.ReportAchievement(100, achievementId);
                     }
 
                     print("New gold: " + SaveManager.Instance.Data.Gold);
