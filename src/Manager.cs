@@ -140,11 +140,7 @@ public class Manager : MonoBehaviour
     {
         get
         {
-            if(victory || gameOver)
-            {
-                return true;
-            }
-            return false;
+            return victory || gameOver;
         }
     }
 
