@@ -381,16 +381,14 @@ public class BattleGrid : MonoBehaviour
             {
                 for (int i = 0; i < unitLevel + 1; i++)
                 {
-                    int math = Mathf.CeilToInt(MainMenu.Instance.Database.AttackLevels.Level(i) * character.damage / 100f);
-                    upgradeAmount += math;
+                    upgradeAmount += Mathf.CeilToInt(MainMenu.Instance.Database.AttackLevels.Level(i) * character.damage / 100f);
                 }
             }
             else if (gridslot.Upgrade == GridSlot.upgrade.Health)
             {
                 for (int i = 0; i < unitLevel + 1; i++)
                 {
-                    int math = Mathf.CeilToInt(MainMenu.Instance.Database.HealthLevels.Level(i) * character.lives / 100f);
-                    upgradeAmount += math;
+                    upgradeAmount += Mathf.CeilToInt(MainMenu.Instance.Database.HealthLevels.Level(i) * character.lives / 100f);
 
                 }
             }
@@ -399,8 +397,7 @@ public class BattleGrid : MonoBehaviour
                 for (int i = 0; i < unitLevel + 1; i++)
                 {
                     // Based on the agent speed already taken from the slot.
-                    int math = Mathf.CeilToInt(MainMenu.Instance.Database.SpeedLevels.Level(i) * agent.speed / 100f);
-                    upgradeAmount += math;
+                    upgradeAmount += Mathf.CeilToInt(MainMenu.Instance.Database.SpeedLevels.Level(i) * agent.speed / 100f);
                 }
             }
 
@@ -483,8 +480,6 @@ public class BattleGrid : MonoBehaviour
 
     void OnDrawGizmos()
     {
-        Transform trans = transform;
-
         Gizmos.color = Color.blue;
         for (int i = 0; i < SpawnPoints.Length; i++)
         {
