@@ -21,8 +21,7 @@ public class FPSCounter : MonoBehaviour
         string text = string.Format("{0:0.0} ms ({1:0.} fps)", ms, fps);
         _text.text = text;
         // Gradient time is fps / 60, so 60 fps samples the end and 30 fps the middle.
-        Color cl = _colors.Evaluate(fps / 60);
-        _text.color = cl;
+        _text.color = _colors.Evaluate(fps / 60);
     }
 
     void Update()
