@@ -349,7 +349,7 @@ public class SaveManager : MonoBehaviour {
         if (ES2.Exists(_savePath + "?tag=" + _regionPath)) {
             _data.Region = ES2.Load<int>(_savePath + "?tag=" + _regionPath);
         } else {
-            _data.Region = 4;
+            _data.Region = (int)CloudRegionCode.none;
             ES2.Save(_data.Region, _savePath + "?tag=" + _regionPath);
         }
         if (ES2.Exists(_savePath + "?tag=" + _teamColorPath)) {
