@@ -303,9 +303,9 @@ public class SaveManager : MonoBehaviour {
         if(ES2.Exists(_savePath + "?tag="+_lastAdPath)) {
             // Dates are kept as the long from ToBinary so the kind is restored together with the
             // ticks.
-            long temp = (long)ES2.Load<long>(_savePath + "?tag="+_lastAdPath);
-            print("Long date: " + temp);
-            _data.LastAd = System.DateTime.FromBinary(temp);
+            long binaryDate = ES2.Load<long>(_savePath + "?tag="+_lastAdPath);
+            print("Long date: " + binaryDate);
+            _data.LastAd = System.DateTime.FromBinary(binaryDate);
             print("Last ad: " + _data.LastAd);
         } else {
             ES2.Save(_data.LastAd.ToBinary(),_savePath + "?tag="+_lastAdPath);
@@ -483,13 +483,13 @@ public class SaveManager : MonoBehaviour {
         } else if(type == DataSet.Level) {
             data = _data.Level;
         } else if (type == DataSet.Units) {
-            int temp = 0;
+            int unlocked = 0;
             for (int i = 0; i < _data.Units.Length; i++) {
                 if (_data.Units[i]) {
-                    temp++;
+                    unlocked++;
                 }
             }
-            return temp;
+            return unlocked;
         }
         return data;
     }
