@@ -381,7 +381,7 @@ public class SaveManager : MonoBehaviour {
         }
         // Resizing must come after loading so arrays read from an older save grow to the current
         // unit count.
-        Updates();
+        GrowUnitArrays();
         UpdateUI();
         if(OnDataChange != null) {
             OnDataChange();
@@ -392,7 +392,7 @@ public class SaveManager : MonoBehaviour {
     /// Grows the unit and upgrade arrays when the unit list gets longer, keeping existing entries
     /// and leaving new units locked with no upgrades.
     /// </summary>
-    private void Updates() {
+    private void GrowUnitArrays() {
         if (MainMenu.Instance.Database.Units.Length > _data.Units.Length) {
             print ("Updating database");
             bool[] tempUnits = new bool[MainMenu.Instance.Database.Units.Length];
