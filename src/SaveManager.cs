@@ -466,10 +466,7 @@ public class SaveManager : MonoBehaviour {
     }
 
     public bool TutorialIsFinished(int id) {
-        if (_data.FinishedTutorials.Contains(id)) {
-            return true;
-        }
-        return false;
+        return _data.FinishedTutorials.Contains(id);
     }
 
     /// <summary>
