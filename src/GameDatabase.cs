@@ -344,23 +344,21 @@ public class GameDatabase : ScriptableObject
         /// </summary>
         public static string RandomScene()
         {
-            string mapName = string.Empty;
             //Get a list of all enums
             string[] theEnums = System.Enum.GetNames(typeof(LevelBananaData.sceneNames));
 
-            List<string> temp = new List<string>(theEnums);
+            List<string> mapNames = new List<string>(theEnums);
             for (int i = 0; i < bannedMaps.Length; i++)
             {
                 // Removes by name; a banned entry already absent is ignored.
-                temp.Remove(bannedMaps[i].ToString());
+                mapNames.Remove(bannedMaps[i].ToString());
             }
 
             // If every map were banned, Count would be 0 and the indexing below would throw.
-            int index = Random.Range(0, temp.Count);
+            int index = Random.Range(0, mapNames.Count);
 
             //Get random enum from list.
-            mapName = temp[index];
-            return mapName;
+            return mapNames[index];
         }
 
         public enum menuMode : int
