@@ -14,8 +14,8 @@ public class ResourceLoader : MonoBehaviour
         // Path.ChangeExtension with null strips the extension, since Resources.Load expects a path
         // with no extension.
         var fullPath = System.IO.Path.ChangeExtension(_resource, null);
-        var g = Resources.Load<GameObject>(fullPath);
-        _loadedResource = Instantiate(g, transform).transform;
+        var prefab = Resources.Load<GameObject>(fullPath);
+        _loadedResource = Instantiate(prefab, transform).transform;
         _loadedResource.gameObject.SetActive(true);
         _loadedResource.SetParent(transform);
 
@@ -24,7 +24,7 @@ public class ResourceLoader : MonoBehaviour
         // on this transform instead.
         if (_loadedResourceRect)
         {
-            var rect = g.GetComponent<RectTransform>();
+            var rect = prefab.GetComponent<RectTransform>();
             _loadedResource.localScale = Vector3.one;
             _loadedResourceRect.anchoredPosition = rect.anchoredPosition;
             _loadedResourceRect.sizeDelta = rect.sizeDelta;
