@@ -176,8 +176,8 @@ public class DebugMenu : MonoBehaviour, IDragHandler, IEndDragHandler, IBeginDra
         // compound, e.g. 1920x1080 at 0.5 gives 960x540.
         Resolution res = MainMenu._originalResolution;
         float mult = Options.Resolution;
-        res.width = (int)((float)MainMenu._originalResolution.width * mult);
-        res.height = (int)((float)MainMenu._originalResolution.height * mult);
+        res.width = (int)(MainMenu._originalResolution.width * mult);
+        res.height = (int)(MainMenu._originalResolution.height * mult);
 
         // Always requests fullscreen.
         Screen.SetResolution(res.width, res.height, true);
