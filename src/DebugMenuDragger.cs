@@ -3,11 +3,6 @@ using UnityEngine.EventSystems;
 
 public class DebugMenuDragger : MonoBehaviour
 {
-    public DebugMenuDragger()
-    {
-        
-    }
-
     void Start()
     {
         
