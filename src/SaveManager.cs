@@ -303,9 +303,9 @@ public class SaveManager : MonoBehaviour {
         if(ES2.Exists(_savePath + "?tag="+_lastAdPath)) {
             // Dates are kept as the long from ToBinary so the kind is restored together with the
             // ticks.
-            long temp = (long)ES2.Load<long>(_savePath + "?tag="+_lastAdPath);
-            print("Long date: " + temp);
-            _data.LastAd = System.DateTime.FromBinary(temp);
+            long binaryDate = ES2.Load<long>(_savePath + "?tag="+_lastAdPath);
+            print("Long date: " + binaryDate);
+            _data.LastAd = System.DateTime.FromBinary(binaryDate);
             print("Last ad: " + _data.LastAd);
         } else {
             ES2.Save(_data.LastAd.ToBinary(),_savePath + "?tag="+_lastAdPath);
@@ -349,7 +349,7 @@ public class SaveManager : MonoBehaviour {
         if (ES2.Exists(_savePath + "?tag=" + _regionPath)) {
             _data.Region = ES2.Load<int>(_savePath + "?tag=" + _regionPath);
         } else {
-            _data.Region = 4;
+            _data.Region = (int)CloudRegionCode.none;
             ES2.Save(_data.Region, _savePath + "?tag=" + _regionPath);
         }
         if (ES2.Exists(_savePath + "?tag=" + _teamColorPath)) {
@@ -381,7 +381,7 @@ public class SaveManager : MonoBehaviour {
         }
         // Resizing must come after loading so arrays read from an older save grow to the current
         // unit count.
-        Updates();
+        GrowUnitArrays();
         UpdateUI();
         if(OnDataChange != null) {
             OnDataChange();
@@ -392,7 +392,7 @@ public class SaveManager : MonoBehaviour {
     /// Grows the unit and upgrade arrays when the unit list gets longer, keeping existing entries
     /// and leaving new units locked with no upgrades.
     /// </summary>
-    private void Updates() {
+    private void GrowUnitArrays() {
         if (MainMenu.Instance.Database.Units.Length > _data.Units.Length) {
             print ("Updating database");
             bool[] tempUnits = new bool[MainMenu.Instance.Database.Units.Length];
@@ -466,10 +466,7 @@ public class SaveManager : MonoBehaviour {
     }
 
     public bool TutorialIsFinished(int id) {
-        if (_data.FinishedTutorials.Contains(id)) {
-            return true;
-        }
-        return false;
+        return _data.FinishedTutorials.Contains(id);
     }
 
     /// <summary>
@@ -483,13 +480,13 @@ public class SaveManager : MonoBehaviour {
         } else if(type == DataSet.Level) {
             data = _data.Level;
         } else if (type == DataSet.Units) {
-            int temp = 0;
+            int unlocked = 0;
             for (int i = 0; i < _data.Units.Length; i++) {
                 if (_data.Units[i]) {
-                    temp++;
+                    unlocked++;
                 }
             }
-            return temp;
+            return unlocked;
         }
         return data;
     }
