@@ -395,11 +395,11 @@ public class MainMenu : MonoBehaviour
         var pixels = sprite.texture.GetPixels((int)sprite.textureRect.x, (int)sprite.textureRect.y, (int)sprite.textureRect.width, (int)sprite.textureRect.height);
         texture.SetPixels(pixels);
         texture.Apply();
-        Color32 mostPopular = AverageColorFromTexture(texture);
+        Color32 averageColor = AverageColorFromTexture(texture);
         Destroy(texture);
         // AverageColorFromTexture returns alpha 0, so it is forced to opaque here.
-        mostPopular.a = 255;
-        SetTeamColor(mostPopular);
+        averageColor.a = 255;
+        SetTeamColor(averageColor);
     }
 
     public void SetTeamColor(Color color)
