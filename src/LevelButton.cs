@@ -75,12 +75,12 @@ public class LevelButton : MonoBehaviour {
 
         //Load level data into enemy formation
         LevelBananaData levelData = MainMenu.Instance.Database.Levels[_levelId];
-        GridFormationData g = levelData.GridFormation;
+        GridFormationData formation = levelData.GridFormation;
         // Copies slot by slot, so the enemy formation needs at least as many slots as the level
         // data has.
-        for (int i = 0; i < g.Slots.Length; i++)
+        for (int i = 0; i < formation.Slots.Length; i++)
         {
-            GridUI.Instance.EnemyFormation.Slots[i] = g.Slots[i];
+            GridUI.Instance.EnemyFormation.Slots[i] = formation.Slots[i];
         }
         GridUI.Instance.EnemyFormation.Flag = levelData.Flag;
 

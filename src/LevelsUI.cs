@@ -172,9 +172,9 @@ public class LevelsUI : MonoBehaviour
         for (int i = 0; i < _levels.Count; i++)
         {
             LevelButton button = _levels[i];
-            int equip = MainMenu.Instance.Database.Levels[i].PlayerCostLimit;
+            int costLimit = MainMenu.Instance.Database.Levels[i].PlayerCostLimit;
             string sceneName = MainMenu.Instance.Database.Levels[i].Scene.ToString();
-            button.Setup(i, highest, equip, sceneName);
+            button.Setup(i, highest, costLimit, sceneName);
         }
     }
 
