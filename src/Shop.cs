@@ -88,27 +88,27 @@ public class Shop : MonoBehaviour, IStoreListener
 
             if (!_unit.Epic)
             {
-                ShopButton _s = Instantiate(_buyUnitTemplate, _buyUnitTemplateParent);
-                _s.Setup(i, _unit, _data[i]);
-                _s.transform.localScale = Vector3.one;
-                _shopButtons.Add(_s);
+                ShopButton unitButton = Instantiate(_buyUnitTemplate, _buyUnitTemplateParent);
+                unitButton.Setup(i, _unit, _data[i]);
+                unitButton.transform.localScale = Vector3.one;
+                _shopButtons.Add(unitButton);
             }
             else
             {
-                ShopButton _e = Instantiate(_buyEpicUnitTemplate, _buyEpicUnitTemplateParent);
-                _e.Setup(i, _unit, _data[i]);
+                ShopButton epicButton = Instantiate(_buyEpicUnitTemplate, _buyEpicUnitTemplateParent);
+                epicButton.Setup(i, _unit, _data[i]);
 
-                _e.transform.localScale = Vector3.one;
-                _shopButtonsEpics.Add(_e);
+                epicButton.transform.localScale = Vector3.one;
+                _shopButtonsEpics.Add(epicButton);
             }
 
             if (_data[i] && _unit.Upgrade != GridSlot.upgrade.None)
             {
-                UpgradeShopButton _u = Instantiate(_upgradeTemplate, _upgradeTemplateParent);
-                _u.Setup(i, _unit, _dataUpgrades[i]);
-                _u.transform.localScale = Vector3.one;
+                UpgradeShopButton upgradeButton = Instantiate(_upgradeTemplate, _upgradeTemplateParent);
+                upgradeButton.Setup(i, _unit, _dataUpgrades[i]);
+                upgradeButton.transform.localScale = Vector3.one;
 
-                _upgradeButtons.Add(_u);
+                _upgradeButtons.Add(upgradeButton);
             }
 
         }
@@ -137,9 +137,9 @@ public class Shop : MonoBehaviour, IStoreListener
 
         for (int i = 0; i < MainMenu.Instance.Database.Specials.Length; i++)
         {
-            SpecialShopButton _s = Instantiate(_specialTemplate, _specialsTemplateParent);
-            _s.Setup(MainMenu.Instance.Database.Specials[i], !_dataSpecials[i], i);
-            _s.transform.localScale = Vector3.one;
+            SpecialShopButton specialButton = Instantiate(_specialTemplate, _specialsTemplateParent);
+            specialButton.Setup(MainMenu.Instance.Database.Specials[i], !_dataSpecials[i], i);
+            specialButton.transform.localScale = Vector3.one;
 
         }
 
@@ -158,10 +158,10 @@ public class Shop : MonoBehaviour, IStoreListener
         GridSlot _unit = units[id];
         if(_unit.Upgrade != GridSlot.upgrade.None)
         {
-            UpgradeShopButton _u = Instantiate(_upgradeTemplate, _upgradeTemplateParent);
-            _u.Setup(id, _unit, 0);
-            _u.transform.localScale = Vector3.one;
-            _u.gameObject.SetActive(true);
+            UpgradeShopButton upgradeButton = Instantiate(_upgradeTemplate, _upgradeTemplateParent);
+            upgradeButton.Setup(id, _unit, 0);
+            upgradeButton.transform.localScale = Vector3.one;
+            upgradeButton.gameObject.SetActive(true);
         }
     }
 
