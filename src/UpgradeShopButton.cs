@@ -39,7 +39,7 @@ public class UpgradeShopButton : MonoBehaviour
         int allUpgrades = 0;
         int price = 0;
         float nextUpgrade = 0f;
-        float currentLevel = 0f;
+        float baseStat = 0f;
         if (unit.Upgrade == GridSlot.upgrade.Attack)
         {
             // Level values are percentages of the unit's base stat, and Gold values are
@@ -51,12 +51,12 @@ public class UpgradeShopButton : MonoBehaviour
 
                 // Sums the bonus of every level from 0 through the current one, each rounded up on
                 // its own: damage 40 at 10% gives ceil(4.0) = 4.
-                int level1 = Mathf.CeilToInt(MainMenu.Instance.Database.AttackLevels.Level(i) * unit.damage / 100f);
-                allUpgrades += level1;
+                int levelBonus = Mathf.CeilToInt(MainMenu.Instance.Database.AttackLevels.Level(i) * unit.damage / 100f);
+                allUpgrades += levelBonus;
 
             }
             price = MainMenu.Instance.Database.AttackLevels.Gold(level + 1);
-            currentLevel = unit.damage;
+            baseStat = unit.damage;
         }
         else if (unit.Upgrade == GridSlot.upgrade.Health)
         {
@@ -65,10 +65,10 @@ public class UpgradeShopButton : MonoBehaviour
             for (int i = 0; i < level + 1; i++)
             {
 
-                int level1 = Mathf.CeilToInt(MainMenu.Instance.Database.HealthLevels.Level(i) * unit.lives / 100f);
-                allUpgrades += level1;
+                int levelBonus = Mathf.CeilToInt(MainMenu.Instance.Database.HealthLevels.Level(i) * unit.lives / 100f);
+                allUpgrades += levelBonus;
             }
-            currentLevel = unit.lives;
+            baseStat = unit.lives;
         }
         else if (unit.Upgrade == GridSlot.upgrade.Speed)
         {
@@ -77,14 +77,14 @@ public class UpgradeShopButton : MonoBehaviour
             for (int i = 0; i < level + 1; i++)
             {
 
-                int level1 = Mathf.CeilToInt(MainMenu.Instance.Database.SpeedLevels.Level(i) * _slot.speed / 100f);
-                allUpgrades += level1;
+                int levelBonus = Mathf.CeilToInt(MainMenu.Instance.Database.SpeedLevels.Level(i) * _slot.speed / 100f);
+                allUpgrades += levelBonus;
             }
-            currentLevel = _slot.speed;
+            baseStat = _slot.speed;
         }
 
         // Example: a next level of 15% on 200 lives gives 30, shown rounded up.
-        nextUpgrade = nextLevel * currentLevel / 100f;
+        nextUpgrade = nextLevel * baseStat / 100f;
         // The price is a percentage of the unit's gold cost, truncated: 25% of 2,000 gives 500. A
         // unit whose upgrade type matches none of the branches costs 0.
         _price = (int)(unit.Gold * (price / 100f));
