@@ -48,24 +48,24 @@ public class GridUIUnitButton : MonoBehaviour,IPointerDownHandler
 			// percentage bonus separately. For example, damage 10 with 5% and 10% gives 1 + 1 = 2.
 			for(int i = 0; i < level+1; i++)
 			{
-				int i_addStats = Mathf.CeilToInt(MainMenu.Instance.Database.AttackLevels.Level(i) / 100f * _unit.damage);
-				addStats += i_addStats;
+				int levelBonus = Mathf.CeilToInt(MainMenu.Instance.Database.AttackLevels.Level(i) / 100f * _unit.damage);
+				addStats += levelBonus;
 			}
 		}
 		else if(_unit.Upgrade == GridSlot.upgrade.Health)
 		{
 			for(int i = 0; i < level+1; i++)
 			{
-				int i_addStats = Mathf.CeilToInt(MainMenu.Instance.Database.HealthLevels.Level(i) / 100f * _unit.lives);
-				addStats += i_addStats;
+				int levelBonus = Mathf.CeilToInt(MainMenu.Instance.Database.HealthLevels.Level(i) / 100f * _unit.lives);
+				addStats += levelBonus;
 			}
 		}
 		else if(_unit.Upgrade == GridSlot.upgrade.Speed)
 		{
 			for(int i = 0; i < level+1; i++)
 			{
-				int i_addStats = Mathf.CeilToInt(MainMenu.Instance.Database.SpeedLevels.Level(i) / 100f * _unit.speed);
-				addStats += i_addStats;
+				int levelBonus = Mathf.CeilToInt(MainMenu.Instance.Database.SpeedLevels.Level(i) / 100f * _unit.speed);
+				addStats += levelBonus;
 			}
 		}
 		_stats.Setup(_unit,0,addStats);
