@@ -214,7 +214,7 @@ public class GridUI : MonoBehaviour
 			bool enable = data.Units[i];
 			if(enable)
 			{
-				GridUIUnitButton b = Instantiate(_unitButtonTemplate,group) as GridUIUnitButton;
+				GridUIUnitButton b = Instantiate(_unitButtonTemplate,group);
 				b.Setup(MainMenu.Instance.Database.Units[i]);
 				b.gameObject.SetActive(true);
 				_createdUnits.Add(b.gameObject);
@@ -247,7 +247,7 @@ public class GridUI : MonoBehaviour
 			bool enableCustom = true;
 			if(enableCustom)
 			{
-				GridUIUnitButton b = Instantiate(_customUnitButtonTemplate,group_custom) as GridUIUnitButton;
+				GridUIUnitButton b = Instantiate(_customUnitButtonTemplate,group_custom);
 				b.Setup(MainMenu.Instance.Database.Units[i]);
 				b.gameObject.SetActive(true);
 				_createdUnits.Add(b.gameObject);
@@ -278,7 +278,7 @@ public class GridUI : MonoBehaviour
 			bool enable = data.Specials[i];
 			if(enable)
 			{
-				SpecialShopButton b = Instantiate(_specialButtonTemplate,group_specials) as SpecialShopButton;
+				SpecialShopButton b = Instantiate(_specialButtonTemplate,group_specials);
 				b.Setup(MainMenu.Instance.Database.Specials[i],false, i);
 				b.gameObject.SetActive(true);
 				_createdSpecials.Add(b.gameObject);
