@@ -377,28 +377,28 @@ public class GridUI : MonoBehaviour
 	/// </summary>
 	public void Refresh()
 	{
-		int totalCost = GameDatabase.Match.CostLimit;
+		int costLimit = GameDatabase.Match.CostLimit;
 		int currentCost = PlayerFormation.TotalCost;
 		if (_costText)
 		{
-			_costText.text = currentCost + "/" + totalCost;
+			_costText.text = currentCost + "/" + costLimit;
 		}
 		if (_costSlider)
 		{
 			// Fill is the fraction of the limit used. For example, 45 of 100 gives 0.45.
-			_costSlider.value = (float)currentCost / (float)totalCost;
+			_costSlider.value = (float)currentCost / (float)costLimit;
 		}
 		if(_multiplayerCostText)
 		{
-			_multiplayerCostText.text = currentCost + "/" + totalCost;
+			_multiplayerCostText.text = currentCost + "/" + costLimit;
 		}
 		if(_multiplayerCostSlider)
 		{
-			_multiplayerCostSlider.value = (float)currentCost / (float)totalCost;
+			_multiplayerCostSlider.value = (float)currentCost / (float)costLimit;
 		}
 
 		//Custom Mode
-		float playerCost = PlayerFormation.TotalCost + EnemyFormation.TotalCost;
+		float combinedCost = PlayerFormation.TotalCost + EnemyFormation.TotalCost;
 
 		//Team A
 		if(_teamACostText)
@@ -407,7 +407,7 @@ public class GridUI : MonoBehaviour
 		}
 		if(_teamACostSlider)
 		{
-			float value = currentCost / playerCost;
+			float value = currentCost / combinedCost;
 			// When both formations are empty, 0/0 yields NaN, so the slider is set to 0 instead.
 			if(float.IsNaN(value))
 			{
@@ -424,7 +424,7 @@ public class GridUI : MonoBehaviour
 		}
 		if(_teamBCostSlider)
 		{
-			float value = enemyCost / playerCost;
+			float value = enemyCost / combinedCost;
 			if(float.IsNaN(value))
 			{
 				value = 0;
