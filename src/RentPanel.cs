@@ -45,7 +45,7 @@ public class RentPanel : MonoBehaviour {
         if(_rentPrice) {
             // RentCostPercent is a percentage of the gold price; at 2,000 gold and 25 percent the
             // rent shows 500.
-            int rentingPrice = (int)((double)_unit.Gold * (double)MainMenu.Instance.Setup.RentCostPercent / 100);
+            int rentingPrice = (int)((double)_unit.Gold * MainMenu.Instance.Setup.RentCostPercent / 100);
             // The "#,###" format shows nothing for zero, so a free rent shows an empty label.
             _rentPrice.text = rentingPrice.ToString("#,###");
         }
