@@ -143,10 +143,10 @@ public class UIManager : MonoBehaviour
     /// </summary>
     public void GainedGold(int amount)
     {
-        string a = amount.ToString();
+        string amountText = amount.ToString();
         for (int i = 0; i < _gainedGoldTexts.Length; i++)
         {
-            _gainedGoldTexts[i].text = a;
+            _gainedGoldTexts[i].text = amountText;
         }
     }
 
