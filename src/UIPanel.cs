@@ -15,7 +15,7 @@ public class UIPanel : MonoBehaviour
     /// True only when Awake found an animator. _ignoreAnimator forces false, which makes
     /// PanelButton open the next panel at once.
     /// </summary>
-    public bool Animated { get { if (_animator) { return true; } return false; } }
+    public bool Animated { get { return _animator != null; } }
     public bool OpenByDefault { get { return _openByDefault; } }
     public bool Finish { get { return _finish; } }
 
