@@ -214,7 +214,7 @@ public class GridUI : MonoBehaviour
 			bool enable = data.Units[i];
 			if(enable)
 			{
-				GridUIUnitButton b = Instantiate(_unitButtonTemplate,group) as GridUIUnitButton;
+				GridUIUnitButton b = Instantiate(_unitButtonTemplate,group);
 				b.Setup(MainMenu.Instance.Database.Units[i]);
 				b.gameObject.SetActive(true);
 				_createdUnits.Add(b.gameObject);
@@ -247,7 +247,7 @@ public class GridUI : MonoBehaviour
 			bool enableCustom = true;
 			if(enableCustom)
 			{
-				GridUIUnitButton b = Instantiate(_customUnitButtonTemplate,group_custom) as GridUIUnitButton;
+				GridUIUnitButton b = Instantiate(_customUnitButtonTemplate,group_custom);
 				b.Setup(MainMenu.Instance.Database.Units[i]);
 				b.gameObject.SetActive(true);
 				_createdUnits.Add(b.gameObject);
@@ -278,7 +278,7 @@ public class GridUI : MonoBehaviour
 			bool enable = data.Specials[i];
 			if(enable)
 			{
-				SpecialShopButton b = Instantiate(_specialButtonTemplate,group_specials) as SpecialShopButton;
+				SpecialShopButton b = Instantiate(_specialButtonTemplate,group_specials);
 				b.Setup(MainMenu.Instance.Database.Specials[i],false, i);
 				b.gameObject.SetActive(true);
 				_createdSpecials.Add(b.gameObject);
@@ -377,28 +377,28 @@ public class GridUI : MonoBehaviour
 	/// </summary>
 	public void Refresh()
 	{
-		int totalCost = GameDatabase.Match.CostLimit;
+		int costLimit = GameDatabase.Match.CostLimit;
 		int currentCost = PlayerFormation.TotalCost;
 		if (_costText)
 		{
-			_costText.text = currentCost + "/" + totalCost;
+			_costText.text = currentCost + "/" + costLimit;
 		}
 		if (_costSlider)
 		{
 			// Fill is the fraction of the limit used. For example, 45 of 100 gives 0.45.
-			_costSlider.value = (float)currentCost / (float)totalCost;
+			_costSlider.value = (float)currentCost / (float)costLimit;
 		}
 		if(_multiplayerCostText)
 		{
-			_multiplayerCostText.text = currentCost + "/" + totalCost;
+			_multiplayerCostText.text = currentCost + "/" + costLimit;
 		}
 		if(_multiplayerCostSlider)
 		{
-			_multiplayerCostSlider.value = (float)currentCost / (float)totalCost;
+			_multiplayerCostSlider.value = (float)currentCost / (float)costLimit;
 		}
 
 		//Custom Mode
-		float playerCost = PlayerFormation.TotalCost + EnemyFormation.TotalCost;
+		float combinedCost = PlayerFormation.TotalCost + EnemyFormation.TotalCost;
 
 		//Team A
 		if(_teamACostText)
@@ -407,7 +407,7 @@ public class GridUI : MonoBehaviour
 		}
 		if(_teamACostSlider)
 		{
-			float value = currentCost / playerCost;
+			float value = currentCost / combinedCost;
 			// When both formations are empty, 0/0 yields NaN, so the slider is set to 0 instead.
 			if(float.IsNaN(value))
 			{
@@ -424,7 +424,7 @@ public class GridUI : MonoBehaviour
 		}
 		if(_teamBCostSlider)
 		{
-			float value = enemyCost / playerCost;
+			float value = enemyCost / combinedCost;
 			if(float.IsNaN(value))
 			{
 				value = 0;
