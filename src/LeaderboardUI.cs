@@ -42,7 +42,7 @@ public class LeaderboardUI : MonoBehaviour
 
         // Runs each time the panel opens, so both leaderboards are fetched again and the loading
         // view is shown until both arrive.
-        StartCoroutine(WaitUntilLoggdInAndGetDataCr());
+        StartCoroutine(WaitUntilLoggedInAndGetDataCr());
     }
 
     private void OnDisable()
@@ -59,7 +59,7 @@ public class LeaderboardUI : MonoBehaviour
     /// Waits for login and then starts both requests; Show runs only after whichever of them
     /// finishes last.
     /// </summary>
-    private IEnumerator WaitUntilLoggdInAndGetDataCr()
+    private IEnumerator WaitUntilLoggedInAndGetDataCr()
     {
         while (!PlayFabManager.Instance.IsLoggedIn)
         {
@@ -89,12 +89,12 @@ public class LeaderboardUI : MonoBehaviour
                 Debug.LogError("PLAYFAB Error:" + error.GenerateErrorReport());
             });
 
-        GetLeaderboardAroundPlayerRequest request2 = new GetLeaderboardAroundPlayerRequest
+        GetLeaderboardAroundPlayerRequest aroundPlayerRequest = new GetLeaderboardAroundPlayerRequest
         {
             StatisticName = "Points",
             MaxResultsCount = 100
         };
-        PlayFabClientAPI.GetLeaderboardAroundPlayer(request2,
+        PlayFabClientAPI.GetLeaderboardAroundPlayer(aroundPlayerRequest,
             (result) =>
             {
                 playerLeaderboard = result.Leaderboard;
@@ -206,18 +206,18 @@ public class LeaderboardUI : MonoBehaviour
         if (leaderboardType == LeaderboardType.Player)
         {
             // How many entries are visible
-            float usedHeight = viewoport.rect.height / entryPrefab.rectTransform.rect.height;
+            float visibleEntries = viewoport.rect.height / entryPrefab.rectTransform.rect.height;
 
             // Row offset that puts the player's row in the middle, e.g. player at 20 with 10
             // visible gives 15.5, never below 0.
-            float scrollPos = Mathf.Max((playerIndex - (usedHeight/2)) + 0.5f,0);
+            float scrollPos = Mathf.Max((playerIndex - (visibleEntries/2)) + 0.5f,0);
 
             // Everything fits, so the list stays at the top.
-            if (list.Count - usedHeight <= 0)
+            if (list.Count - visibleEntries <= 0)
             {
                 scrollRect.verticalNormalizedPosition = 1;
             }
-            else if (list.Count - usedHeight < 1)
+            else if (list.Count - visibleEntries < 1)
             {
                 if (playerIndex < Mathf.Floor(list.Count / 2f))
                 {
@@ -236,7 +236,7 @@ public class LeaderboardUI : MonoBehaviour
             {
                 // Maps the offset onto the scroll range, where 1 is the top: 15.5 of a 90-row
                 // range gives about 0.83.
-                scrollRect.verticalNormalizedPosition = 1 - (scrollPos / (list.Count - usedHeight));
+                scrollRect.verticalNormalizedPosition = 1 - (scrollPos / (list.Count - visibleEntries));
             }
         }
     }
