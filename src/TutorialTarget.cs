@@ -16,7 +16,7 @@ public class TutorialTarget : MonoBehaviour, IPointerClickHandler
     private bool _interactable;
     private TutorialManager _manager;
     private Image _image;
-    private float _oringalAlpha;
+    private float _originalAlpha;
     private bool _executable;
     [SerializeField]
     private float _speed = 1;
@@ -39,7 +39,7 @@ public class TutorialTarget : MonoBehaviour, IPointerClickHandler
 
         if (_image)
         {
-            _oringalAlpha = _image.color.a;
+            _originalAlpha = _image.color.a;
         }
 
         _transform = transform;
@@ -64,7 +64,7 @@ public class TutorialTarget : MonoBehaviour, IPointerClickHandler
     {
         StopAllCoroutines();
         var c = _image.color;
-        c.a = _oringalAlpha;
+        c.a = _originalAlpha;
         _image.color = c;
 
         _target = target;
@@ -103,7 +103,7 @@ public class TutorialTarget : MonoBehaviour, IPointerClickHandler
         _interactable = false;
         Vector2 start = _manager.Position;
         Vector2 startSize = _manager.Size;
-        Vector2 targetgSize = Vector2.one * size;
+        Vector2 targetSize = Vector2.one * size;
         float time = 0;
 
         while (time < 1)
@@ -120,11 +120,9 @@ public class TutorialTarget : MonoBehaviour, IPointerClickHandler
                 position = TargetScreenPosition;
             }
 
-            var newPos = Vector2.Lerp(start, position, time);
-            _manager.Position = newPos;
+            _manager.Position = Vector2.Lerp(start, position, time);
 
-            Vector2 newSize = Vector2.Lerp(startSize, targetgSize, time);
-            _manager.Size = newSize;
+            _manager.Size = Vector2.Lerp(startSize, targetSize, time);
 
             yield return null;
         }
@@ -139,8 +137,7 @@ public class TutorialTarget : MonoBehaviour, IPointerClickHandler
         if (_executable && _target && _interactable)
         {
             var currentTutorial = TutorialManager.Instance.CurrentTutorial;
-            var eventData2 = new PointerEventData(EventSystem.current);
-            bool handled = ExecuteEvents.Execute(_target.gameObject, eventData2, ExecuteEvents.pointerClickHandler);
+            bool handled = ExecuteEvents.Execute(_target.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
 
             if (handled)
             {
