@@ -258,9 +258,7 @@ public class TutorialManager : MonoBehaviour, IPointerClickHandler
                 return;
             }
 
-            var newTarget = _targets[_targetsIndex];
-
-            TutorialManager.Instance.SetTarget(newTarget);
+            TutorialManager.Instance.SetTarget(_targets[_targetsIndex]);
         }
 
 
@@ -288,12 +286,12 @@ public class TutorialManager : MonoBehaviour, IPointerClickHandler
             [SerializeField]
             private float _size = 1;
 
-            public TargetType(Transform target, float size, string description, descriptionPosition Textposition, bool executable)
+            public TargetType(Transform target, float size, string description, descriptionPosition textPosition, bool executable)
             {
                 _target = target;
                 _size = size;
                 _description = description;
-                _textPosition = Textposition;
+                _textPosition = textPosition;
                 _executable = executable;
             }
 
