@@ -141,15 +141,15 @@ public class StatsDisplayer : MonoBehaviour, IPointerDownHandler, IPointerUpHand
         // way.
         if (!_displayStatName)
         {
-            string print = string.Empty;
-            areaText = print;
-            knockbackText = print;
-            accuracyText = print;
-            rangeText = print;
-            rateText = print;
-            healthText = print;
-            damageText = print;
-            speedText = print;
+            string blank = string.Empty;
+            areaText = blank;
+            knockbackText = blank;
+            accuracyText = blank;
+            rangeText = blank;
+            rateText = blank;
+            healthText = blank;
+            damageText = blank;
+            speedText = blank;
         }
 
         //texts and values
@@ -198,8 +198,8 @@ public class StatsDisplayer : MonoBehaviour, IPointerDownHandler, IPointerUpHand
         {
             // shootRate is seconds between shots, so 0.5 shows 2.00 per second. A value of 0 gives
             // float infinity rather than an exception.
-            float shootRate = 1f / unit.shootRate;
-            _rate.text = rateText + shootRate.ToString("0.00");
+            float attacksPerSecond = 1f / unit.shootRate;
+            _rate.text = rateText + attacksPerSecond.ToString("0.00");
             // _range and _accuracy are written whenever _rate is set, so they must be assigned
             // together with it.
             _range.text = rangeText + unit.range.ToString();
@@ -339,11 +339,7 @@ public class StatsDisplayer : MonoBehaviour, IPointerDownHandler, IPointerUpHand
     /// <param name="stat">Override stat to display.</param>
     public void ShowHelp(StatType stat)
     {
-        string label = stat.Name;
-        string description = stat.Description;
-        Sprite icon = stat.Icon;
-
-        MainMenu.Instance.StatInfoPopup.Show(label, description, icon);
+        MainMenu.Instance.StatInfoPopup.Show(stat.Name, stat.Description, stat.Icon);
     }
 
     /// <summary>
