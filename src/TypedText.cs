@@ -55,8 +55,7 @@ public class TypedText : MonoBehaviour {
 
         Setup();
 
-        var list = text.ToCharArray();
-        _chars = new Queue<char>(list);
+        _chars = new Queue<char>(text.ToCharArray());
         _currentDelay = _delayPerWords;
         _fullText = string.Empty;
         _text.text = string.Empty;
