@@ -38,7 +38,7 @@ public class MultiplayerRightPanel : MonoBehaviour
     public GameObject gridObject;
 
     private float countdownStart;
-    private bool onCountdownFinished;
+    private bool countdownFinished;
     private bool sentFinal;
 
     private void OnEnable()
@@ -69,7 +69,7 @@ public class MultiplayerRightPanel : MonoBehaviour
             gridObject.transform.localScale = new Vector3(-1,1,1);
         }
 
-        onCountdownFinished = false;
+        countdownFinished = false;
 
         PhotonManager.Instance.onReadyPressedByBoth += Instance_onReadyPressedByBoth;
         PhotonManager.Instance.onPlayerDisconnected += Instance_onPlayerDisconnected;
@@ -116,7 +116,7 @@ public class MultiplayerRightPanel : MonoBehaviour
 
     private void Update()
     {
-        if(!onCountdownFinished)
+        if(!countdownFinished)
         {
             float timeLeft = multiplayerSettings.gridSetupTime - (Time.realtimeSinceStartup - countdownStart);
 
@@ -126,7 +126,7 @@ public class MultiplayerRightPanel : MonoBehaviour
             // not finished within 5 more seconds, this is treated as the opponent leaving.
             if(timeLeft < 0)
             {
-                onCountdownFinished = true;
+                countdownFinished = true;
 
                 if (!sentFinal)
                 {
