@@ -29,7 +29,7 @@ public abstract class Ability : ScriptableObject
     /// <summary>
     /// True when the owner starts moving, false when it stops.
     /// </summary>
-    protected virtual void Effect(bool boolean)
+    protected virtual void Effect(bool moving)
     {
     }
 

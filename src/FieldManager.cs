@@ -68,7 +68,7 @@ public class FieldManager : MonoBehaviour
         }
     }
 
-    public int Lenght
+    public int Length
     {
         get
         {

@@ -18,9 +18,9 @@ public class UndergroundAbility : Ability
     /// While underground the collider is off, so hits and triggers miss the unit, and attack input
     /// is blocked. False restores both.
     /// </summary>
-    protected override void Effect(bool boolean)
+    protected override void Effect(bool moving)
     {
-        _moving = boolean;
+        _moving = moving;
         _owner.Animator.SetBool(_animUndergroundHash, _moving);
         _collider.enabled = !_moving;
         _owner.AttackInputEnabled = !_moving;
